@@ -1,0 +1,224 @@
+using System;
+using System.Collections.Generic;
+using System.Runtime.CompilerServices;
+using CoreUtils.Common;
+using CoreUtils.Consts;
+using PCSuitLibary.DataStruct;
+using PCSuitLibary.Delegates;
+
+namespace DALMEVIA.PCSuit
+{
+	/// <summary>
+	/// Singleton cache of the e-book list. Access to the list is locked on the list itself.
+	/// </summary>
+	internal class CacheEBookSyn : PCSuitLibary.Cache.CacheWatcher
+	{
+		private static CacheEBookSyn mInstance;
+
+		private List<PCSuitLibary.DataStruct.EBook> mEBooksList;
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		private CacheEBookSyn()
+		{
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		internal static CacheEBookSyn GetInstance()
+		{
+			if (mInstance == null)
+			{
+				mInstance = new CacheEBookSyn();
+			}
+			return mInstance;
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		internal List<PCSuitLibary.DataStruct.EBook> GetEBooks()
+		{
+			return mEBooksList;
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		internal void SetEBooks(List<PCSuitLibary.DataStruct.EBook> eBooksList)
+		{
+			// Replacing the list marks the query as finished, even when null is passed.
+			mEBooksList = eBooksList;
+			SetCacheStatus(CacheStatus.QueryFinished);
+			CallbackEvent(null);
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		internal PCSuitLibary.DataStruct.EBook GetEBookItem(string id)
+		{
+			PCSuitLibary.DataStruct.EBook ret = null;
+			if (mEBooksList != null)
+			{
+				lock (mEBooksList)
+				{
+					foreach (PCSuitLibary.DataStruct.EBook item in mEBooksList)
+					{
+						if (item != null && item._id == id)
+						{
+							ret = item;
+							break;
+						}
+					}
+				}
+			}
+			return ret;
+		}
+
+		/// <summary>
+		/// Returns false when an item with the same path and a numeric id already exists, and
+		/// reuses that id. Otherwise the new id is the list count, so after deletions an id already
+		/// in use can be handed out again.
+		/// </summary>
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		private bool GenerateIDForNewItem(PCSuitLibary.DataStruct.EBook newItem, ref string id)
+		{
+			if (mEBooksList != null)
+			{
+				// TryParse sets num to 0 when parsing fails, so num is no longer -1 after the
+				// first checked item. A matching path with a non-numeric id then ends the loop
+				// with num at 0.
+				int num = -1;
+				lock (mEBooksList)
+				{
+					foreach (PCSuitLibary.DataStruct.EBook item in mEBooksList)
+					{
+						if (item.path == newItem.path && int.TryParse(item._id, out num))
+						{
+							break;
+						}
+					}
+				}
+				if (num != -1)
+				{
+					id = num.ToString();
+					return false;
+				}
+				id = mEBooksList.Count.ToString();
+				return true;
+			}
+			id = "0";
+			return true;
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		internal PCSuitLibary.DataStruct.EBook AddEBookItem(PCSuitLibary.DataStruct.EBook newItem)
+		{
+			if (newItem != null)
+			{
+				if (mEBooksList == null)
+				{
+					mEBooksList = new List<PCSuitLibary.DataStruct.EBook>();
+				}
+				// The id is written straight into newItem. For a duplicate, the item gets the
+				// existing id but is not added, and listeners are still notified.
+				if (GenerateIDForNewItem(newItem, ref newItem._id))
+				{
+					lock (mEBooksList)
+					{
+						mEBooksList.Add(newItem);
+					}
+				}
+				CallbackEvent(null);
+				return newItem;
+			}
+			return null;
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		internal bool Contains(PCSuitLibary.DataStruct.EBook item)
+		{
+			bool result = false;
+			// Throws when the list has never been set. Duplicates are detected by title, not by id
+			// or path.
+			lock (mEBooksList)
+			{
+				foreach (PCSuitLibary.DataStruct.EBook mEBooks in mEBooksList)
+				{
+					if (mEBooks.title == item.title)
+					{
+						result = true;
+						break;
+					}
+				}
+			}
+			return result;
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		internal PCSuitLibary.DataStruct.EBook DeleteBookItem(string id)
+		{
+			bool flag = false;
+			PCSuitLibary.DataStruct.EBook eBook = null;
+			if (mEBooksList != null)
+			{
+				lock (mEBooksList)
+				{
+					for (int i = 0; i < mEBooksList.Count; i++)
+					{
+						if (mEBooksList[i] != null && mEBooksList[i]._id == id)
+						{
+							flag = true;
+							eBook = mEBooksList[i];
+							mEBooksList.RemoveAt(i);
+							break;
+						}
+					}
+				}
+				if (flag)
+				{
+					CallbackEvent(null);
+				}
+			}
+			return eBook;
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		internal PCSuitLibary.DataStruct.EBook UpdateEBookItemName(string id, string newName)
+		{
+			PCSuitLibary.DataStruct.EBook eBookItem = GetEBookItem(id);
+			try
+			{
+				if (eBookItem != null)
+				{
+					lock (eBookItem)
+					{
+						// The position is found before the rename, so only the old display name at
+						// the end of the path is replaced.
+						int num = eBookItem.path.LastIndexOf(eBookItem.displayName);
+						eBookItem.title = newName;
+						eBookItem.displayName = eBookItem.title + eBookItem.extension;
+						if (num != -1)
+						{
+							eBookItem.path = eBookItem.path.Substring(0, num) + eBookItem.displayName;
+						}
+						DateTime result = default(DateTime);
+						if (DateTime.TryParse(eBookItem.date_modified, out result))
+						{
+							// The item is marked recent if its old date is at most 14 days ago or
+							// cannot be parsed. Otherwise its type stays as it was.
+							if (DateTime.Now.Subtract(result).Days <= 14)
+							{
+								eBookItem.type = PCSuitLibary.DataStruct.EBook.Type.Recent;
+							}
+						}
+						else
+						{
+							eBookItem.type = PCSuitLibary.DataStruct.EBook.Type.Recent;
+						}
+						eBookItem.date_modified = DateTime.Now.ToString();
+					}
+					CallbackEvent(null);
+				}
+			}
+			catch (Exception ex)
+			{
+				LogEx.ERROR("[EBookLocalLog]", ex.Message + ex.StackTrace);
+			}
+			return eBookItem;
+		}
+	}
+}

@@ -1,0 +1,262 @@
+using System;
+using System.Text;
+using System.IO;
+using System.Threading;
+
+using CoreUtils.Network.TCP;
+
+using DALMEVIA.PCSuit.Network.ConnectionService;
+using List = System.Collections.ArrayList;
+using Dic = System.Collections.Hashtable;
+
+namespace DALMEVIA.PCSuit
+{
+
+
+    internal class StreamProviderParse : ITCPReceiver
+    {
+        private const int TYPE_READ_STREAM = 104;
+        private const int TYPE_WRITE_STREAM = 103;
+        //=============================================================
+        private ITCPConnection mClient = null;
+        private FileStream mWritefile = null;
+        private int mCurrentmessageId = 0;
+        private SD.ErrorCallback mErrorcallback = null;
+        //=============================================================
+        internal StreamProviderParse()
+        {
+            CreateConnection();
+        }
+
+        ~StreamProviderParse()
+        {
+            Close();
+        }
+        //=============================================================
+        internal bool RemoteWriteStream(SD.ErrorCallback errcallback)
+        {
+            mCurrentmessageId++;
+            mErrorcallback = errcallback;
+            ThreadPool.QueueUserWorkItem(new WaitCallback(RemoteWriteStreamThread));
+            return true;
+        }
+
+        private void RemoteWriteStreamThread(object obj)
+        {
+            SendStreamCmd(mCurrentmessageId, TYPE_WRITE_STREAM, 0, 0, " ", new byte[1]);
+        }
+
+        private void OnWriteStream(int msgid, int total, int current, string remotefile, byte[] filedatabytes)
+        {
+            try
+            {
+                if (total <= 0)
+                {
+                    mWritefile = File.Open(remotefile, FileMode.Create);
+                }
+                if (mWritefile == null)
+                {
+                    return;
+                }
+                mWritefile.Write(filedatabytes, 0, filedatabytes.Length);
+                mWritefile.Flush();
+            }
+            catch (Exception e)
+            {
+                LogEx.TRACE("[Provider]", "OnWriteStream Exception:" + e.Message);
+            }
+        }
+
+        //=============================================================
+
+        internal bool RemoteReadStream(SD.ErrorCallback errcallback)
+        {
+            mCurrentmessageId++;
+            mErrorcallback = errcallback;
+            ThreadPool.QueueUserWorkItem(new WaitCallback(RemoteReadStreamThread));
+            return true;
+        }
+
+        private void RemoteReadStreamThread(object obj)
+        {
+            SendStreamCmd(mCurrentmessageId, TYPE_READ_STREAM, 0, 0, " ", new byte[1]);
+        }
+
+        private void OnReadStream(int msgid, int total, int current, string remotefile, byte[] filedatabytes)
+        {
+        }
+        //=============================================================
+        private int SendStreamCmd(int id, int type, int total, int current, string remotefile, byte[] filedata)
+        {
+            try
+            {
+                int size = 0;
+                byte[] v1 = TypeConvert.Int2Bytes(id);
+                size += v1.Length;
+
+                byte[] v2 = TypeConvert.Int2Bytes(type);
+                size += v2.Length;
+
+                byte[] v3 = TypeConvert.Int2Bytes(total);
+                size += v3.Length;
+
+                byte[] v4 = TypeConvert.Int2Bytes(current);
+                size += v4.Length;
+
+                byte[] v5 = Encoding.UTF8.GetBytes(remotefile);
+                size += v5.Length;
+
+                byte[] v6 = TypeConvert.Int2Bytes(v5.Length);
+                size += v6.Length;
+
+                byte[] v7 = TypeConvert.Int2Bytes(filedata.Length);
+                size += v7.Length;
+
+                size += filedata.Length;
+
+
+                int pos = 0;
+                byte[] data = new byte[size];
+                v1.CopyTo(data, pos);
+                pos += v1.Length;
+                v2.CopyTo(data, pos);
+                pos += v2.Length;
+                v3.CopyTo(data, pos);
+                pos += v3.Length;
+                v4.CopyTo(data, pos);
+                pos += v4.Length;
+                v6.CopyTo(data, pos);
+                pos += v6.Length;
+                v5.CopyTo(data, pos);
+                pos += v5.Length;
+                v7.CopyTo(data, pos);
+                pos += v7.Length;
+                filedata.CopyTo(data, pos);
+                pos += filedata.Length;
+
+                return SendData(data);
+            }
+            catch (ConnectionException)
+            {
+                throw;
+            }
+            catch (Exception e)
+            {
+                LogEx.TRACE("[Provider]", e.Message + "SendStreamCmd stack:" + e.StackTrace);
+                throw new Exception(e.Message, e);
+            }
+        }
+        //=============================================================
+
+        internal void Close()
+        {
+            try
+            {
+                if (mClient != null)
+                {
+                    mClient.Stop();
+                }
+            }
+            catch (Exception e)
+            {
+                throw new Exception(e.Message, e);
+            }
+        }
+        //=============================================================
+        //=============================================================
+        private void CreateConnection()
+        {
+            try
+            {
+                mClient = ConnectionMgr.GetInstance().GetConnection(this);
+                if (mClient == null)
+                {
+                    throw new Exception("StreamProviderParse Connection Fail!");
+                }
+            }
+            catch (ConnectionException)
+            {
+                if (mClient != null)
+                {
+                    mClient.Stop();
+                }
+                throw;
+            }
+            catch (Exception e)
+            {
+                if (mClient != null)
+                {
+                    mClient.Stop();
+                }
+                throw new Exception(e.Message + "Stack: " + e.StackTrace);
+            }
+        }
+
+        private int SendData(byte[] data)
+        {
+            bool ret = mClient.Send(data);
+            if (true == ret)
+            {
+                return 1;
+            }
+            else
+            {
+                throw new ConnectionException("Lost of Connection");
+            }
+        }
+
+        #region ITCPReceiver 成员
+
+        public void OnData(byte[] data)
+        {
+            //msg_id
+            //msg_id|type|total|current|pathlen|path|datalen|datas
+            int pos = 0;
+            int msg_id = TypeConvert.Bytes2Int(data, pos);
+            byte[] v1 = TypeConvert.Int2Bytes(msg_id);
+            int size = v1.Length;
+            pos += size;
+            int type = TypeConvert.Bytes2Int(data, pos);
+            pos += size;
+            int total = TypeConvert.Bytes2Int(data, pos);
+            pos += size;
+            int current = TypeConvert.Bytes2Int(data, pos);
+            pos += size;
+
+            int len_remotefile = TypeConvert.Bytes2Int(data, pos);
+            pos += size;
+            byte[] bytes_remotefile = new byte[len_remotefile];
+            Buffer.BlockCopy(data, pos, bytes_remotefile, 0, len_remotefile);
+            pos += len_remotefile;
+            string remotefile = Encoding.UTF8.GetString(bytes_remotefile);
+
+            int len_filedata = TypeConvert.Bytes2Int(data, pos);
+            pos += size;
+            byte[] bytes_filedata = new byte[len_filedata];
+            Buffer.BlockCopy(data, pos, bytes_filedata, 0, len_filedata);
+
+
+            switch (type)
+            {
+                case TYPE_WRITE_STREAM:
+                    OnWriteStream(msg_id, total, current, remotefile, bytes_filedata);
+                    break;
+                case TYPE_READ_STREAM:
+                    OnReadStream(msg_id, total, current, remotefile, bytes_filedata);
+                    break;
+                default:
+                    return;
+            }
+
+        }
+
+        public void OnError(int ErrorCode)
+        {
+            if (mErrorcallback != null)
+            {
+                mErrorcallback((int)ErrorCode);
+            }
+        }
+        #endregion
+    }
+}

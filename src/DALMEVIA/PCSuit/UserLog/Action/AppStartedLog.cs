@@ -1,0 +1,12 @@
+using System;
+
+namespace DALMEVIA.PCSuit.UserLog.Action
+{
+    public class AppStartedLog : UserLogBase
+    {
+        public override string GetClassName()
+        {
+            return "AppStartedEvent";
+        }
+    }
+}

@@ -1,0 +1,17 @@
+using DALMEVIA.PCSuit.Model;
+
+namespace DALMEVIA.PCSuit.UserLog.Data
+{
+    public class VideoLog : UserLogBase
+    {
+        public int count;
+
+        /// <summary>
+        /// Returns the name this log type is recorded under.
+        /// </summary>
+        public override string GetClassName()
+        {
+            return "VideoLog";
+        }
+    }
+}

@@ -1,0 +1,15 @@
+using System;
+
+namespace DALMEVIA.PCSuit.UserLog.Exception
+{
+    /// <summary>
+    /// Log entry identified by its class name only; it carries no fields of its own.
+    /// </summary>
+    public class UnhandledExceptionLog : UserLogBase
+    {
+        public override string GetClassName()
+        {
+            return "UnhandledExceptionLog";
+        }
+    }
+}

@@ -1,0 +1,139 @@
+using PCSuitLibary.DataStruct;
+using System.Collections.Generic;
+using System.Runtime.CompilerServices;
+
+namespace PCSuitLibary.Cache
+{
+	/// <summary>
+	/// Process-wide cache of the phone's user and system app lists. Every change notifies
+	/// CacheWatcher listeners with a null error.
+	/// </summary>
+	internal class CacheAppsSyn : CacheWatcher
+	{
+		private static CacheAppsSyn mInstance;
+
+		private AppManInfo appsInfo;
+
+		private object mLockObject;
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		private CacheAppsSyn()
+		{
+			this.mLockObject = new object();
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		internal static CacheAppsSyn GetInstance()
+		{
+			// Lazy creation without a lock, so two threads calling this at the same time could
+			// each get their own instance.
+			if (CacheAppsSyn.mInstance == null)
+			{
+				CacheAppsSyn.mInstance = new CacheAppsSyn();
+			}
+			return CacheAppsSyn.mInstance;
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		internal void ClearCache()
+		{
+			object obj = this.mLockObject;
+			lock (obj)
+			{
+				this.appsInfo = null;
+			}
+			// Listeners are notified outside the lock, so they can call back into this cache
+			// without deadlocking.
+			this.CallbackEvent(null);
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		internal void ClearUserApps()
+		{
+			object obj = this.mLockObject;
+			lock (obj)
+			{
+				if (this.appsInfo != null)
+				{
+					this.appsInfo.userAppList = null;
+				}
+			}
+			this.CallbackEvent(null);
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		internal void SetAppList(bool isSys, List<AppItemInfo> info, int userAppCount, int sysAppCount)
+		{
+			object obj = this.mLockObject;
+			lock (obj)
+			{
+				if (this.appsInfo == null)
+				{
+					this.appsInfo = new AppManInfo();
+				}
+				if (isSys)
+				{
+					this.appsInfo.sysAppList = info;
+				}
+				else
+				{
+					this.appsInfo.userAppList = info;
+				}
+				// Both counts are overwritten on every call, even when only one of the two lists
+				// is replaced.
+				this.appsInfo.usrAppCount = userAppCount;
+				this.appsInfo.sysAppCount = sysAppCount;
+			}
+			this.CallbackEvent(null);
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		internal AppItemInfo GetAppInfoByPackage(string package)
+		{
+			AppItemInfo appItemInfo = null;
+			object obj = this.mLockObject;
+			lock (obj)
+			{
+				if (this.appsInfo != null)
+				{
+					bool flag = false;
+					if (this.appsInfo.userAppList != null)
+					{
+						// User apps are searched first, so if a package name appears in both
+						// lists, the user entry wins.
+						foreach (AppItemInfo current in this.appsInfo.userAppList)
+						{
+							if (current.packageName == package)
+							{
+								appItemInfo = current;
+								flag = true;
+								break;
+							}
+						}
+					}
+					if (!flag && this.appsInfo.sysAppList != null)
+					{
+						foreach (AppItemInfo current2 in this.appsInfo.sysAppList)
+						{
+							if (current2.packageName == package)
+							{
+								appItemInfo = current2;
+								flag = true;
+								break;
+							}
+						}
+					}
+				}
+			}
+			return appItemInfo;
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		internal AppManInfo GetAppList()
+		{
+			// Returned without taking the lock, and the caller gets the live object. Later updates
+			// change it, and ClearCache replaces it with null.
+			return this.appsInfo;
+		}
+	}
+}

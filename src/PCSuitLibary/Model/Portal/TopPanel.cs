@@ -1,0 +1,33 @@
+using System;
+using System.Collections.Generic;
+using System.Runtime.CompilerServices;
+
+namespace PCSuitLibary.Model.Portal
+{
+    class Feed
+    {
+        public String _id;
+        public String title;
+        public String img;
+        public String url;
+    }
+
+    /// <summary>
+    /// The feed list; youkus stays null when no feed has been loaded.
+    /// </summary>
+    class FeedList
+    {
+        public bool forceRefresh = false;
+        public List<Feed> youkus = null;
+
+        /// <summary>
+        /// Returns a new instance on every get, so changing the result never changes later
+        /// defaults.
+        /// </summary>
+        public static FeedList Default
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            get { return new FeedList() { forceRefresh=false, youkus=null }; }
+        }
+    }
+}

@@ -1,0 +1,13 @@
+using System;
+using System.Collections.Generic;
+
+namespace PCSuitLibary.UserLog.Action
+{
+    /// <summary>
+    /// CPU speed readings of the PC.
+    /// </summary>
+    class PCPhysicLog : UserLogBase2
+    {
+        public List<int> cpuspeed;
+    }
+}

@@ -1,0 +1,19 @@
+using System;
+
+namespace PCSuitLibary.UserLog
+{
+    /// <summary>
+    /// Base of the usage records; Serializable so instances can be serialized.
+    /// </summary>
+    [Serializable]
+    public class UserLogBase2
+    {
+        /// <summary>
+        /// Defaults to the runtime type name; subclasses override it to report a fixed tag.
+        /// </summary>
+        public virtual string GetClassName()
+        {
+            return GetType().Name;
+        }
+    }
+}
