@@ -110,7 +110,7 @@ namespace DALMEVIA.PCSuit
             }
             catch (Exception e)
             {
-                CoreUtils.Common.LogEx.ERROR("[General]", e.Message + e.StackTrace);
+                LogEx.ERROR("[General]", e.Message + e.StackTrace);
             }
 
             switch (status)

@@ -38,6 +38,21 @@ namespace DALMEVIA.PCSuit
             return path;
         }
 
+        /// <summary>
+        /// The library's own version, which the upgrade check and the log records report.
+        /// </summary>
+        internal static string GetApplicationVersion()
+        {
+            return typeof(Config).Assembly.GetName().Version.ToString();
+        }
+
+        internal static string GetExternalCachePath()
+        {
+            string cachePath = Path.Combine(GetExternalAppDataPath(), @"Cache" + Path.DirectorySeparatorChar);
+            FileUtil.SafeDirectoryCreate(cachePath);
+            return cachePath;
+        }
+
         internal static string GetExternalTempPath()
         {
             string externalTemp = Path.Combine(GetExternalAppDataPath(), @"Temp" + Path.DirectorySeparatorChar);

@@ -76,20 +76,20 @@ namespace PCSuitLibary.Cache
                 }
                 else
                 {
-                    CoreUtils.Common.LogEx.ERROR("[Cache]", "Query One person may ERROR in AllContactQueryAdapter!");
+                    LogEx.ERROR("[Cache]", "Query One person may ERROR in AllContactQueryAdapter!");
                     if (contactsList == null)
                     {
-                        CoreUtils.Common.LogEx.ERROR("[Cache]", "ContactsList is null");
+                        LogEx.ERROR("[Cache]", "ContactsList is null");
                     }
                     else if (newContact == null)
                     {
-                        CoreUtils.Common.LogEx.ERROR("[Cache]", "New Contact is Null");
+                        LogEx.ERROR("[Cache]", "New Contact is Null");
                     }
                 }
             }
             else
             {
-                CoreUtils.Common.LogEx.ERROR("[Cache]", "Error Message show in Query!");
+                LogEx.ERROR("[Cache]", "Error Message show in Query!");
             }
         }
         /// <summary>
@@ -120,7 +120,7 @@ namespace PCSuitLibary.Cache
                             }
                             catch (Exception ex)
                             {
-                                CoreUtils.Common.LogEx.ERROR("[Cache]", "Messsage: " + ex.Message + "; Stack: " + ex.StackTrace);
+                                LogEx.ERROR("[Cache]", "Messsage: " + ex.Message + "; Stack: " + ex.StackTrace);
                             }
                             break;
                         }
@@ -128,12 +128,12 @@ namespace PCSuitLibary.Cache
                 }
                 else
                 {
-                    CoreUtils.Common.LogEx.ERROR("[Cache]", "Not Need to Update");
+                    LogEx.ERROR("[Cache]", "Not Need to Update");
                 }
             }
             else
             {
-                CoreUtils.Common.LogEx.ERROR("[Cache]", "Error Message show in UpdateCacheContacts! Message: " + errorMessage);
+                LogEx.ERROR("[Cache]", "Error Message show in UpdateCacheContacts! Message: " + errorMessage);
             }
         }
 
@@ -564,7 +564,7 @@ namespace PCSuitLibary.Cache
             }
             else
             {
-                CoreUtils.Common.LogEx.ERROR("[Cache]", "UpdateCacheContacts(ref List<Contact> contactsList, List<Contact.GroupMember> newContactGroupMember) ERROR in AllContactQueryAdapter!");
+                LogEx.ERROR("[Cache]", "UpdateCacheContacts(ref List<Contact> contactsList, List<Contact.GroupMember> newContactGroupMember) ERROR in AllContactQueryAdapter!");
             }
         }
         /// <summary>

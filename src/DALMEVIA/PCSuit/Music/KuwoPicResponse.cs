@@ -44,7 +44,7 @@ namespace DALMEVIA.PCSuit.Music
             }
             catch (System.Exception ex)
             {
-                CoreUtils.Common.LogEx.WARN("[Music]", "GetArtistPic Exception" + ex.Message);
+                LogEx.WARN("[Music]", "GetArtistPic Exception" + ex.Message);
                 return null;
             }
 

@@ -5,6 +5,10 @@ using System.Collections.Generic;
 using PCSuitLibary.DataStruct;
 using PCSuitLibary.UserLog.Action.Performance;
 using DALMEVIA.PCSuit.UserLog.Data;
+using AppLog = PCSuitLibary.UserLog.Data.AppLog;
+using ContactLog = DALMEVIA.PCSuit.UserLog.Data.ContactLog;
+using EBookLog = PCSuitLibary.UserLog.Data.EBookLog;
+using MusicLogCommon = PCSuitLibary.UserLog.Data.MusicLogCommon;
 
 namespace DALMEVIA.PCSuit.UserLog
 {

@@ -5,7 +5,6 @@ using CoreUtils.Consts;
 using CoreUtils.Consts.Error;
 using CoreUtils.Common;
 using DALMEVIA.PCSuit;
-using DALMEVIA.PCSuit.Network.Exception;
 using DALMEVIA.PCSuit.Network.ConnectionService;
 using PCSuitLibary.Network.ConnectionService;
 using PCSuitLibary.DataStruct;
@@ -119,12 +118,12 @@ namespace PCSuitLibary.Adapter.Application
                 byte[] sendData = CmdBuilder.BuildGetAppsCmd(isSys, ref messageId);
                 if (messageId != -1 && SendData(sendData))
                 {
-                    CoreUtils.Common.LogEx.WARN("[APP]", " Send Command to request App Failed...");
+                    LogEx.WARN("[APP]", " Send Command to request App Failed...");
                 }
             }
             catch (Exception exp)
             {
-                CoreUtils.Common.LogEx.WARN("[APP]", exp.Message + exp.StackTrace);
+                LogEx.WARN("[APP]", exp.Message + exp.StackTrace);
             }
         }
 
@@ -244,7 +243,7 @@ namespace PCSuitLibary.Adapter.Application
             }
             catch (Exception exp)
             {
-                CoreUtils.Common.LogEx.ERROR("[APP]", exp.Message);
+                LogEx.ERROR("[APP]", exp.Message);
             }
         }
 
@@ -263,7 +262,7 @@ namespace PCSuitLibary.Adapter.Application
             }
             else
             {
-                CoreUtils.Common.LogEx.ERROR("[APP]", "Get App's info callback is null!!!");
+                LogEx.ERROR("[APP]", "Get App's info callback is null!!!");
             }
         }
 
@@ -279,7 +278,7 @@ namespace PCSuitLibary.Adapter.Application
                 sysAppCount = int.Parse(CoreUtils.Common.TypeConvert.BinaryObjectToString(table.Rows[0][1]));
 
                 appList = new System.Collections.Generic.List<AppItemInfo>();
-                string localPath = CoreUtils.Common.Config.GetExternalLocalAppsPath();
+                string localPath = Config.GetExternalLocalAppsPath();
 
                 for (int i = 1; i < table.Rows.Count; i++)
                 {

@@ -8,7 +8,6 @@ using PCSuitLibary.Cache;
 using PCSuitLibary.DataStruct;
 using PCSuitLibary.Properties;
 using PCSuitLibary.UserLog;
-using Config = CoreUtils.Common.Config;
 using Convert = System.Convert;
 using ExpHandler = CoreUtils.Common.ExpHandler;
 

@@ -405,12 +405,12 @@ namespace PCSuitLibary.Model.App
                 if (deviceName != null)
                 {
                     s = HttpService.GetHttpResponseContent(Properties.ResourceLibary.App_Recommend_User_Url
-                            + CoreUtils.Common.Config.GetGUIDValue() + "&duid=" + deviceName + "&start=" + count + "&max=" + max);
+                            + Config.GetGUIDValue() + "&duid=" + deviceName + "&start=" + count + "&max=" + max);
                 }
                 else
                 {
                     s = HttpService.GetHttpResponseContent(Properties.ResourceLibary.App_Recommend_User_Url
-                            + CoreUtils.Common.Config.GetGUIDValue() + "&start=" + count + "&max=" + max);
+                            + Config.GetGUIDValue() + "&start=" + count + "&max=" + max);
 
                 }
                 // A null response at any page discards the pages already gathered and reports

@@ -391,7 +391,7 @@ namespace PCSuitLibary.Model.Contact
 									// A random number makes the file name, so two photos can end
 									// up with the same name, and the later one overwrites the
 									// earlier.
-									string photofilename = CoreUtils.Common.Config.GetExternalContactPhotoPath() + rand.Next() + ".jpg";
+									string photofilename = Config.GetExternalContactPhotoPath() + rand.Next() + ".jpg";
 									// Every attachment is saved and listed as a photo, not only
 									// the contact picture.
 									attachment.SaveAsFile(photofilename);

@@ -235,16 +235,16 @@ namespace PCSuitLibary.Model.WeiBo
 
         private static void mem_read()
         {
-            string userToken = CoreUtils.Common.Config.GetConfigValue(WB_USER),
-                         userPass = CoreUtils.Common.Config.GetConfigValue(WB_PASS),
-                         userPin = CoreUtils.Common.Config.GetConfigValue(WB_LOGN),
-                         userId = CoreUtils.Common.Config.GetConfigValue(WB_UID);
+            string userToken = Config.GetConfigValue(WB_USER),
+                         userPass = Config.GetConfigValue(WB_PASS),
+                         userPin = Config.GetConfigValue(WB_LOGN),
+                         userId = Config.GetConfigValue(WB_UID);
             if (!string.IsNullOrEmpty(userToken) && !string.IsNullOrEmpty(userPass))
             {
-                mUserToken = CoreUtils.Common.Config.Decrypt(userToken);
-                mUserPass = CoreUtils.Common.Config.Decrypt(userPass);
-                mUserPin = CoreUtils.Common.Config.Decrypt(userPin);
-                mUserId = CoreUtils.Common.Config.Decrypt(userId);
+                mUserToken = Config.Decrypt(userToken);
+                mUserPass = Config.Decrypt(userPass);
+                mUserPin = Config.Decrypt(userPin);
+                mUserId = Config.Decrypt(userId);
             }
         }
 
@@ -252,26 +252,26 @@ namespace PCSuitLibary.Model.WeiBo
         {
             if (!string.IsNullOrEmpty(mUserToken) && !string.IsNullOrEmpty(mUserPass))
             {
-                string userToken = CoreUtils.Common.Config.Encrypt(mUserToken),
-                        userPass = CoreUtils.Common.Config.Encrypt(mUserPass),
-                        userPin = CoreUtils.Common.Config.Encrypt(mUserPin),
-                        userId = CoreUtils.Common.Config.Encrypt(mUserId);
+                string userToken = Config.Encrypt(mUserToken),
+                        userPass = Config.Encrypt(mUserPass),
+                        userPin = Config.Encrypt(mUserPin),
+                        userId = Config.Encrypt(mUserId);
                 if (!string.IsNullOrEmpty(userToken) && !string.IsNullOrEmpty(userPass))
                 {
-                    CoreUtils.Common.Config.SetConfigValue(WB_USER, userToken);
-                    CoreUtils.Common.Config.SetConfigValue(WB_PASS, userPass);
-                    CoreUtils.Common.Config.SetConfigValue(WB_LOGN, userPin);
-                    CoreUtils.Common.Config.SetConfigValue(WB_UID, userId);
+                    Config.SetConfigValue(WB_USER, userToken);
+                    Config.SetConfigValue(WB_PASS, userPass);
+                    Config.SetConfigValue(WB_LOGN, userPin);
+                    Config.SetConfigValue(WB_UID, userId);
                 }
             }
         }
 
         private static void mem_clear()
         {
-            CoreUtils.Common.Config.SetConfigValue(WB_USER, "");
-            CoreUtils.Common.Config.SetConfigValue(WB_PASS, "");
-            CoreUtils.Common.Config.SetConfigValue(WB_LOGN, "");
-            CoreUtils.Common.Config.SetConfigValue(WB_UID, "");
+            Config.SetConfigValue(WB_USER, "");
+            Config.SetConfigValue(WB_PASS, "");
+            Config.SetConfigValue(WB_LOGN, "");
+            Config.SetConfigValue(WB_UID, "");
         }
 
         #endregion

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using DALMEVIA.PCSuit;
 using DALMEVIA.PCSuit.Network.ConnectionService;
 using CoreUtils.Common;
 using Newtonsoft.Json;

@@ -2,6 +2,7 @@ using System;
 using CoreUtils.Common;
 using CoreUtils.DeviceMgr.Model;
 using Newtonsoft.Json;
+using DALMEVIA.PCSuit;
 using DALMEVIA.PCSuit.Network.ConnectionService;
 
 namespace PCSuitLibary.UserLog.Action

@@ -12,6 +12,15 @@ namespace PCSuitLibary.UserLog.Action
         CONNECTFAILED = 2,
         SENDINFOFAILED = 3,
         CODEERROR = 4,
-        KEYERROR = 5
+        KEYERROR = 5,
+
+        // Explicit values keep the reported numbers stable; add new members at the end.
+        NO_NETWORK = 0,
+        NEW_ADD = 1,
+        UPDATE_SSID = 2,
+        NOT_CONNECTED = 3,
+        FAILED = 4,
+        CHANGED = 5,
+        DISABLED = 6
     }
 }

@@ -2,25 +2,6 @@ using System;
 
 namespace DALMEVIA.PCSuit.UserLog.Action
 {
-    public enum DownloadType
-    {
-        DOWNLOAD_ANDROID_CLIENT,
-        DOWNLOAD_MUSICBOX,
-        DOWNLOAD_MUSIC,
-        DOWNLOAD_APP,
-        DOWNLOAD_APPMARKET,
-        DOWNLOAD_EXT,
-        DOWNLOAD_UPDATE,
-    }
-    public enum DownloadStatus
-    {
-        DOWNLOAD_START,
-        DOWNLOAD_FAILED,
-        DOWNLOAD_CANCEL,
-        DOWNLOAD_FINISH,
-        DOWNLOAD_COLSE,
-        DOWNLOAD_COMMIT,
-    }
     public class DownloadLog : UserLogBase
     {
         public DownloadType type;

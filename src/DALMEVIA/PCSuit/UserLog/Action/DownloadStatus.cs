@@ -18,5 +18,12 @@ namespace DALMEVIA.PCSuit.UserLog.Action
         /// 下载取消
         /// </summary>
         Cancel = 3,
+
+        DOWNLOAD_START,
+        DOWNLOAD_FAILED,
+        DOWNLOAD_CANCEL,
+        DOWNLOAD_FINISH,
+        DOWNLOAD_COLSE,
+        DOWNLOAD_COMMIT,
     }
 }

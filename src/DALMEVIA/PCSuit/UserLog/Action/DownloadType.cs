@@ -9,7 +9,14 @@ namespace DALMEVIA.PCSuit.UserLog.Action
     {
         Video = 1,
         Music = 2,
-        EBook = 3
+        EBook = 3,
+        DOWNLOAD_ANDROID_CLIENT,
+        DOWNLOAD_MUSICBOX,
+        DOWNLOAD_MUSIC,
+        DOWNLOAD_APP,
+        DOWNLOAD_APPMARKET,
+        DOWNLOAD_EXT,
+        DOWNLOAD_UPDATE,
     }
 
 }

@@ -5,6 +5,7 @@ using CoreUtils.Common;
 using CoreUtils.DeviceMgr.Model;
 using CoreUtils.DeviceMgr.Utility;
 using PCSuitLibary.UserLog;
+using DALMEVIA.PCSuit;
 using DALMEVIA.PCSuit.Network.ConnectionService;
 
 namespace PCSuitLibary.UserLog.Action.Performance

@@ -1,0 +1,8 @@
+// One thing under several names: the callers' names point at the existing, fuller classes.
+global using UserLogBase = PCSuitLibary.UserLog.UserLogBase2;
+global using LogEx = DALMEVIA.PCSuit.LogEx;
+global using Config = DALMEVIA.PCSuit.Config;
+global using FileUtil = DALMEVIA.PCSuit.FileUtil;
+global using FileEncoding = DALMEVIA.PCSuit.FileEncoding;
+global using UserSettings = DALMEVIA.PCSuit.UserSettings;
+global using TypeConvert = CoreUtils.Common.TypeConvert;

@@ -1,0 +1,9 @@
+namespace PCSuitLibary.DataStruct
+{
+    /// <summary>
+    /// A table handed to GetTablesDelegate.
+    /// </summary>
+    public class DataTableWithStatus
+    {
+    }
+}
