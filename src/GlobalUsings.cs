@@ -6,3 +6,4 @@ global using FileUtil = DALMEVIA.PCSuit.FileUtil;
 global using FileEncoding = DALMEVIA.PCSuit.FileEncoding;
 global using UserSettings = DALMEVIA.PCSuit.UserSettings;
 global using TypeConvert = CoreUtils.Common.TypeConvert;
+global using HttpService = DALMEVIA.PCSuit.Protocols.HttpService;

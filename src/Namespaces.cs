@@ -6,3 +6,4 @@ namespace PCSuitLibary.Network.ConnectionService { }
 namespace PCSuitLibary.Model.Common { }
 namespace PCSuitLibary.AdbClient { }
 namespace PCSuitLibary.AdbSocket { }
+namespace CoreUtils.Network.Protocols { }

@@ -127,7 +127,7 @@ namespace PCSuitLibary.CloudServer
             try
             {
                 string url = (string)e.Argument;
-                CoreUtils.Network.Protocols.HttpService.GetHttpResponse(url);
+                HttpService.GetHttpResponse(url);
             }
             catch (Exception ee)
             { }

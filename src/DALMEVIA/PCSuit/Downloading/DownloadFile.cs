@@ -453,12 +453,24 @@ namespace DALMEVIA.PCSuit.Downloading
 		{
 			try
 			{
-				// This seeks to the FileLength currently held in the object, not one read from the
-				// file; for a freshly made object that is 0, so the tail is read from the start of
-				// the stream.
-				stream.Seek((long)FileLength, SeekOrigin.Begin);
-				
+				// The tail starts at the payload length, which the file itself must tell: it is
+				// the position whose head size reaches the end of the file and whose stored
+				// length is that position.
 				byte[] buff = new byte[4];
+				long tail = -1;
+				for (long headSize = 20; headSize <= stream.Length && tail < 0; headSize++)
+				{
+					stream.Seek(stream.Length - headSize, SeekOrigin.Begin);
+					stream.Read(buff, 0, 4);
+					if (BitConverter.ToInt32(buff, 0) != headSize)
+						continue;
+					stream.Read(buff, 0, 4);
+					if (BitConverter.ToUInt32(buff, 0) == stream.Length - headSize)
+						tail = stream.Length - headSize;
+				}
+				if (tail < 0)
+					return false;
+				stream.Seek(tail, SeekOrigin.Begin);
 
 				// Read return values are not checked, so a short file leaves the old buffer
 				// contents in place instead of failing.

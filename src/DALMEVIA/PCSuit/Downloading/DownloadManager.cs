@@ -579,7 +579,7 @@ namespace DALMEVIA.PCSuit.Downloading
 						Downloader download = pair.Value;
 						download.Stop();
 					}
-					this.mTasksNotReady.Clear();
+					this.mTasksRunning.Clear();
 					this.mAutoDownloadFileCount = backup;
                 }
 			}
