@@ -82,6 +82,54 @@ namespace PCSuit.Tests
         }
     }
 
+    /// <summary>
+    /// The adb stand-in where AdbService runs adb.exe (Application.StartupPath, the test host's
+    /// folder), over a fresh phone-state folder.
+    /// </summary>
+    public sealed class AdbStub : IDisposable
+    {
+        public readonly string PhoneDir = TestPaths.NewDir("phone");
+        private static readonly string[] Programs = { "adb.exe", "PhoneStub.exe" };
+
+        public AdbStub()
+        {
+            Environment.SetEnvironmentVariable("STUB_PHONE_DIR", PhoneDir);
+            foreach (string program in Programs)
+            {
+                string from = Path.Combine(TestPaths.Base, program);
+                if (File.Exists(from))
+                    File.Copy(from, Path.Combine(System.Windows.Forms.Application.StartupPath, program), true);
+            }
+        }
+
+        /// <summary>
+        /// The phone's file system as the stand-ins keep it.
+        /// </summary>
+        public string PhonePath(string remote)
+        {
+            return Path.Combine(PhoneDir, "fs", remote.TrimStart('/'));
+        }
+
+        /// <summary>
+        /// Replaces the list adb devices prints ("serial\tstate" lines).
+        /// </summary>
+        public void SetDevices(params string[] lines)
+        {
+            File.WriteAllLines(Path.Combine(PhoneDir, "devices"), lines);
+        }
+
+        public void Dispose()
+        {
+            string pid = Path.Combine(PhoneDir, "phone.pid");
+            if (File.Exists(pid))
+            {
+                try { Process.GetProcessById(int.Parse(File.ReadAllText(pid))).Kill(); } catch (ArgumentException) { }
+            }
+            foreach (string program in Programs)
+                File.Delete(Path.Combine(System.Windows.Forms.Application.StartupPath, program));
+        }
+    }
+
     public static class TestPaths
     {
         public static string Base

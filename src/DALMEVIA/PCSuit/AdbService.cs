@@ -607,7 +607,7 @@ namespace DALMEVIA.PCSuit
 
                 LogEx.TRACE("[ADB]", "cmd: adb " + cmd);
 
-                ProcessStartInfo startInfo = new ProcessStartInfo(Application.StartupPath + "\\adb.exe ", cmd);
+                ProcessStartInfo startInfo = new ProcessStartInfo(Path.Combine(Application.StartupPath, "adb.exe"), cmd);
                 startInfo.ErrorDialog = false;
                 startInfo.CreateNoWindow = true;
                 startInfo.UseShellExecute = false;

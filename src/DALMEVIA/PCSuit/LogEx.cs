@@ -43,6 +43,14 @@ namespace DALMEVIA.PCSuit {
 			LogEx.WriteWarningFile("EXCEPT:", component, msg);
 		}
 
+		/// <summary>
+		/// A component tag naming the caller, e.g. "[DeviceManagerEx.ScanStorageDevices]".
+		/// </summary>
+		public static string GenerateMessage() {
+			System.Reflection.MethodBase method = new System.Diagnostics.StackFrame(1).GetMethod();
+			return method == null ? "[General]" : "[" + method.DeclaringType.Name + "." + method.Name + "]";
+		}
+
 		//////////////////////////////////////
 
 		//输出到全部日志
