@@ -7,3 +7,4 @@ namespace PCSuitLibary.Model.Common { }
 namespace PCSuitLibary.AdbClient { }
 namespace PCSuitLibary.AdbSocket { }
 namespace CoreUtils.Network.Protocols { }
+namespace Utils { }

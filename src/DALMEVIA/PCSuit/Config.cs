@@ -46,6 +46,26 @@ namespace DALMEVIA.PCSuit
             return typeof(Config).Assembly.GetName().Version.ToString();
         }
 
+        internal static string GetExternalLocalAppsPath()
+        {
+            string appsPath = Path.Combine(GetExternalTempPath(), @"Apps" + Path.DirectorySeparatorChar);
+            FileUtil.SafeDirectoryCreate(appsPath);
+            return appsPath;
+        }
+
+        /// <summary>
+        /// Where the upgrade package is downloaded to, and the file that marks it checked.
+        /// </summary>
+        internal static string GetOfflineAutoUpgradeFileName()
+        {
+            return Path.Combine(GetOfflineCachePath(), "AutoUpgrade.exe");
+        }
+
+        internal static string GetOfflineAutoUpgradeCheckFileName()
+        {
+            return Path.Combine(GetOfflineCachePath(), "AutoUpgrade.check");
+        }
+
         internal static string GetExternalCachePath()
         {
             string cachePath = Path.Combine(GetExternalAppDataPath(), @"Cache" + Path.DirectorySeparatorChar);

@@ -13,7 +13,7 @@ namespace DALMEVIA.PCSuit
     /// <summary>
     /// 数据提供者Parse
     /// </summary>
-    internal class DataProviderParse
+    internal partial class DataProviderParse
     {
         #region 字段
         /// <summary>

@@ -92,6 +92,45 @@ namespace DALMEVIA.PCSuit
             }
         }
 
+        /// <summary>
+        /// The device monitor's names (IDeviceMonitor) for the current devices.
+        /// </summary>
+        internal AndroidDevice ConnectedAndroidDevice
+        {
+            get { return CurrentAndroidDevice; }
+            set { CurrentAndroidDevice = value; }
+        }
+
+        internal StorageDevice ConnectedStorageDevice
+        {
+            get { return CurrentStorageDevice; }
+            set { CurrentStorageDevice = value; }
+        }
+
+        /// <summary>
+        /// A phone reached over Wi-Fi; the library has no Wi-Fi connection of its own, so only a
+        /// caller sets it.
+        /// </summary>
+        internal CoreUtils.DeviceMgr.Model.WifiDevice ConnectedWifiDevice { get; set; }
+
+        /// <summary>
+        /// The Wi-Fi device when there is one, else the current Android device.
+        /// </summary>
+        internal object CurrentDevice
+        {
+            get { return (object)ConnectedWifiDevice ?? CurrentAndroidDevice; }
+        }
+
+        internal bool Exists(StorageDevice storage)
+        {
+            return Exists(GetStorageDevices(false), storage);
+        }
+
+        internal bool Exists(AndroidDevice android)
+        {
+            return Exists(GetAndroidDevices(false), android);
+        }
+
         internal AndroidDevice TryConnectingDevice
         {
             get

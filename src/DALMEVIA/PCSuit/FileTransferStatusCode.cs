@@ -103,6 +103,12 @@ namespace DALMEVIA.PCSuit
         /// <summary>
         /// invalid argument
         /// </summary>
-        INVALID = -200
+        INVALID = -200,
+
+        // The names ImageListHandleAdapter reports with.
+        Success = SUCCESS,
+        Error = ERROR_UNKNOWN,
+        Failed = UNSUCCESS,
+        NetowrkError = ERROR_NETWORK,
     }
 }

@@ -31,6 +31,31 @@ namespace DALMEVIA.PCSuit {
             return false;
         }
 
+        /// <summary>
+        /// Writes content as the whole file, replacing it; false (and a log line) on failure.
+        /// </summary>
+        public static bool SafeFileCreate(string fileName, string content) {
+            try {
+                File.WriteAllText(fileName, content);
+                return true;
+            } catch (Exception ex) {
+                LogEx.ERROR(LogTag.GENERAL, ex.Message + ex.StackTrace);
+            }
+            return false;
+        }
+
+        /// <summary>
+        /// The file's text, or null when it cannot be read.
+        /// </summary>
+        public static string SafeReadAllFileContent(string fileName) {
+            try {
+                return File.ReadAllText(fileName);
+            } catch (Exception ex) {
+                LogEx.ERROR(LogTag.GENERAL, ex.Message + ex.StackTrace);
+            }
+            return null;
+        }
+
 		public static string GetTempDirectory() {
 			string path = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
 			while (Directory.Exists(path)) {

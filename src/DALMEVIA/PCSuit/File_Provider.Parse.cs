@@ -21,7 +21,7 @@ namespace DALMEVIA.PCSuit
         private ITCPConnection mClient = null;
         private FileStream mWritefile = null;
         private int mCurrentmessageId = 0;
-        private SD.ErrorCallback mErrorcallback = null;
+        private ErrorCallback mErrorcallback = null;
         //=============================================================
         internal StreamProviderParse()
         {
@@ -33,7 +33,7 @@ namespace DALMEVIA.PCSuit
             Close();
         }
         //=============================================================
-        internal bool RemoteWriteStream(SD.ErrorCallback errcallback)
+        internal bool RemoteWriteStream(ErrorCallback errcallback)
         {
             mCurrentmessageId++;
             mErrorcallback = errcallback;
@@ -69,7 +69,7 @@ namespace DALMEVIA.PCSuit
 
         //=============================================================
 
-        internal bool RemoteReadStream(SD.ErrorCallback errcallback)
+        internal bool RemoteReadStream(ErrorCallback errcallback)
         {
             mCurrentmessageId++;
             mErrorcallback = errcallback;

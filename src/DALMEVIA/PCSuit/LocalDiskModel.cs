@@ -215,6 +215,27 @@ namespace DALMEVIA.PCSuit
             }
         }
 
+        /// <summary>
+        /// Files with the extensions under the phone folders (e.g. "/sdcard/DCIM") on the current
+        /// storage device, whose root stands for "/sdcard"; null without a storage device.
+        /// </summary>
+        internal static List<FileInfo> GetLocalFileList(String[] scanDirectories, String[] fileExtensions)
+        {
+            StorageDevice storage = DeviceManagerEx.GetInstance().CurrentStorageDevice;
+            if (storage == null)
+            {
+                return null;
+            }
+            List<FileInfo> filesList = new List<FileInfo>();
+            LocalDiskModel model = new LocalDiskModel();
+            foreach (String folder in scanDirectories)
+            {
+                String relative = folder.Replace("/sdcard", "").Trim('/').Replace("/", "\\");
+                model.GetFiles(storage.name.TrimEnd('\\') + "\\" + relative, fileExtensions, true, true, ref filesList);
+            }
+            return filesList;
+        }
+
         internal Boolean Rename(ref String sourPath, String newName)
         {
             if ((sourPath != null) && File.Exists(sourPath))

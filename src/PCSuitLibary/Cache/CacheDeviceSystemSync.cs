@@ -7,6 +7,7 @@ using CoreUtils.Common;
 using CoreUtils.Consts;
 using PCSuitLibary.DataStruct;
 using PCSuitLibary.Delegates;
+using DALMEVIA.PCSuit;
 using DALMEVIA.PCSuit.Network.ConnectionService;
 using DALMEVIA.PCSuit.Network.ConnectionService.SD;
 

@@ -147,7 +147,7 @@ namespace PCSuitLibary.CloudServer
 					if (TypeConvert.CheckIsFileMd5Equal(diffcrUpgradeFile, mNewVersionMd5))
 					{
 						UpgradeDownloadArgs upgradeDownloadArgs = new UpgradeDownloadArgs();
-						upgradeDownloadArgs.state = DownloadState.FINISH;
+						upgradeDownloadArgs.state = DownloadState.FINISHED;
 						NotifyDownloadEvent(upgradeDownloadArgs);
 						return;
 					}
@@ -230,16 +230,16 @@ namespace PCSuitLibary.CloudServer
 			try
 			{
 				UpgradeDownloadArgs upgradeDownloadArgs = new UpgradeDownloadArgs();
-				upgradeDownloadArgs.state = DownloadState.FAILED;
+				upgradeDownloadArgs.state = DownloadState.ERROR;
 				if (sender == null || !(sender is Downloader))
 				{
-					upgradeDownloadArgs.state = DownloadState.FAILED;
+					upgradeDownloadArgs.state = DownloadState.ERROR;
 					return;
 				}
 				DownloadState state = ((Downloader)sender).State;
 				upgradeDownloadArgs.state = ((Downloader)sender).State;
 				upgradeDownloadArgs.progress = ((Downloader)sender).Progress / 100.0;
-				if (state == DownloadState.FINISH)
+				if (state == DownloadState.FINISHED)
 				{
 					bool flag = false;
 					FileInfo fileInfo = null;
@@ -263,7 +263,7 @@ namespace PCSuitLibary.CloudServer
 					else
 					{
 						FileUtil.SafeFileDelete(Config.GetOfflineAutoUpgradeFileName());
-						upgradeDownloadArgs.state = DownloadState.FAILED;
+						upgradeDownloadArgs.state = DownloadState.ERROR;
 					}
 					if (mUpdateLog != null)
 					{
@@ -283,13 +283,13 @@ namespace PCSuitLibary.CloudServer
 						UserActionLog.GetInstance().AddLog(new LogDataItem(mUpdateLog.GetClassName(), JsonConvert.SerializeObject(mUpdateLog)), false);
 					}
 				}
-				else if (state == DownloadState.START)
+				else if (state == DownloadState.STARTING)
 				{
 					mUpdateLog = new FENVILIAUpdateLog(DateTime.Now);
 					Downloader downloader = sender as Downloader;
 					mUpdateLog.domain = TypeConvert.GetUrlDomainName(downloader.ResourceUrl);
 				}
-				else if (state == DownloadState.FAILED && mUpdateLog != null)
+				else if (state == DownloadState.ERROR && mUpdateLog != null)
 				{
 					mUpdateLog.Stop(DateTime.Now);
 					mUpdateLog.status = FENVILIAUpdateLog.DownloadStatus.FAILED;
@@ -300,7 +300,7 @@ namespace PCSuitLibary.CloudServer
 			catch (Exception)
 			{
 				UpgradeDownloadArgs upgradeDownloadArgs2 = new UpgradeDownloadArgs();
-				upgradeDownloadArgs2.state = DownloadState.FAILED;
+				upgradeDownloadArgs2.state = DownloadState.ERROR;
 				NotifyDownloadEvent(upgradeDownloadArgs2);
 			}
 		}

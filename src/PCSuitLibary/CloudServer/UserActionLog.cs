@@ -393,6 +393,15 @@ namespace PCSuitLibary.CloudServer
            }
         }
 
+        /// <summary>
+        /// The log server set for this installation (setting "ActionLogAddress"), for when the
+        /// built-in address is missing.
+        /// </summary>
+        public static string GetActionLogAddress()
+        {
+            return Config.GetConfigValue("ActionLogAddress");
+        }
+
         #region 用户日志信息设置
         /// <summary>
         /// Fills a LogStruct with PC details. If obj is not a LogStruct, the cast throws and only a

@@ -26,7 +26,7 @@ namespace PCSuitLibary.Model
                     postData.Add("data", JsonConvert.SerializeObject(appsInfo));
                     string sourceUrl = @"http://sj.appmarket.example/app/getUpdate.php" + @"?duid=" + duid + @"&guid=" + Config.GetGUIDValue()
                         + @"&clientVersion=" + Config.GetApplicationVersion();
-                    string httpResult_Post = HttpService.GetHttpPostResult(sourceUrl, postData);
+                    string httpResult_Post = HttpService.GetHttpPostResponseContent(sourceUrl, postData);
                     if (httpResult_Post != null)
                     {
                         updateApps = JsonConvert.DeserializeObject<UpdateMarketApps>(httpResult_Post);
@@ -170,7 +170,7 @@ namespace PCSuitLibary.Model
                     string sourceUrl = @"http://portal.appmarket.example/app/getRecovery.php" + @"?duid=" + duid + @"&usercount=" + usercount
                         + @"&syscount=" + syscount;
 
-                    string httpResult_Post = HttpService.GetHttpPostResult(sourceUrl, postData);
+                    string httpResult_Post = HttpService.GetHttpPostResponseContent(sourceUrl, postData);
                     if (httpResult_Post != null)
                     {
                         recoveryApps = JsonConvert.DeserializeObject<RecoveryMarketApps>(httpResult_Post);

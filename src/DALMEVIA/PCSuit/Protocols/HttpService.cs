@@ -334,6 +334,42 @@ namespace DALMEVIA.PCSuit.Protocols
 
         }
 
+        /// <summary>
+        /// Posts a log's bytes as they are; the HTTP status the server answers, or -1 when no
+        /// answer came.
+        /// </summary>
+        public static int UploadActionLogContent(byte[] content, string url)
+        {
+            try
+            {
+                HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
+                FillHttpHeader(ref request);
+                AddProxy(ref request);
+                request.Method = "POST";
+                request.ContentType = "application/octet-stream";
+                request.ContentLength = content.Length;
+                using (Stream body = request.GetRequestStream())
+                {
+                    body.Write(content, 0, content.Length);
+                }
+                using (HttpWebResponse response = (HttpWebResponse)request.GetResponse())
+                {
+                    return (int)response.StatusCode;
+                }
+            }
+            catch (WebException e)
+            {
+                DownloadLog.E("UploadActionLogContent(" + url + ") failed: " + e.Message);
+                HttpWebResponse response = e.Response as HttpWebResponse;
+                return response == null ? -1 : (int)response.StatusCode;
+            }
+            catch (Exception e)
+            {
+                DownloadLog.E("UploadActionLogContent(" + url + ") failed: " + e.Message);
+                return -1;
+            }
+        }
+
         #region Get remote file info and stream
 
         ///<summary>

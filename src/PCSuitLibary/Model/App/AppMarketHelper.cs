@@ -117,7 +117,7 @@ namespace PCSuitLibary.Model.App
                 }
                 NameValueCollection nvc = new NameValueCollection();
                 nvc.Add("packagenames", packageNames);
-                string result = HttpService.GetHttpPostResult(ResourceLibary.App_Score_Url + "&guid=" + Config.GetGUIDValue(), nvc);
+                string result = HttpService.GetHttpPostResponseContent(ResourceLibary.App_Score_Url + "&guid=" + Config.GetGUIDValue(), nvc);
 
                 if (null != result)
                 {

@@ -358,7 +358,7 @@ namespace PCSuitLibary.Model.Portal
 
             switch (state)
             {
-                case DownloadState.FinishSuccess:
+                case DownloadState.FINISHED:
                     // Only the success path takes the lock; the failure path writes the field
                     // without it.
                     lock (this)
@@ -367,7 +367,7 @@ namespace PCSuitLibary.Model.Portal
                     }
 
                     break;
-                case DownloadState.FinishFail:
+                case DownloadState.ERROR:
                     this.mDownloadPortalFilename = string.Empty;
                     break;
             }

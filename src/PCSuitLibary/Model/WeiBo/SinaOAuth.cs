@@ -311,12 +311,12 @@ namespace PCSuitLibary.Model.WeiBo
         private static void headerwordDownload(object sender, EventArgs e)
         {
             DALMEVIA.PCSuit.Downloading.DownloadState state = ((DALMEVIA.PCSuit.Downloading.Downloader)sender).State;
-            if (state == DALMEVIA.PCSuit.Downloading.DownloadState.Completed)
+            if (state == DALMEVIA.PCSuit.Downloading.DownloadState.FINISHED)
             {
                 using (StreamReader sr = new StreamReader(((DALMEVIA.PCSuit.Downloading.Downloader)sender).LocalFile, Encoding.UTF8))
                     mHeaderWord = sr.ReadToEnd();
             }
-            else if (state == DALMEVIA.PCSuit.Downloading.DownloadState.Failed)
+            else if (state == DALMEVIA.PCSuit.Downloading.DownloadState.ERROR)
             {
                 mHeaderWord = mTag;
             }
@@ -325,12 +325,12 @@ namespace PCSuitLibary.Model.WeiBo
         private static void footerwordDownload(object sender, EventArgs e)
         {
             DALMEVIA.PCSuit.Downloading.DownloadState state = ((DALMEVIA.PCSuit.Downloading.Downloader)sender).State;
-            if (state == DALMEVIA.PCSuit.Downloading.DownloadState.Completed)
+            if (state == DALMEVIA.PCSuit.Downloading.DownloadState.FINISHED)
             {
                 using (StreamReader sr = new StreamReader(((DALMEVIA.PCSuit.Downloading.Downloader)sender).LocalFile, Encoding.UTF8))
                     mFooterWord = sr.ReadToEnd();
             }
-            else if (state == DALMEVIA.PCSuit.Downloading.DownloadState.Failed)
+            else if (state == DALMEVIA.PCSuit.Downloading.DownloadState.ERROR)
             {
                 mFooterWord = "";
             }

@@ -201,7 +201,7 @@ namespace PCSuitLibary.UserLog.Action.Performance
                 memorysum += Process.GetCurrentProcess().PrivateMemorySize64;
                 virtualmemsum += Process.GetCurrentProcess().VirtualMemorySize64;
             }
-            catch (Exception ex)
+            catch (System.Exception ex)
             {
                 count = 0;
                 memorysum = 0;
