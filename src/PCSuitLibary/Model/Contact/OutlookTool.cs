@@ -326,7 +326,7 @@ namespace PCSuitLibary.Model.Contact
                                         contactItem.HomeAddressStreet + " " +
                                         contactItem.HomeAddressPostalCode + " " +
                                         contactItem.HomeAddressPostOfficeBox;
-                            addr.type = (int)AddressType.ADDRESS_TYPE_WORK;
+                            addr.type = (int)AddressType.ADDRESS_TYPE_HOME;
                             if (p.addresses == null)
                             {
                                 p.addresses = new List<PCSuitLibary.DataStruct.Contact.Address>();
