@@ -130,6 +130,36 @@ namespace PCSuit.Tests
         }
     }
 
+    /// <summary>
+    /// The adb stand-in and the phone agent stand-in over one phone-state folder, the agent
+    /// listening on 127.0.0.1:10101.
+    /// </summary>
+    public sealed class PhoneStubs : StubProcess
+    {
+        public readonly AdbStub Adb = new AdbStub();
+
+        public PhoneStubs()
+        {
+            Launch("PhoneStub.exe", "", "listening");
+        }
+
+        public string PhonePath(string remote)
+        {
+            return Adb.PhonePath(remote);
+        }
+
+        public override void Dispose()
+        {
+            base.Dispose();
+            Adb.Dispose();
+        }
+    }
+
+    [CollectionDefinition("phone")]
+    public class PhoneCollection : ICollectionFixture<PhoneStubs>
+    {
+    }
+
     public static class TestPaths
     {
         public static string Base
