@@ -126,7 +126,7 @@ namespace DALMEVIA.PCSuit
                 localDiskModel = new LocalDiskConnectionHelper();
                 // The thumbnail directory path ends with a separator. Thumbnail file names are
                 // appended to it directly.
-                imageThumbnailsDirctory = Config.GetExternalTempPath() + "Image\\";
+                imageThumbnailsDirctory = Path.Combine(Config.GetExternalTempPath(), "Image") + Path.DirectorySeparatorChar;
                 maker = new PhotoMaker(imageThumbnailsDirctory);
                 phoneImageDict = new Dictionary<string, PhoneImage>();
 
@@ -1062,12 +1062,13 @@ namespace DALMEVIA.PCSuit
             foreach (var folder in scope)
             {
                 // Phone scan folders are mapped onto the local tree by dropping "/sdcard" and
-                // flipping the slashes. Example: "/sdcard/DCIM/Camera" becomes "\DCIM\Camera" and
-                // is matched case-insensitively anywhere in the local path.
+                // turning the slashes into the system's separator. Example: "/sdcard/DCIM/Camera"
+                // becomes "\DCIM\Camera" on Windows and is matched case-insensitively anywhere in
+                // the local path.
                 if (folder.Contains("/sdcard"))
                 {
                     string extpart = folder.Replace("/sdcard", "");
-                    if (path.ToLower().Contains(extpart.Replace("/", "\\").ToLower()))
+                    if (path.ToLower().Contains(extpart.Replace('/', Path.DirectorySeparatorChar).ToLower()))
                     {
                         return true;
                     }
@@ -1075,7 +1076,7 @@ namespace DALMEVIA.PCSuit
                 else
                 {
                     // Folders without "/sdcard" are matched after the same slash conversion.
-                    if (path.ToLower().Contains(folder.Replace("/", "\\").ToLower()))
+                    if (path.ToLower().Contains(folder.Replace('/', Path.DirectorySeparatorChar).ToLower()))
                     {
                         return true;
                     }

@@ -190,7 +190,7 @@ namespace DALMEVIA.PCSuit
                             if ((dir.Name != null)
                                 && (!(omitDotDirectory && dir.Name.StartsWith("."))))
                             {
-                                GetFiles(directory + dir.ToString() + "\\", fileExtensions, omitDotDirectory, true, ref filesList);
+                                GetFiles(directory + dir.Name + "\\", fileExtensions, omitDotDirectory, true, ref filesList);
                             }
                         }
                     }
