@@ -157,6 +157,9 @@ namespace PCSuit.Tests
         public void SystemInfoSetsTheStatus()
         {
             DeviceManagerEx devices = DeviceManagerEx.GetInstance();
+            devices.CurrentAndroidDevice = null;
+            devices.CurrentStorageDevice = null;
+            CacheDeviceSystemSync.GetInstance().ClearCacheDeviceSystemInfo();
             devices.CurrentAndroidDevice = devices.GetAndroidDevices(true).Single();
             DeviceSystemInfo received = null;
             ManualResetEvent done = new ManualResetEvent(false);
