@@ -46,8 +46,8 @@ namespace DALMEVIA.PCSuit
             start = cmdOutput.IndexOf("Video:");
             if (start != -1)
             {
-                // The size is taken as the text after the second comma and before "[", following
-                // the "Video:" stream line.
+                // The size is taken as the text after the second comma and before the next "[" or
+                // ",", following the "Video:" stream line.
                 string a = cmdOutput.Substring(start);
                 int end = a.IndexOf(",");
                 if (end != -1)
@@ -57,7 +57,7 @@ namespace DALMEVIA.PCSuit
                     if (end != -1)
                     {
                         a = a.Substring(end + 1);
-                        end = a.IndexOf("[");
+                        end = a.IndexOfAny(new char[] { '[', ',' });
                         if (end != -1)
                         {
                             resolution = a.Substring(0, end).Trim();
@@ -116,7 +116,7 @@ namespace DALMEVIA.PCSuit
         {
             try
             {
-                ProcessStartInfo processStartInfo = new ProcessStartInfo("ffmpeg.exe ", cmd);
+                ProcessStartInfo processStartInfo = new ProcessStartInfo("ffmpeg.exe", cmd);
                 processStartInfo.WorkingDirectory = Application.StartupPath;
                 processStartInfo.ErrorDialog = false;
                 processStartInfo.RedirectStandardError = true;

@@ -47,7 +47,7 @@ namespace DALMEVIA.PCSuit.ModuleLoader {
 			}
 			
 			mUnarchivePath = Config.GetAssemblyDownloadPath(mAssemblyName, mAssemblyVersion);
-			if (!Directory.Exists(mUnarchivePath)) {
+			if (!File.Exists(Path.Combine(mUnarchivePath, mAssemblyName + ".dll"))) {
 
 				bool success = mFileFetcher.Fetch(mUnarchivePath);
 

@@ -82,7 +82,7 @@ namespace DALMEVIA.PCSuit.Downloading.FlvCore
             {
                 cmdLine = string.Format(cmdLine, fileName, toFileName);
                 string currentPath = Path.GetDirectoryName(System.Windows.Forms.Application.ExecutablePath);
-                ProcessStartInfo info = new ProcessStartInfo(currentPath+"\\" + ffmpeg, cmdLine)
+                ProcessStartInfo info = new ProcessStartInfo(Path.Combine(currentPath, ffmpeg), cmdLine)
                 {
                     UseShellExecute = false,
                     CreateNoWindow = true,
