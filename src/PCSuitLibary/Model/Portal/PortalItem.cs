@@ -132,7 +132,7 @@ namespace PCSuitLibary.Model.Portal
         /// <summary>
         /// 应用
         /// </summary>
-        internal const string APP = "app";
+        internal const string APP = "appman";
 
         /// <summary>
         /// 电子书资讯

@@ -250,10 +250,10 @@ namespace PCSuitLibary.Model.Portal
                     while (ienum.MoveNext())
                     {
                         XmlNode xn = (XmlNode)ienum.Current;
-                        // Matches on name; an element without a name attribute throws. Only the
-                        // first match is removed.
+                        // Matches on name, or on Title, the bare video name that is saved; an
+                        // element without a name attribute throws. Only the first match is removed.
                         string nodeName = xn.Attributes["name"].Value;
-                        if (nodeName.Equals(item.name))
+                        if (nodeName.Equals(item.name) || nodeName.Equals(item.Title))
                         {
                             // Resetting the limit lets the next Add record any count again.
                             this._maxAmountDownloaded = 0;
