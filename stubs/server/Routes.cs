@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.IO;
 using System.Net;
+using System.Security.Cryptography;
 using System.Text;
 using System.Web;
 using Newtonsoft.Json;
@@ -13,7 +14,7 @@ namespace StubServer
     /// <summary>
     /// The answers the remote servers compute, by host and path. Data they answer from lives in
     /// the root folder (accounts.json); what the library sent is appended to a log there
-    /// (cloud.log), one JSON line a call.
+    /// (cloud.log, logs.log), one JSON line a call.
     /// </summary>
     internal static class Routes
     {
@@ -28,7 +29,49 @@ namespace StubServer
                 Program.Write(response, JsonConvert.SerializeObject(Cloud(form)), "application/json; charset=utf-8");
                 return true;
             }
+            if (request.Url.Host == "log.example")
+            {
+                JToken record = Decrypt(body);
+                if (record == null)
+                {
+                    response.StatusCode = 400;
+                    return true;
+                }
+                Record("logs.log", new { path, record });
+                Program.Write(response, "ok");
+                return true;
+            }
+            if (path == "/tj/mark.php")
+            {
+                Program.Write(response, "ok");
+                return true;
+            }
             return false;
+        }
+
+        /// <summary>
+        /// The log server's decryption: AES-CBC with a zero IV, under the key each sender uses
+        /// (InstanceLog, LogProcess); null when neither gives JSON.
+        /// </summary>
+        private static JToken Decrypt(byte[] body)
+        {
+            foreach (string key in new[] { "KEY_PLACEHOLDER!", "KEY_PLACEHOLDER_" })
+            {
+                try
+                {
+                    using (Aes aes = Aes.Create())
+                    {
+                        aes.Key = Encoding.ASCII.GetBytes(key);
+                        aes.IV = new byte[16];
+                        byte[] plain = aes.CreateDecryptor().TransformFinalBlock(body, 0, body.Length);
+                        return JToken.Parse(Encoding.UTF8.GetString(plain));
+                    }
+                }
+                catch (Exception)
+                {
+                }
+            }
+            return null;
         }
 
         private static void Record(string file, object entry)

@@ -389,6 +389,24 @@ namespace PCSuitLibary.CloudServer
             LogEx.TRACE("[LOG]", "SetPhoneOS");
         }
 
+        /// <summary>
+        /// Uploads one data record at once, encrypted as the action logs are, to the address the
+        /// sender gave, with the same retries.
+        /// </summary>
+        public void SendDataToServer(DataContentItem content, string serverAddress)
+        {
+            if (mIsExited || content == null) return;
+            byte[] data = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(content));
+            AesEncrypt(ref data);
+            new Thread(() =>
+            {
+                for (int i = 0; i < TRYTIMES && HttpService.UploadActionLogContent(data, serverAddress) != (int)UploadStatus.Success; i++)
+                {
+                    Thread.Sleep(1000);
+                }
+            }) { IsBackground = true }.Start();
+        }
+
         static LogProcess()
         {
             mPath = Config.GetExternalAppDataPath() + "\\";
