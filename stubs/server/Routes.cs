@@ -123,7 +123,7 @@ namespace StubServer
                     return new { code = 1 };
                 case "auth.GetCaptcha":
                     string hash = Guid.NewGuid().ToString("N");
-                    return new { code = 1, data = new { hash, url = "http://captcha.example/" + hash + ".png" } };
+                    return new { code = 1, data = new { hash, url = "./captcha/" + hash + ".png" } };
                 default:
                     return new { code = 1 };
             }
