@@ -6,6 +6,7 @@ using System.Net;
 using System.Security.Cryptography;
 using System.Text;
 using System.Web;
+using ICSharpCode.SharpZipLib.Zip.Compression.Streams;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
@@ -41,6 +42,8 @@ namespace StubServer
                 Program.Write(response, "ok");
                 return true;
             }
+            if (request.Url.Host == "iws.coop.kuwo.cn")
+                return Kuwo(request, response);
             if (path == "/tj/mark.php")
             {
                 Program.Write(response, "ok");
@@ -72,6 +75,44 @@ namespace StubServer
                 }
             }
             return null;
+        }
+
+        /// <summary>
+        /// The lyrics and pictures server: q is the request, DES-CFB (key and IV 01 23 45 67 89 AB
+        /// CD EF, zero padding) in Base64. kuwo.json maps a request's text to {"lyric": "..."},
+        /// answered as "TP=content", a blank line and the zlib-packed text, or to
+        /// {"picture": "Base64 bytes"}, answered as they are.
+        /// </summary>
+        private static bool Kuwo(HttpListenerRequest request, HttpListenerResponse response)
+        {
+            string query = request.Url.Query;
+            byte[] q = Convert.FromBase64String(Uri.UnescapeDataString(query.Substring(query.IndexOf("q=") + 2)));
+            byte[] key = { 0x01, 0x23, 0x45, 0x67, 0x89, 0xAB, 0xCD, 0xEF };
+            DESCryptoServiceProvider des = new DESCryptoServiceProvider { Mode = CipherMode.CFB, Padding = PaddingMode.Zeros };
+            string text = Encoding.UTF8.GetString(des.CreateDecryptor(key, key).TransformFinalBlock(q, 0, q.Length)).TrimEnd('\0');
+            Record("kuwo.log", new { request = text });
+            JToken entry = ReadJson("kuwo.json")[text];
+            if (entry == null)
+                return false;
+            MemoryStream body = new MemoryStream();
+            if (entry["lyric"] != null)
+            {
+                byte[] head = Encoding.ASCII.GetBytes("TP=content\r\n\r\n");
+                body.Write(head, 0, head.Length);
+                using (DeflaterOutputStream zlib = new DeflaterOutputStream(body) { IsStreamOwner = false })
+                {
+                    byte[] lyric = Encoding.UTF8.GetBytes((string)entry["lyric"]);
+                    zlib.Write(lyric, 0, lyric.Length);
+                }
+            }
+            else
+            {
+                byte[] picture = Convert.FromBase64String((string)entry["picture"]);
+                body.Write(picture, 0, picture.Length);
+            }
+            response.ContentLength64 = body.Length;
+            response.OutputStream.Write(body.ToArray(), 0, (int)body.Length);
+            return true;
         }
 
         private static void Record(string file, object entry)
