@@ -5,6 +5,7 @@ using System.IO;
 using System.Net;
 using System.Security.Cryptography;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Web;
 using ICSharpCode.SharpZipLib.Zip.Compression.Streams;
 using Newtonsoft.Json;
@@ -44,6 +45,21 @@ namespace StubServer
             }
             if (request.Url.Host == "iws.coop.kuwo.cn")
                 return Kuwo(request, response);
+            if (request.Url.Host == "api.t.sina.com.cn")
+            {
+                NameValueCollection query = HttpUtility.ParseQueryString(request.Url.Query);
+                foreach (string name in form.AllKeys)
+                    if (name != null)
+                        query[name] = form[name];
+                string answer = Weibo(path, query, body);
+                if (answer == null)
+                {
+                    response.StatusCode = 401;
+                    return true;
+                }
+                Program.Write(response, answer);
+                return true;
+            }
             if (path == "/tj/mark.php")
             {
                 Program.Write(response, "ok");
@@ -113,6 +129,47 @@ namespace StubServer
             response.ContentLength64 = body.Length;
             response.OutputStream.Write(body.ToArray(), 0, (int)body.Length);
             return true;
+        }
+
+        /// <summary>
+        /// The Weibo OAuth service: a request token, the authorize page that shows a PIN for an
+        /// account of weibo.json ({"name": {"password": "...", "id": "..."}}), the access token
+        /// for that PIN, the user's details, and posts, appended to weibo.log. Null answers 401.
+        /// </summary>
+        private static string Weibo(string path, NameValueCollection query, byte[] body)
+        {
+            switch (path)
+            {
+                case "/oauth/request_token":
+                    return "oauth_token=" + Guid.NewGuid().ToString("N") + "&oauth_token_secret=" + Guid.NewGuid().ToString("N");
+                case "/oauth/authorize":
+                    JToken account = ReadJson("weibo.json")[query["userId"] ?? ""];
+                    if (account == null || (string)account["password"] != query["passwd"])
+                        return "<html><body><p>用户名或密码错误</p></body></html>";
+                    string pin = new Random().Next(100000, 999999).ToString();
+                    lock (mKeys)
+                        mKeys["pin" + pin] = (string)account["id"];
+                    return "<html><body><p>授权码：" + pin + "</p></body></html>";
+                case "/oauth/access_token":
+                    string user;
+                    lock (mKeys)
+                        if (!mKeys.TryGetValue("pin" + query["oauth_verifier"], out user))
+                            return null;
+                    return "oauth_token=" + Guid.NewGuid().ToString("N") + "&oauth_token_secret=" + Guid.NewGuid().ToString("N") + "&user_id=" + user;
+                case "/users/show.json":
+                    return JsonConvert.SerializeObject(new { id = query["user_id"], screen_name = "user" + query["user_id"] });
+                case "/statuses/update.json":
+                    Record("weibo.log", new { status = query["status"] });
+                    return JsonConvert.SerializeObject(new { text = query["status"] });
+                case "/statuses/upload.json":
+                    string[] parts = Regex.Split(Encoding.GetEncoding("iso-8859-1").GetString(body), "\r?\n\r?\n");
+                    string status = Regex.Split(parts[1], "\r?\n--")[0];
+                    string picture = Regex.Replace(parts[3], "\r?\n--[^\n]*--\r?\n$", "");
+                    Record("weibo.log", new { status, picture = picture.Length });
+                    return JsonConvert.SerializeObject(new { text = status });
+                default:
+                    return null;
+            }
         }
 
         private static void Record(string file, object entry)
