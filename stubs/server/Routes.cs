@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Security.Cryptography;
 using System.Text;
@@ -58,6 +59,14 @@ namespace StubServer
                     return true;
                 }
                 Program.Write(response, answer);
+                return true;
+            }
+            if (request.Url.Host.EndsWith("appmarket.example"))
+            {
+                object answer = Market(path, HttpUtility.ParseQueryString(request.Url.Query), form);
+                if (answer == null)
+                    return false;
+                Program.Write(response, JsonConvert.SerializeObject(answer), "application/json; charset=utf-8");
                 return true;
             }
             if (path == "/tj/mark.php")
@@ -167,6 +176,62 @@ namespace StubServer
                     string picture = Regex.Replace(parts[3], "\r?\n--[^\n]*--\r?\n$", "");
                     Record("weibo.log", new { status, picture = picture.Length });
                     return JsonConvert.SerializeObject(new { text = status });
+                default:
+                    return null;
+            }
+        }
+
+        /// <summary>
+        /// The app market, from the catalog in market.json: {"apps": [{"packageName", "title",
+        /// "versionCode", "versionName", "rateUninstall", "rateHot", "recommend": [package names],
+        /// "recovery": true, "security": [{"vendor": {"name"}, "result": 1 or -1}]}]}. Every app is
+        /// free: no price, no purchase.
+        /// </summary>
+        private static object Market(string path, NameValueCollection query, NameValueCollection form)
+        {
+            JArray apps = (JArray)ReadJson("market.json")["apps"] ?? new JArray();
+            Func<string, JToken> find = name => apps.FirstOrDefault(a => (string)a["packageName"] == name);
+            Func<JToken, object> item = a => new
+            {
+                packageName = (string)a["packageName"],
+                title = (string)a["title"],
+                versionCode = (string)a["versionCode"],
+                versionName = (string)a["versionName"],
+                downloadUrl = "http://files.appmarket.example/" + a["packageName"] + ".apk",
+                iconPath = "http://files.appmarket.example/" + a["packageName"] + ".png",
+                detailUrl = "http://www.appmarket.example/app/" + a["packageName"],
+            };
+            switch (path)
+            {
+                case "/app/getScore.php":
+                    return (form["packagenames"] ?? "").Split(',').Select(find).Where(a => a != null)
+                        .Select(a => new { packageName = (string)a["packageName"], rateUninstall = (string)a["rateUninstall"], rateHot = (string)a["rateHot"] });
+                case "/app/getItemRecommend.php":
+                    JToken app = find(query["packageName"]);
+                    return app == null ? new object[0] : ((JArray)app["recommend"] ?? new JArray()).Select(p => find((string)p)).Where(a => a != null).Select(item);
+                case "/app/getUserRecommend.php":
+                    return apps.Skip(int.Parse(query["start"] ?? "0")).Take(int.Parse(query["max"] ?? "30")).Select(item);
+                case "/app/getUpdate.php":
+                    // The client posts its JSON with the quotes turned into spaces.
+                    string data = form["data"] ?? "";
+                    int sys = data.IndexOf("sysApps");
+                    List<object>[] lists = { new List<object>(), new List<object>() };
+                    foreach (Match m in Regex.Matches(data, @"packageName\s*:\s*([^\s,]+)\s*,\s*versionCode\s*:\s*([^\s,]+)"))
+                    {
+                        JToken offered = find(m.Groups[1].Value);
+                        int have;
+                        if (offered != null && int.TryParse(m.Groups[2].Value, out have) && (int)offered["versionCode"] > have)
+                            lists[sys >= 0 && m.Index > sys ? 1 : 0].Add(item(offered));
+                    }
+                    return new { userApps = lists[0], sysApps = lists[1] };
+                case "/app/getRecovery.php":
+                    return new { recoveryList = apps.Where(a => (bool?)a["recovery"] == true).Select(item) };
+                case "/app/removeRecovery.php":
+                    Record("market.log", new { removeRecovery = query["duid"] });
+                    return new { code = 1 };
+                case "/app/getSecurity.php":
+                    JToken checkedApp = find(query["packageName"]);
+                    return checkedApp == null ? new JArray() : checkedApp["security"] ?? new JArray();
                 default:
                     return null;
             }
