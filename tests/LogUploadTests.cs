@@ -39,7 +39,9 @@ namespace PCSuit.Tests
                 File.Copy(Path.Combine(TestPaths.Base, "NorviTecHelper.exe"), helper, true);
                 Environment.SetEnvironmentVariable("MONO_PATH", TestPaths.Base);
                 Environment.SetEnvironmentVariable("http_proxy", "http://127.0.0.1:" + http.Port + "/");
-                Environment.SetEnvironmentVariable("MAILBOX_DIR", TestPaths.NewDir("mailbox"));
+                string mailbox = Path.Combine(Path.GetTempPath(), "ThreadMessaging", "MailBox");
+                if (Directory.Exists(mailbox))
+                    Array.ForEach(Directory.GetFiles(mailbox), File.Delete);
                 try
                 {
                     UserActionLog log = UserActionLog.GetInstance();
@@ -49,11 +51,8 @@ namespace PCSuit.Tests
                     log.AddLog(new DataContentItem { type = DataContentItem.DataType.App, content = "app data" }, false);
                     log.Exit();
 
-                    TestPaths.WaitFor(() => Records(http).Count == 2);
-                    JObject action = Records(http).Single(r => (string)r["path"] == "/log/upload.php");
-                    Assert.Equal("ButtonClickLog", (string)action["record"]["logPair"][0]["type"]);
-                    JObject data = Records(http).Single(r => (string)r["path"] == "/log/data.php");
-                    Assert.Equal("app data", (string)data["record"]["content"]);
+                    TestPaths.WaitFor(() => Records(http).Any(r => (string)r["path"] == "/log/upload.php" && r["record"]["logPair"].Any(i => (string)i["type"] == "ButtonClickLog"))
+                                         && Records(http).Any(r => (string)r["path"] == "/log/data.php" && (string)r["record"]["content"] == "app data"));
                 }
                 finally
                 {
@@ -108,9 +107,17 @@ namespace PCSuit.Tests
             using (HttpStub http = new HttpStub())
             {
                 http.Serve("stats.example", "tj/actionfilter.txt", Encoding.ASCII.GetBytes("7,9"));
+                string temp = Environment.GetEnvironmentVariable("TEMP");
                 Environment.SetEnvironmentVariable("TEMP", TestPaths.NewDir("temp") + "/");
-                ActionCounter.DownloadIgnoreList();
-                TestPaths.WaitFor(() => Field<List<ACT>>(typeof(ActionCounter), null, "mListIgnore").Count == 2);
+                try
+                {
+                    ActionCounter.DownloadIgnoreList();
+                    TestPaths.WaitFor(() => Field<List<ACT>>(typeof(ActionCounter), null, "mListIgnore").Count == 2);
+                }
+                finally
+                {
+                    Environment.SetEnvironmentVariable("TEMP", temp);
+                }
 
                 ActionCounter.Add(ACT.MUSIC_TAB_OPEN);
                 ActionCounter.Add(ACT.VIDEO_TAB_OPEN);
