@@ -1,7 +1,10 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using DALMEVIA.PCSuit;
+using DALMEVIA.PCSuit.DeviceConnectionLayer.Utility;
+using PCSuitLibary.Adapter.Application;
 using Xunit;
 
 namespace PCSuit.Tests
@@ -98,6 +101,24 @@ namespace PCSuit.Tests
                 Assert.Contains("system", AdbService.Instance.Shell("ls -l /sdcard/a.bin"));
                 Assert.True(AdbService.Instance.RestartAdb());
             }
+        }
+
+        [Fact]
+        public void TheUsbModelsLoadFromTheBuiltOutput()
+        {
+            Assert.Equal("Nexus One", DeviceHelper.FindModel("USB\\VID_18D1&PID_4E12\\HT9CPP800000", "phone").Product);
+        }
+
+        [Fact]
+        public void WithNoAgentListeningTheAppListReportsTheFailure()
+        {
+            string error = null;
+            ManualResetEvent done = new ManualResetEvent(false);
+
+            ApplicationAdapter.GetInstance().SyncAppList((e, info) => { error = e; done.Set(); });
+
+            Assert.True(done.WaitOne(20000), "no callback");
+            Assert.Equal(PCSuitLibary.Properties.ResourceLibary.App_Retrieve_Failed_Retry, error);
         }
     }
 }

@@ -73,15 +73,17 @@ namespace PCSuit.Tests
         public void AppListsComeFromTheAgent()
         {
             File.WriteAllText(mPhone.PhonePath("/data/app/com.example.chat.apk"), "apk");
+            File.WriteAllText(mPhone.PhonePath("/data/app/com.example.notes.apk"), "apk");
             File.WriteAllText(Path.Combine(mPhone.Adb.PhoneDir, "apps.json"),
                 "[{\"package\":\"com.example.chat\",\"label\":\"Chat\",\"permissions\":[\"android.permission.INTERNET\",\"x.Y\"]}," +
-                "{\"package\":\"com.android.phone\",\"label\":\"Phone\",\"sys\":true}]");
+                "{\"package\":\"com.android.phone\",\"label\":\"Phone\",\"sys\":true}," +
+                "{\"package\":\"com.android.settings\",\"sys\":true},{\"package\":\"com.android.camera\",\"sys\":true}]");
 
             AppManInfo user = GetApps(false);
 
-            Assert.Equal(1, user.usrAppCount);
-            Assert.Equal(1, user.sysAppCount);
-            AppItemInfo chat = user.userAppList.Single();
+            Assert.Equal(2, user.usrAppCount);
+            Assert.Equal(3, user.sysAppCount);
+            AppItemInfo chat = user.userAppList.Single(a => a.labelName == "Chat");
             Assert.Equal("Chat", chat.labelName);
             Assert.Equal(3, chat.size);
             Assert.Equal(new[] { "访问网络", "x.Y" }, chat.permissionsDescription.Select(p => p.description));
@@ -89,8 +91,31 @@ namespace PCSuit.Tests
             Assert.Same(user, CacheAppsSyn.GetInstance().GetAppList());
 
             AppManInfo all = GetApps(true);
-            Assert.Equal("Phone", all.sysAppList.Single().labelName);
-            Assert.True(all.sysAppList.Single().isSys);
+            Assert.Equal(2, all.usrAppCount);
+            Assert.Equal(3, all.sysAppCount);
+            Assert.True(all.sysAppList.Single(a => a.labelName == "Phone").isSys);
+            File.Delete(mPhone.PhonePath("/data/app/com.example.notes.apk"));
+        }
+
+        [Fact]
+        public void RequestsThatShareAnIdGetTheirOwnReplies()
+        {
+            ManualResetEvent holding = new ManualResetEvent(false), release = new ManualResetEvent(false);
+            string[] replies = new string[2];
+            CountdownEvent done = new CountdownEvent(2);
+            // Each JsonAdapter counts its ids from 1. The first reply holds the link's receiving
+            // thread, so the replies to the next two requests arrive while both wait.
+            Assert.True(new JsonAdapter().ExecuteJsonCmd("ping", "{}", (c, e, text) => { holding.Set(); release.WaitOne(10000); }));
+            Assert.True(holding.WaitOne(10000));
+            for (int i = 0; i < 2; i++)
+            {
+                int n = i;
+                Assert.True(new JsonAdapter().ExecuteJsonCmd("ping", "{\"n\":" + n + "}", (c, e, text) => { replies[n] = text; done.Signal(); }));
+            }
+            release.Set();
+
+            Assert.True(done.Wait(10000), "a reply was lost");
+            Assert.Equal(new[] { "{\"cmd\":0,\"request\":{\"n\":0}}", "{\"cmd\":0,\"request\":{\"n\":1}}" }, replies);
         }
 
         [Fact]

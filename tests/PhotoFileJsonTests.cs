@@ -119,11 +119,15 @@ namespace PCSuit.Tests
             CacheDeviceSystemSync.GetInstance().ClearCacheDeviceSystemInfo();
 
             PhoneImageQueryEventArgs result = QueryUntilFinished();
-            devices.CurrentStorageDevice = null;
 
             PhoneImage x = result.imageList.Single();
             Assert.Equal("x", x.title);
             Assert.True(File.Exists(x.thumbnail_Path));
+            x.display_name = "renamed.jpg";
+            ImageListHandleAdapter adapter = ImageListHandleAdapter.GetInstance();
+            Assert.Equal(FileTransferStatusCode.Success, Wait(h => adapter.EditDataCompleted += h, () => adapter.EditImageList(new List<PhoneImage> { x })).statusCode);
+            devices.CurrentStorageDevice = null;
+            Assert.True(File.Exists(Path.Combine(card, "DCIM", "Camera", "renamed.jpg")));
         }
 
         [Fact]

@@ -241,7 +241,7 @@ namespace DALMEVIA.PCSuit
             if ((sourPath != null) && File.Exists(sourPath))
             {
                 String oldName = sourPath;
-                Int32 slashPos = sourPath.LastIndexOf("\\");
+                Int32 slashPos = sourPath.LastIndexOf(Path.DirectorySeparatorChar);
                 if (slashPos != -1)
                 {
                     oldName = sourPath.Substring(slashPos + 1);

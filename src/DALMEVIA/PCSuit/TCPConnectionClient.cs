@@ -232,7 +232,7 @@ namespace DALMEVIA.PCSuit {
             }
             catch (Exception e)
             {
-                mSocket.Shutdown(SocketShutdown.Both);
+                mSocket.Close();
                 TCPLog.d("Connected but error happed. #"+e.Message);
                 return false;
             }

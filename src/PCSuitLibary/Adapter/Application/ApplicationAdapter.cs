@@ -209,7 +209,7 @@ namespace PCSuitLibary.Adapter.Application
 
                     PCSuitLibary.CloudServer.UserActionLog.GetInstance().AddLog(logData, false);
 
-                    PCSuitLibary.Cache.CacheAppsSyn.GetInstance().SetAppList(isSysApp, appList, sysAppCount, usrAppCount);
+                    PCSuitLibary.Cache.CacheAppsSyn.GetInstance().SetAppList(isSysApp, appList, usrAppCount, sysAppCount);
                     AppManInfo mAppInfo = PCSuitLibary.Cache.CacheAppsSyn.GetInstance().GetAppList();
 
                     if (isSysApp)

@@ -6,7 +6,8 @@ namespace DALMEVIA.PCSuit.Network.ConnectionService
 {
     /// <summary>
     /// IConnectionService over one TCPConnectionClient, opened on the first send and again after
-    /// the link is lost. A request waits, by its message id, for one reply.
+    /// the link is lost. A request waits, by its message id, for one reply. The agent answers in
+    /// the order it was asked, so requests that share an id get their replies oldest first.
     /// </summary>
     internal class TCPConnectionService : IConnectionService, ITCPReceiver
     {
@@ -17,7 +18,8 @@ namespace DALMEVIA.PCSuit.Network.ConnectionService
         }
 
         private readonly object mLock = new object();
-        private readonly Dictionary<int, Request> mWaiting = new Dictionary<int, Request>();
+        private readonly object mSendLock = new object();
+        private readonly Dictionary<int, List<Request>> mWaiting = new Dictionary<int, List<Request>>();
         private TCPConnectionClient mClient;
 
         public bool SendData(byte[] data, IConnectionService.DataTransferStatusCallbak callback)
@@ -26,24 +28,35 @@ namespace DALMEVIA.PCSuit.Network.ConnectionService
                 return false;
             int messageId = TypeConvert.Bytes2Int(data, 0);
             TCPConnectionClient client;
-            lock (mLock)
+            Request request = new Request { Callback = callback, Data = data };
+            bool sent;
+            // Requests are queued and sent in one order, so the replies match the queue.
+            lock (mSendLock)
             {
-                if (mClient == null)
+                lock (mLock)
                 {
-                    TCPConnectionClient created = TCPConnectionClient.Create();
-                    if (created.Start(this) == 1)
-                        mClient = created;
+                    if (mClient == null)
+                    {
+                        TCPConnectionClient created = TCPConnectionClient.Create();
+                        if (created.Start(this) == 1)
+                            mClient = created;
+                    }
+                    client = mClient;
+                    if (client != null)
+                    {
+                        if (!mWaiting.ContainsKey(messageId))
+                            mWaiting[messageId] = new List<Request>();
+                        mWaiting[messageId].Add(request);
+                    }
                 }
-                client = mClient;
-                if (client != null)
-                    mWaiting[messageId] = new Request { Callback = callback, Data = data };
+                sent = client != null && client.Send(data);
             }
-            if (client != null && client.Send(data))
+            if (sent)
                 return true;
 
             lock (mLock)
             {
-                mWaiting.Remove(messageId);
+                Remove(messageId, request);
             }
             if (callback != null)
                 callback(IConnectionService.DataTransferStatus.SendError, data);
@@ -54,14 +67,17 @@ namespace DALMEVIA.PCSuit.Network.ConnectionService
         {
             lock (mLock)
             {
-                List<int> ids = new List<int>();
-                foreach (KeyValuePair<int, Request> pair in mWaiting)
-                {
-                    if (Equals(pair.Value.Callback, callback))
-                        ids.Add(pair.Key);
-                }
-                ids.ForEach(id => mWaiting.Remove(id));
+                // A stopped request keeps its place, so its reply is dropped and not handed on.
+                foreach (List<Request> requests in mWaiting.Values)
+                    requests.FindAll(r => Equals(r.Callback, callback)).ForEach(r => r.Callback = null);
             }
+        }
+
+        private void Remove(int messageId, Request request)
+        {
+            List<Request> requests;
+            if (mWaiting.TryGetValue(messageId, out requests) && requests.Remove(request) && requests.Count == 0)
+                mWaiting.Remove(messageId);
         }
 
         public void OnData(byte[] data)
@@ -69,11 +85,15 @@ namespace DALMEVIA.PCSuit.Network.ConnectionService
             if (data == null || data.Length < 4)
                 return;
             int messageId = TypeConvert.Bytes2Int(data, 0);
-            Request request;
+            Request request = null;
             lock (mLock)
             {
-                if (mWaiting.TryGetValue(messageId, out request))
-                    mWaiting.Remove(messageId);
+                List<Request> requests;
+                if (mWaiting.TryGetValue(messageId, out requests))
+                {
+                    request = requests[0];
+                    Remove(messageId, request);
+                }
             }
             if (request == null)
             {
@@ -90,7 +110,9 @@ namespace DALMEVIA.PCSuit.Network.ConnectionService
             lock (mLock)
             {
                 mClient = null;
-                lost = new List<Request>(mWaiting.Values);
+                lost = new List<Request>();
+                foreach (List<Request> requests in mWaiting.Values)
+                    lost.AddRange(requests);
                 mWaiting.Clear();
             }
             foreach (Request request in lost)
