@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -89,7 +90,7 @@ namespace PCSuit.Tests
                 WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + TestPaths.FreePort() + "/");
                 UserActionLog.GetInstance().AddLog(new LogDataItem("CrashLog", "second"), true);
                 TestPaths.WaitFor(() => Field<int>(typeof(InstanceLog), InstanceLog.GetInstace(), "mSentFailedCount") == 1);
-                InstanceLog.GetInstace().Exit();
+                UserActionLog.GetInstance().Exit();
                 Assert.Equal("1", File.ReadAllText(cache + "SentFailed.log"));
 
                 instance.SetValue(null, null);
@@ -120,9 +121,13 @@ namespace PCSuit.Tests
                 }
 
                 ActionCounter.Add(ACT.MUSIC_TAB_OPEN);
-                ActionCounter.Add(ACT.VIDEO_TAB_OPEN);
-
-                TestPaths.WaitFor(() => http.Requests().Any(r => r.Contains("/tj/mark.php") && r.Contains("&id=8")));
+                // The worker takes one mark at a time; each must leave its connection free.
+                foreach (ACT act in new[] { ACT.VIDEO_TAB_OPEN, ACT.CONTACT_TAB_OPEN, ACT.SMS_TAB_OPEN })
+                {
+                    TestPaths.WaitFor(() => !Field<BackgroundWorker>(typeof(ActionCounter), null, "mWorkerPost")?.IsBusy ?? true);
+                    ActionCounter.Add(act);
+                    TestPaths.WaitFor(() => http.Requests().Any(r => r.Contains("/tj/mark.php") && r.Contains("&id=" + (int)act)));
+                }
                 Assert.DoesNotContain(http.Requests(), r => r.Contains("&id=7"));
             }
         }

@@ -127,7 +127,9 @@ namespace PCSuitLibary.CloudServer
             try
             {
                 string url = (string)e.Argument;
-                HttpService.GetHttpResponse(url);
+                using (HttpService.GetHttpResponse(url))
+                {
+                }
             }
             catch (Exception ee)
             { }

@@ -138,6 +138,17 @@ namespace PCSuitLibary.CloudServer
 			}
 		}
 
+		/// <summary>
+		/// Ends the direct-upload log if one was started, and starts none.
+		/// </summary>
+		internal static void ExitIfStarted()
+		{
+			if (mInstane != null)
+			{
+				mInstane.Exit();
+			}
+		}
+
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public void Exit()
 		{

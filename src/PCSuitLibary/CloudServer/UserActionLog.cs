@@ -189,6 +189,8 @@ namespace PCSuitLibary.CloudServer
             EnLogQueue(para);
 
             mIsExited = true;
+            // Direct uploads still unsent are saved for the next start.
+            InstanceLog.ExitIfStarted();
 
             // Runs on a separate thread so that Exit returns at once.
             new Thread(closeMailBox)
