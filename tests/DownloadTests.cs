@@ -114,6 +114,32 @@ namespace PCSuit.Tests
         }
 
         [Fact]
+        public void RemoveAllStopsTheRunningDownloadsWithoutWaitingForTheirCallbacks()
+        {
+            using (HttpStub http = new HttpStub(20))
+            {
+                DownloadManager manager = new DownloadManager();
+                manager.AutoDownloadFileCount = 2;
+                Dictionary<int, DownloadState> last = new Dictionary<int, DownloadState>();
+                manager.DownloadStateChangeListener += (s, e) => { lock (last) last[e.sid] = e.state; };
+                string dir = TestPaths.NewDir("removeall");
+                for (int i = 0; i < 4; i++)
+                    manager.AddTask(http.Serve("files.example", "r" + i + ".bin", Content(3000000 + i)), Path.Combine(dir, "r" + i + ".bin"), true);
+                TestPaths.WaitFor(() => { lock (last) return last.Values.Count(v => v == DownloadState.DOWNLOADING) == 2; });
+
+                System.Diagnostics.Stopwatch watch = System.Diagnostics.Stopwatch.StartNew();
+                manager.RemoveAll();
+
+                // Well under the 30 s a stop may wait for its worker.
+                Assert.True(watch.Elapsed.TotalSeconds < 20, "RemoveAll took " + watch.Elapsed);
+                lock (last)
+                    Assert.Equal(new[] { DownloadState.STOPPED, DownloadState.STOPPED }, last.Values.ToArray());
+                for (int i = 0; i < 4; i++)
+                    File.Delete(Path.Combine(Application.StartupPath, "download", "r" + i + ".bin.wd"));
+            }
+        }
+
+        [Fact]
         public void RestoreFromTheFolderFinishesAfterExit()
         {
             using (HttpStub http = new HttpStub(20))

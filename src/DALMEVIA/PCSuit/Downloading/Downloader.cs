@@ -33,6 +33,8 @@ namespace DALMEVIA.PCSuit.Downloading
         private Thread mWorker;
         private volatile DownloadState mRequestedEnd = DownloadState.READY;
         private volatile DownloadState mState = DownloadState.READY;
+        private bool mStopWaiting;
+        private DownloadState? mHeldEnd;
 
         public event EventHandler StateListener;
 
@@ -122,7 +124,8 @@ namespace DALMEVIA.PCSuit.Downloading
 
         /// <summary>
         /// Asks a running transfer to end in the given state and waits for it; a transfer that is
-        /// not running takes that state at once.
+        /// not running takes that state at once. The waiting call raises the run's end state after
+        /// the worker is over, so a listener that needs the caller's locks does not hold it up.
         /// </summary>
         private void EndRun(DownloadState ending, DownloadState ended)
         {
@@ -138,9 +141,20 @@ namespace DALMEVIA.PCSuit.Downloading
                 }
                 mRequestedEnd = ended;
                 SetState(ending);
+                if (worker == Thread.CurrentThread)
+                    return;
+                mStopWaiting = true;
             }
-            if (worker != Thread.CurrentThread)
-                worker.Join(30000);
+            worker.Join(30000);
+            DownloadState? end;
+            lock (mLock)
+            {
+                mStopWaiting = false;
+                end = mHeldEnd;
+                mHeldEnd = null;
+            }
+            if (end != null)
+                SetState(end.Value);
         }
 
         private void Run()
@@ -257,6 +271,14 @@ namespace DALMEVIA.PCSuit.Downloading
         {
             if (state == DownloadState.FINISHED)
                 Progress = 100;
+            lock (mLock)
+            {
+                if (mStopWaiting)
+                {
+                    mHeldEnd = state;
+                    return;
+                }
+            }
             SetState(state);
         }
 
