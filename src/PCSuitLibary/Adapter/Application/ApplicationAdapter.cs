@@ -204,7 +204,7 @@ namespace PCSuitLibary.Adapter.Application
 
                     PCSuitLibary.Model.App.AppMarketHelper.UpdateAppsScore(ref appList);
 
-                    PCSuitLibary.UserLog.Data.AppLog mAppList = DALMEVIA.PCSuit.UserLog.DataLogHelper.GenerateAppLog(usrAppCount, sysAppCount);
+                    PCSuitLibary.UserLog.Data.AppLog mAppList = DALMEVIA.PCSuit.UserLog.DataLogHelper.GenerateAppLog(sysAppCount, usrAppCount);
                     PCSuitLibary.UserLog.LogDataItem logData = new PCSuitLibary.UserLog.LogDataItem(mAppList.GetClassName(), Newtonsoft.Json.JsonConvert.SerializeObject(mAppList));
 
                     PCSuitLibary.CloudServer.UserActionLog.GetInstance().AddLog(logData, false);
