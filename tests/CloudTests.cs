@@ -87,6 +87,8 @@ namespace PCSuit.Tests
 
                 Assert.True(CommunicateSettings.Default.AutoLogin);
                 Assert.Equal("alice", CloudApi.GetCloudAccount().account);
+                Assert.NotEqual("pw", CommunicateSettings.Default.CloudPassword);
+                Assert.Equal("pw", CloudApi.GetCloudAccount().password);
                 Assert.True(Login(CloudApi.DoAutoLogin).Item1);
 
                 CloudApi.CloudNotRemember();
@@ -112,6 +114,33 @@ namespace PCSuit.Tests
                 WebImageDownload.GetImage(path, data => fetched = data);
                 TestPaths.WaitFor(() => fetched != null);
                 Assert.Equal(image, fetched);
+            }
+
+            // A reply with no Content-Length (chunked) is read to its end.
+            string chunkedUrl = "http://127.0.0.1:" + TestPaths.FreePort() + "/";
+            HttpListener listener = new HttpListener();
+            listener.Prefixes.Add(chunkedUrl);
+            listener.Start();
+            IWebProxy proxy = WebRequest.DefaultWebProxy;
+            WebRequest.DefaultWebProxy = null;
+            try
+            {
+                listener.BeginGetContext(ar =>
+                {
+                    HttpListenerResponse response = listener.EndGetContext(ar).Response;
+                    response.SendChunked = true;
+                    response.OutputStream.Write(new byte[] { 1, 2, 3 }, 0, 3);
+                    response.Close();
+                }, null);
+                byte[] chunked = null;
+                WebImageDownload.GetImage(chunkedUrl, data => chunked = data);
+                TestPaths.WaitFor(() => chunked != null);
+                Assert.Equal(new byte[] { 1, 2, 3 }, chunked);
+            }
+            finally
+            {
+                WebRequest.DefaultWebProxy = proxy;
+                listener.Close();
             }
         }
 

@@ -24,10 +24,11 @@ namespace PCSuit.Tests
             var log = DataLogHelper.GenerateSMSLog(list);
 
             Assert.Equal(5, log.count);
-            Assert.Equal(1, log.person.two);
-            Assert.Equal(1, log.person.zero);
-            Assert.Equal(1, log.date.two);
-            Assert.Equal(1, log.date.zero);
+            Assert.Equal(1, log.person.five);
+            Assert.Equal(1, log.person.one);
+            Assert.Equal(0, log.person.zero);
+            Assert.Equal(1, log.date.five);
+            Assert.Equal(1, log.date.one);
         }
 
         [Fact]

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using Newtonsoft.Json;
 using DALMEVIA.PCSuit;
 using PCSuitLibary.Cache;
@@ -40,7 +41,7 @@ namespace PCSuit.Tests
                 AppMarketHelper.UpdateAppsScore(ref apps);
 
                 Assert.Equal(new[] { 5, 2, 0 }, apps.Select(a => a.uninstallRateInt));
-                Assert.Equal(new[] { 4, 1, 0 }, apps.Select(a => a.helth));
+                Assert.Equal(new[] { 3, 1, 0 }, apps.Select(a => a.helth));
                 Assert.Null(apps[2].rateHot);
             }
         }
@@ -50,6 +51,9 @@ namespace PCSuit.Tests
         {
             using (HttpStub http = MarketStub())
             {
+                // No installed list yet and no app list: nothing to prune.
+                typeof(AppMarketHelper).GetField("mInstalledPackageNamesList", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+                AppMarketHelper.RefreshItemRecommend(null);
                 AppMarketHelper.RefreshItemRecommend(new AppManInfo { userAppList = new List<AppItemInfo> { App("com.a"), App("com.b") } });
 
                 Assert.Equal(new[] { "com.c" }, AppMarketHelper.RetrieveItemRecommend("com.a").Select(r => r.packageName));
@@ -67,6 +71,7 @@ namespace PCSuit.Tests
                 AppUserRecommendHelper.RetrieveUserRecommend();
                 Assert.Equal(new[] { "com.a", "com.b", "com.c" }, AppUserRecommendHelper.GetUserRecommendList().Select(r => r.packageName));
 
+                List<AppMarketHelper.MarketRecommandItem> before = AppUserRecommendHelper.GetUserRecommendList();
                 AppMarketHelper.MarketRecommandItem removed = null;
                 System.EventHandler<AppUserRecommendHelper.UserRecommendAppsArgs> handler = (s, e) => removed = e.RemovedUserRecommendItem;
                 AppUserRecommendHelper.UserRecommendAppsRemovedEvent += handler;
@@ -81,6 +86,7 @@ namespace PCSuit.Tests
                     UserSettings.SetKeyValue(UserSettings.Type.APP_MARKET_USER_RECOMMEND_OMIT_LIST_OMIT_HOME, "[]");
                 }
                 Assert.Equal("com.b", removed.packageName);
+                Assert.Equal(3, before.Count);
                 Assert.Equal(new[] { "com.a", "com.c" }, AppUserRecommendHelper.GetUserRecommendList().Select(r => r.packageName));
             }
         }

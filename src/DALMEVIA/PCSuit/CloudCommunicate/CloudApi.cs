@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Net;
+using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
 using System.Web;
@@ -223,7 +224,7 @@ namespace DALMEVIA.PCSuit.CloudCommunicate {
         public static CloudAccount GetCloudAccount() {
             CloudAccount res = new CloudAccount();
             res.account = CommunicateSettings.Default.CloudAccount;
-            res.password = CommunicateSettings.Default.CloudPassword;
+            res.password = UnprotectPassword(CommunicateSettings.Default.CloudPassword);
             return res;
         }
 
@@ -232,10 +233,26 @@ namespace DALMEVIA.PCSuit.CloudCommunicate {
             if (account != null)
                 CommunicateSettings.Default.CloudAccount = account;
             if (password != null)
-                CommunicateSettings.Default.CloudPassword = password;
+                CommunicateSettings.Default.CloudPassword = ProtectPassword(password);
             if (cloudKey != null)
                 CommunicateSettings.Default.CloudKey = cloudKey;
             CommunicateSettings.Default.Save();
+        }
+
+        /** 密码只以当前用户的DPAPI加密形式保存 */
+        private static String ProtectPassword(String password) {
+            if (String.IsNullOrEmpty(password)) return password;
+            return Convert.ToBase64String(ProtectedData.Protect(Encoding.UTF8.GetBytes(password), null, DataProtectionScope.CurrentUser));
+        }
+
+        /** 解密已保存的密码,无法解密时返回空串 */
+        private static String UnprotectPassword(String saved) {
+            if (String.IsNullOrEmpty(saved)) return saved;
+            try {
+                return Encoding.UTF8.GetString(ProtectedData.Unprotect(Convert.FromBase64String(saved), null, DataProtectionScope.CurrentUser));
+            } catch (Exception) {
+                return "";
+            }
         }
 
         /** 创建一个HttpWebRequest */
@@ -340,7 +357,7 @@ namespace DALMEVIA.PCSuit.CloudCommunicate {
         public static void CloudRemember(String account, String password) {
             CommunicateSettings.Default.AutoLogin = true;
             CommunicateSettings.Default.CloudAccount = account;
-            CommunicateSettings.Default.CloudPassword = password;
+            CommunicateSettings.Default.CloudPassword = ProtectPassword(password);
             CommunicateSettings.Default.Save();
         }
 
@@ -356,7 +373,7 @@ namespace DALMEVIA.PCSuit.CloudCommunicate {
 
         public static void DoAutoLogin(LoginCallback callback) {
             String account = CommunicateSettings.Default.CloudAccount;
-            String password = CommunicateSettings.Default.CloudPassword;
+            String password = UnprotectPassword(CommunicateSettings.Default.CloudPassword);
             DoCloudLogin(account, password, callback);
         }
     }

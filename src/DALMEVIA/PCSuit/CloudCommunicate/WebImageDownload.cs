@@ -32,6 +32,11 @@ namespace DALMEVIA.PCSuit.CloudCommunicate {
             HttpWebRequest req = (HttpWebRequest)WebRequest.Create(Url);
             using (HttpWebResponse resp = (HttpWebResponse)req.GetResponse()) {
                 using (Stream s = resp.GetResponseStream()) {
+                    if (resp.ContentLength < 0) {
+                        MemoryStream ms = new MemoryStream();
+                        s.CopyTo(ms);
+                        return ms.ToArray();
+                    }
                     byte[] data = new byte[resp.ContentLength];
                     int offset = 0;
                     while (offset < data.Length) {

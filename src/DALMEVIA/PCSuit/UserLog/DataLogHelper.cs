@@ -171,9 +171,9 @@ namespace DALMEVIA.PCSuit.UserLog
                         }
                         else
                         {
-                            // The first message seen stores 0 and each later one adds 1, so a
-                            // sender with 3 messages stores 2.
-                            person.Add(s.address, 0);
+                            // The first message seen stores 1 and each later one adds 1, so a
+                            // sender with 3 messages stores 3.
+                            person.Add(s.address, 1);
                         }
 
                         // Uses the calendar day only, so messages on the same day share one key
@@ -185,7 +185,7 @@ namespace DALMEVIA.PCSuit.UserLog
                         }
                         else
                         {
-                            date.Add(s.date.Date, 0);
+                            date.Add(s.date.Date, 1);
                         }
                     }
                 }

@@ -221,7 +221,7 @@ namespace PCSuitLibary.Model.App
                                     {
                                         helth = 5;
                                     }
-                                    else if (uninstallRate <= 0.63f)
+                                    else if (uninstallRate <= 0.063f)
                                     {
                                         helth = 4;
                                     }
@@ -293,6 +293,10 @@ namespace PCSuitLibary.Model.App
         public static void RefreshItemRecommend(AppManInfo info)
         {
             UpdateInstalledPackageNames(info);//一个包含已安装列表
+            if (mInstalledPackageNamesList == null)
+            {
+                return;
+            }
 
             foreach (string key in mInstalledPackageNamesList)
             {
@@ -306,7 +310,7 @@ namespace PCSuitLibary.Model.App
             {
                 RefreshItemRecommend(CacheAppsSyn.GetInstance().GetAppList());
             }
-            if (mItemRecommendsList != null)
+            if (mItemRecommendsList != null && mInstalledPackageNamesList != null)
             {
                 lock (mItemRecommendsList)
                 {

@@ -54,8 +54,8 @@ namespace PCSuitLibary.Model.App
                     mUserRecommendsList = new List<AppMarketHelper.MarketRecommandItem>();
                 }
 
-                // The lock only serialises the clear-and-fill below. Callers of
-                // GetUserRecommendList get the same list instance and can read it without locking.
+                // The lock serialises the clear-and-fill below. GetUserRecommendList copies the
+                // list under the same lock.
                 lock (mUserRecommendsList)
                 {
                     mUserRecommendsList.Clear(); // Clear the items and retrieve new
@@ -196,9 +196,17 @@ namespace PCSuitLibary.Model.App
         /// <returns></returns>
         public static List<AppMarketHelper.MarketRecommandItem> GetUserRecommendList()
         {
-            // This returns the live shared list, not a copy. It is null before the first retrieval
-            // and after a failed one.
-            return mUserRecommendsList;
+            // A copy of the shared list, taken under its lock. It is null before the first
+            // retrieval and after a failed one.
+            List<AppMarketHelper.MarketRecommandItem> list = mUserRecommendsList;
+            if (list == null)
+            {
+                return null;
+            }
+            lock (list)
+            {
+                return new List<AppMarketHelper.MarketRecommandItem>(list);
+            }
         }
 
         /// <summary>

@@ -28,12 +28,16 @@ namespace DALMEVIA.PCSuit.UserLog.Action
         }
 
         private static AppMarketClickLog mInstance;
+        private static readonly object mInstanceLock = new object();
 
         public static AppMarketClickLog GetInstance()
         {
-            if (mInstance == null)
+            lock (mInstanceLock)
             {
-                mInstance = new AppMarketClickLog();
+                if (mInstance == null)
+                {
+                    mInstance = new AppMarketClickLog();
+                }
             }
             return mInstance;
         }
