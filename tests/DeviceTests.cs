@@ -89,7 +89,8 @@ namespace PCSuit.Tests
             using (AdbStub adb = new AdbStub())
             {
                 AdbService.Instance.SetWorkDevice("emulator-5554");
-                string dir = TestPaths.NewDir("push");
+                string dir = Path.Combine(TestPaths.NewDir("push"), "my files");
+                Directory.CreateDirectory(dir);
                 byte[] data = Enumerable.Range(0, 5000).Select(i => (byte)i).ToArray();
                 File.WriteAllBytes(Path.Combine(dir, "a.bin"), data);
 
@@ -99,6 +100,9 @@ namespace PCSuit.Tests
                 Assert.Equal(data, File.ReadAllBytes(Path.Combine(dir, "b.bin")));
                 Assert.False(AdbService.Instance.Pull(Path.Combine(dir, "c.bin"), "/sdcard/none.bin"));
                 Assert.Contains("system", AdbService.Instance.Shell("ls -l /sdcard/a.bin"));
+                // An answer longer than a pipe holds is read while adb runs.
+                string longCommand = new string('x', 70000);
+                Assert.Contains(longCommand + ": not found", AdbService.Instance.Shell(longCommand));
                 Assert.True(AdbService.Instance.RestartAdb());
             }
         }

@@ -86,6 +86,17 @@ namespace PCSuit.Tests
             CacheThumbnailSyn.GetInstance().Clear();
             ConnectPhone();
 
+            // c and b, asked first, have thumbnails already: a still gets its own.
+            string thumbnail = mPhone.PhonePath("/sdcard/other/d.jpg");
+            CacheThumbnailSyn.GetInstance().FeedData(new List<PhoneImage>
+            {
+                new PhoneImage { _id = "2", path = "/sdcard/DCIM/Camera/b.jpg", thumbnail_Path = thumbnail },
+                new PhoneImage { _id = "3", path = "/sdcard/Pictures/c.jpg", thumbnail_Path = thumbnail },
+            });
+            Assert.True(File.Exists(QueryUntilFinished().imageList.Single(i => i.display_name == "a.jpg").thumbnail_Path));
+            CacheThumbnailSyn.GetInstance().Clear();
+            ImageListHandleAdapter.GetInstance().Refresh();
+
             PhoneImageQueryEventArgs result = QueryUntilFinished();
 
             Assert.Equal(FileTransferStatusCode.Success, result.statusCode);
@@ -128,6 +139,13 @@ namespace PCSuit.Tests
             Assert.Equal(FileTransferStatusCode.Success, Wait(h => adapter.EditDataCompleted += h, () => adapter.EditImageList(new List<PhoneImage> { x })).statusCode);
             devices.CurrentStorageDevice = null;
             Assert.True(File.Exists(Path.Combine(card, "DCIM", "Camera", "renamed.jpg")));
+
+            // A folder whose name holds the file's name keeps its own.
+            string copies = Path.Combine(card, "x.jpg copies");
+            Picture(Path.Combine(copies, "x.jpg"), Color.Red);
+            string moved = Path.Combine(copies, "x.jpg");
+            Assert.True(new LocalDiskModel().Rename(ref moved, "y.jpg"));
+            Assert.Equal(Path.Combine(copies, "y.jpg"), moved);
         }
 
         [Fact]

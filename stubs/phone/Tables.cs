@@ -164,7 +164,7 @@ namespace PhoneStub
                     { "_id", (table.NextId++).ToString() }, { "_display_name", info.Name },
                     { "mime_type", ext == ".png" ? "image/png" : "image/jpeg" }, { "_size", info.Length.ToString() },
                     { "title", Path.GetFileNameWithoutExtension(file) }, { "datetaken", Agent.Millis(info.LastWriteTimeUtc).ToString() },
-                    { "description", "" }, { "_data", "/" + file.Substring(Agent.Phone("").Length).Replace('\\', '/') },
+                    { "description", "" }, { "_data", "/" + file.Substring(Agent.Phone("").Length).Replace('\\', '/').TrimStart('/') },
                     { "latitude", "" }, { "longitude", "" }, { "orientation", "0" }, { "date_added", modified },
                     { "date_modified", modified }, { "width", width }, { "height", height },
                 });

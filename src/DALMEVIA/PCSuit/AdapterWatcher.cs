@@ -81,7 +81,10 @@ namespace DALMEVIA.PCSuit
 
                         lock (adapterList)
                         {
-                            item = adapterList[i];
+                            if (i < adapterList.Count)
+                            {
+                                item = adapterList[i];
+                            }
                         }
 
                         if (item != null)
@@ -110,7 +113,10 @@ namespace DALMEVIA.PCSuit
 
                     lock (adapterList)
                     {
-                        item = adapterList[i];
+                        if (i < adapterList.Count)
+                        {
+                            item = adapterList[i];
+                        }
                     }
 
                     if (item != null)

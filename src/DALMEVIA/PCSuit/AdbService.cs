@@ -492,9 +492,8 @@ namespace DALMEVIA.PCSuit
             if (!UPDateDevicesStatus())
                 return false;
 
-            // The paths are not quoted, so a local or remote path containing spaces splits into
-            // extra adb arguments.
-            String cmd = "push " + local + " " + remote;
+            // The paths are quoted so that paths with spaces reach adb as one argument each.
+            String cmd = "push \"" + local + "\" \"" + remote + "\"";
 
             String ret = Execute(cmd, true);
 
@@ -520,7 +519,7 @@ namespace DALMEVIA.PCSuit
             if (!UPDateDevicesStatus())
                 return false;
 
-            String cmd = "pull " + remote + " " + local;
+            String cmd = "pull \"" + remote + "\" \"" + local + "\"";
 
             String ret = Execute(cmd, true);
 
@@ -624,6 +623,10 @@ namespace DALMEVIA.PCSuit
                     //warning: when adb wait the response from the handset, it might be stopped, 
                     //then the process maybe never return; 
 
+                    // Both pipes are read while adb runs, so a long output cannot fill a pipe and
+                    // block adb before it exits.
+                    var stdout = myAdbCommand.StandardOutput.ReadToEndAsync();
+                    var stderr = myAdbCommand.StandardError.ReadToEndAsync();
                     bool ret = myAdbCommand.WaitForExit(mDefaultTimeout);
 
                     if (ret == false)
@@ -633,9 +636,10 @@ namespace DALMEVIA.PCSuit
                         throw new ADBTimeOut();
                     }
 
-                    while (myAdbCommand.StandardOutput.Peek() >= 0)
+                    StringReader output = new StringReader(stdout.Result);
+                    while (output.Peek() >= 0)
                     {
-                        str += myAdbCommand.StandardOutput.ReadLine()+"\r\n";
+                        str += output.ReadLine()+"\r\n";
                         count++;
                         // More than 100 output lines are treated as an adb fault. Shell catches
                         // this and restarts adb.
@@ -651,7 +655,7 @@ namespace DALMEVIA.PCSuit
                     // only in that case.
                     if (String.IsNullOrEmpty(str))
                     {
-                        str = myAdbCommand.StandardError.ReadToEnd();
+                        str = stderr.Result;
                     }
 
                     myAdbCommand.Close();

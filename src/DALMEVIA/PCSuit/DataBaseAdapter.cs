@@ -87,7 +87,7 @@ namespace DALMEVIA.PCSuit
         internal static RawDataTable makeUpdateDataTable(string Uri, RawDataTable Values,
             string Sel, RawDataTable Arg, RawDataTable Types)
         {
-            RawDataTable tRes = new RawDataTable(5, 1, 3);
+            RawDataTable tRes = new RawDataTable(5, 1, 5);
 
             tRes.AddData(Uri);
             tRes.AddData(Values.mData);

@@ -555,8 +555,8 @@ namespace DALMEVIA.PCSuit
         /// <param name="dataTypes"></param>
         private void RemoveNullValues(ref string[] keys, ref string[] values, ref string[] dataTypes)
         {
-            // Entries are kept or dropped by looking only at values; keys and dataTypes must each
-            // have at least values.Length entries, or the copy below goes out of range.
+            // Entries are kept or dropped by looking only at values; keys and a non-null dataTypes
+            // must each have at least values.Length entries, or the copy below goes out of range.
             int count = 0;
             foreach (string s in values)
             {
@@ -578,7 +578,8 @@ namespace DALMEVIA.PCSuit
                 {
                     keysTemp[sum] = keys[i];
                     valuesTemp[sum] = values[i];
-                    dataTypesTemp[sum] = dataTypes[i];
+                    if (dataTypes != null)
+                        dataTypesTemp[sum] = dataTypes[i];
                     sum++;
                 }
             }
@@ -587,10 +588,14 @@ namespace DALMEVIA.PCSuit
             // the shortened arrays after the call.
             Array.Resize<string>(ref keys, count);
             Array.Resize<string>(ref values, count);
-            Array.Resize<string>(ref dataTypes, count);
             keysTemp.CopyTo(keys, 0);
             valuesTemp.CopyTo(values, 0);
-            dataTypesTemp.CopyTo(dataTypes, 0);
+            // A null dataTypes stays null and is sent as a null sub-table.
+            if (dataTypes != null)
+            {
+                Array.Resize<string>(ref dataTypes, count);
+                dataTypesTemp.CopyTo(dataTypes, 0);
+            }
 
             return;
         }

@@ -463,6 +463,13 @@ namespace DALMEVIA.PCSuit
                 MapDevices(ref devices, ref adbDevices);
             }
 
+            // The device followed in step 3 gets its adbName only in step 5, so the adb work device
+            // is set again from it.
+            if (mInTryConnecting && mTryConnectingDevice != null && mTryConnectingDevice == mCurrentAndroidDevice)
+            {
+                CurrentAndroidDevice = mTryConnectingDevice;
+            }
+
             // Runs after matching, so the device chosen here already carries its adbName.
             UpdateTryConnectingDeviceCaseTwo(ref oldAndroidDevices, ref mAndroidDevices);
         }

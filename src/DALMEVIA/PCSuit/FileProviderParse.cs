@@ -56,12 +56,11 @@ namespace DALMEVIA.PCSuit
         }
 
         /// <summary>
-        /// Every adapter send, receive or send-error event fails all pending transfers with a
-        /// disconnect status, not just the one for messageId.
+        /// A sent chunk waits for its reply. A receive or send error fails all pending transfers
+        /// with a disconnect status, not just the one for messageId.
         /// </summary>
         public override void OnDataSent(int messageId)
         {
-            this.CancelAllCallBack();
         }
 
         public override void OnDataSendError(int messageId)
@@ -288,11 +287,14 @@ namespace DALMEVIA.PCSuit
         }
 
         /// <summary>
-        /// Cancels and closes every pull context. Push contexts are left alone.
+        /// Cancels and closes every pull context. Push contexts are left alone. The contexts are
+        /// closed after the map lock is released, since OnPullFile calls this while it holds a
+        /// context's lock.
         /// </summary>
         public void StopPullFile()
         {
             List<int> keyList;
+            var stopped = new List<PCSuitTransContext>();
             lock (this._contextMap)
             {
                 keyList = new List<int>();
@@ -301,13 +303,17 @@ namespace DALMEVIA.PCSuit
                     if (pair.Value is PCSuitPullContext)
                     {
                         keyList.Add(pair.Key);
-                        pair.Value.Dispose();
+                        stopped.Add(pair.Value);
                     }
                 }
                 foreach (var i in keyList)
                 {
                     this._contextMap.Remove(i);
                 }
+            }
+            foreach (var context in stopped)
+            {
+                context.Dispose();
             }
         }
 
@@ -411,6 +417,12 @@ namespace DALMEVIA.PCSuit
 
                     if (next >= total)
                     {
+                        // The finished pull leaves the map, and Dispose flushes and closes its file.
+                        lock (this._contextMap)
+                        {
+                            this._contextMap.Remove(context.MsgId);
+                        }
+                        context.Dispose();
                         context.TransCallback(context.LocalFileName, filename,
                                               (FileTransferStatusCode) Convert.ToInt32("0", 16));
                         return;
@@ -596,6 +608,19 @@ namespace DALMEVIA.PCSuit
                 else if (current >= total)
                 {
                     LogEx.TRACE("[Provider]", "OnPushFile finish total : " + total + " current : " + current);
+                    // The finished push leaves the map under all its chunk ids; Dispose closes its
+                    // file and stops its timer.
+                    lock (this._contextMap)
+                    {
+                        foreach (var key in new List<int>(this._contextMap.Keys))
+                        {
+                            if (this._contextMap[key] == context)
+                            {
+                                this._contextMap.Remove(key);
+                            }
+                        }
+                    }
+                    context.Dispose();
                     context.TransCallback(context.LocalFileName, context.Remotefile,
                                           (FileTransferStatusCode) Convert.ToInt32("0", 16));
                 }
@@ -631,9 +656,14 @@ namespace DALMEVIA.PCSuit
                         if (nread > 0)
                         {
                             LogEx.TRACE("[Provider]", "OnPushFile SendTransFile total : " + total + " current :" + current);
-                            // The whole buffer is sent even when nread is smaller, so the last
-                            // chunk carries stale bytes beyond nread.
-                            this.SendTransFile(newid, TYPE_PUSH_FILE, total, current, context.Remotefile, context.Buffer);
+                            // Only the nread bytes read are sent; the last chunk is shorter.
+                            byte[] chunk = context.Buffer;
+                            if (nread < chunk.Length)
+                            {
+                                chunk = new byte[nread];
+                                Array.Copy(context.Buffer, chunk, nread);
+                            }
+                            this.SendTransFile(newid, TYPE_PUSH_FILE, total, current, context.Remotefile, chunk);
                             LogEx.TRACE("[Provider]", "OnPushFile SendTransFile finish total : " + total + " current :" + current);
                         }
                         else

@@ -43,7 +43,15 @@ namespace DALMEVIA.PCSuit
 
         private void RemoteWriteStreamThread(object obj)
         {
-            SendStreamCmd(mCurrentmessageId, TYPE_WRITE_STREAM, 0, 0, " ", new byte[1]);
+            try
+            {
+                SendStreamCmd(mCurrentmessageId, TYPE_WRITE_STREAM, 0, 0, " ", new byte[1]);
+            }
+            catch (Exception e)
+            {
+                LogEx.TRACE("[Provider]", "RemoteWriteStream Exception:" + e.Message);
+                OnError(ErrorCodes.SEND_ERROR);
+            }
         }
 
         private void OnWriteStream(int msgid, int total, int current, string remotefile, byte[] filedatabytes)
@@ -52,6 +60,10 @@ namespace DALMEVIA.PCSuit
             {
                 if (total <= 0)
                 {
+                    if (mWritefile != null)
+                    {
+                        mWritefile.Close();
+                    }
                     mWritefile = File.Open(remotefile, FileMode.Create);
                 }
                 if (mWritefile == null)
@@ -64,6 +76,7 @@ namespace DALMEVIA.PCSuit
             catch (Exception e)
             {
                 LogEx.TRACE("[Provider]", "OnWriteStream Exception:" + e.Message);
+                OnError(ErrorCodes.ERROR_IN_ONDATA);
             }
         }
 
@@ -79,7 +92,15 @@ namespace DALMEVIA.PCSuit
 
         private void RemoteReadStreamThread(object obj)
         {
-            SendStreamCmd(mCurrentmessageId, TYPE_READ_STREAM, 0, 0, " ", new byte[1]);
+            try
+            {
+                SendStreamCmd(mCurrentmessageId, TYPE_READ_STREAM, 0, 0, " ", new byte[1]);
+            }
+            catch (Exception e)
+            {
+                LogEx.TRACE("[Provider]", "RemoteReadStream Exception:" + e.Message);
+                OnError(ErrorCodes.SEND_ERROR);
+            }
         }
 
         private void OnReadStream(int msgid, int total, int current, string remotefile, byte[] filedatabytes)
@@ -155,6 +176,11 @@ namespace DALMEVIA.PCSuit
                 if (mClient != null)
                 {
                     mClient.Stop();
+                }
+                if (mWritefile != null)
+                {
+                    mWritefile.Close();
+                    mWritefile = null;
                 }
             }
             catch (Exception e)

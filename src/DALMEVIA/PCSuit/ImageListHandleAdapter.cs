@@ -167,7 +167,7 @@ namespace DALMEVIA.PCSuit
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override void OnDataSent(int messageId)
         {
-            OnGlobalError(messageId);
+            // A sent request waits for its reply.
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -630,10 +630,10 @@ namespace DALMEVIA.PCSuit
                 bool hasQueryImage = false;
                 if (phoneThumbnailStack != null)
                 {
-                    // At most two images go into one request. An image whose path is already
-                    // cached is popped but leaves its slot null, so a request can carry one id and
-                    // one null. Example: the stack holds 3 uncached images, giving requests of 2
-                    // and then 1.
+                    // At most two uncached images go into one request. An image whose path is
+                    // already cached is popped and skipped without taking a slot, so a request is
+                    // sent while any uncached image is left. Example: the stack holds 3 uncached
+                    // images, giving requests of 2 and then 1.
                     for (int i = 0; i < 2 && phoneThumbnailStack.Count > 0; ++i)
                     {
                         item = phoneThumbnailStack.Pop();
@@ -644,6 +644,10 @@ namespace DALMEVIA.PCSuit
                             imageIdValues[i] = item._id;
                             imagePathValues[i] = item.path;
                             hasQueryImage = true;
+                        }
+                        else
+                        {
+                            --i;
                         }
                     }
                 }

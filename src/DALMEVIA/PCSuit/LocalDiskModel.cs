@@ -247,9 +247,8 @@ namespace DALMEVIA.PCSuit
                     oldName = sourPath.Substring(slashPos + 1);
                 }
 
-                // Replaces every occurrence of the old name in the full path, so a directory with
-                // the same text as the file name is rewritten too.
-                newName = sourPath.Replace(oldName, newName);
+                // Only the file name part is replaced; the folder stays as it is.
+                newName = sourPath.Substring(0, slashPos + 1) + newName;
                 File.Move(sourPath, newName);
 
                 // The caller's path is updated to the new location.

@@ -63,16 +63,15 @@ namespace DALMEVIA.PCSuit {
         }
 
         /// <summary>
-        /// Stop also takes the mClients lock and removes itself from the list. That works while
-        /// iterating only because the lock is re-entrant on the same thread. List.Remove during
-        /// ForEach could otherwise invalidate the enumeration; Clear afterwards empties the list
-        /// either way.
+        /// Stop also takes the mClients lock (re-entrant on the same thread) and removes itself
+        /// from the list, so the clients are stopped from a copy; Clear afterwards empties the
+        /// list either way.
         /// </summary>
         public static void StopAllClients()
         {
             lock (mClients)
             {
-                mClients.ForEach(x => x.Stop());
+                new List<TCPConnectionClient>(mClients).ForEach(x => x.Stop());
                 mClients.Clear();
             }
         }

@@ -5,7 +5,7 @@ namespace CoreUtils.Network.TCP
     /// reply carrying that id goes to the callback the request was sent with, as ReceiveSuccess. A
     /// send that fails is reported as SendError, and requests still waiting when the link is lost
     /// as ReceiveError, each with the request's own bytes. A request that was sent is not
-    /// reported again (the adapters take SendSuccess as a failure).
+    /// reported again (the adapters wait for its reply).
     /// </summary>
     public interface IConnectionService
     {

@@ -116,7 +116,7 @@ namespace PCSuitLibary.Adapter.Application
             {
                 int messageId = -1;
                 byte[] sendData = CmdBuilder.BuildGetAppsCmd(isSys, ref messageId);
-                if (messageId != -1 && SendData(sendData))
+                if (messageId != -1 && !SendData(sendData))
                 {
                     LogEx.WARN("[APP]", " Send Command to request App Failed...");
                 }
@@ -147,7 +147,7 @@ namespace PCSuitLibary.Adapter.Application
 
         public override void OnDataSent(int messageId)
         {
-            NotifyGetAppList(PCSuitLibary.Properties.ResourceLibary.App_Retrieve_Failed_Retry, null);
+            // A sent request waits for its reply.
         }
 
         public override void OnDataSendError(int messageId)

@@ -81,7 +81,7 @@ namespace PCSuitLibary.Adapter.SystemInfo
 
         public override void OnDataSent(int messageId)
         {
-            Notify(null);
+            // A sent request waits for its reply.
         }
 
         public override void OnDataSendError(int messageId)
