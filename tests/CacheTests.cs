@@ -169,6 +169,8 @@ namespace PCSuit.Tests
             names.DownloadComplete(Path.Combine(dir, "song(1).mp3"));
             Assert.Equal("song(1).mp3", names.DownloadStart(Path.Combine(dir, "song.mp3")));
             Assert.Equal("new.mp3", names.DownloadStart(Path.Combine(dir, "new.mp3")));
+            File.WriteAllText(Path.Combine(dir, "song(3).mp3"), "");
+            Assert.Equal("song(4).mp3", names.DownloadStart(Path.Combine(dir, "song.mp3")));
             names.Clear();
         }
 

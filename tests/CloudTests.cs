@@ -158,6 +158,8 @@ namespace PCSuit.Tests
                     Assert.Equal(ProxyMgr.ProxyType.USER_PROXY, ProxyMgr.GetProxyType());
                     Assert.Equal("127.0.0.1:" + http.Port, ProxyMgr.GetProxy().ToString());
                     Assert.Equal("through the proxy", HttpService.GetHttpResponseContent(url));
+                    using (StreamReader stream = new StreamReader(HttpService.CreateStream(url, 0, 0)))
+                        Assert.Equal("through the proxy", stream.ReadToEnd());
                 }
                 finally
                 {

@@ -79,7 +79,26 @@ namespace PCSuit.Tests
 
                 Assert.Equal(data, File.ReadAllBytes(local));
                 Assert.Contains(http.Requests(), r => r.Contains("slow.bin range=bytes=") && !r.Contains("range=bytes=0-"));
+                // A segment past 2 GB asks for its own range.
+                DALMEVIA.PCSuit.Protocols.HttpService.CreateStream(url, 3000000000L, 0).Close();
+                Assert.Contains(http.Requests(), r => r.Contains("slow.bin range=bytes=3000000000-"));
             }
+        }
+
+        [Fact]
+        public void ADownloadFileResetsToZeroAndRefusesWritesWithoutItsStream()
+        {
+            string dir = TestPaths.NewDir("wd");
+            DownloadFile file = new DownloadFile { TemporaryDir = dir };
+            Assert.True(file.AllocateLocalFile(Path.Combine(dir, "r.bin"), 10, "http://files.example/r.bin", null));
+            Assert.True(file.Write(new byte[4], new Segment(), 4));
+            Assert.True(file.Reset());
+            Assert.Equal(0u, file.ReceivedBytes);
+            file.End(false);
+
+            DownloadFile lost = new DownloadFile { TempFile = Path.Combine(dir, "none.wd") };
+            Assert.False(lost.ReopenFile(null, 0));
+            Assert.False(lost.Write(new byte[4], new Segment(), 4));
         }
 
         [Fact]
@@ -160,7 +179,11 @@ namespace PCSuit.Tests
                 Assert.False(manager.GetTaskInfo(sid, ref unused, ref target));
                 Assert.False(File.Exists(local));
 
-                new DownloadManager().RestoreDownloadingFromDir();
+                DownloadManager restored = new DownloadManager();
+                bool finished = false;
+                restored.DownloadStateChangeListener += (s, e) => finished |= e.state == DownloadState.FINISHED;
+                restored.RestoreDownloadingFromDir();
+                TestPaths.WaitFor(() => finished);
                 TestPaths.WaitFor(() => File.Exists(local) && new FileInfo(local).Length == data.Length);
                 TestPaths.WaitFor(() => !File.Exists(Path.Combine(Application.StartupPath, "download", name + ".wd")));
                 Assert.Equal(data, File.ReadAllBytes(local));

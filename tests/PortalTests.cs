@@ -44,6 +44,9 @@ namespace PCSuit.Tests
             manager.GetLocalPortalList(PortalType.MUSIC, out categories);
             Assert.Equal(PCSuitLibary.Properties.ResourcesPortal.LOCAL_PORTAL_ROOT_NAME_MUSIC, categories[0].name);
             Assert.Equal("Songs", categories[0].subDatas.Single().name);
+            long id = categories[0].subDatas.Single().id;
+            manager.GetLocalPortalList(PortalType.MUSIC, out categories);
+            Assert.Equal(id, categories[0].subDatas.Single().id);
 
             Assert.Equal(1, manager.DelLocalPortal(PortalType.APP, new PortalItem { name = "Apps" }));
             Assert.Empty(List(Manager(true), PortalType.APP));
@@ -58,8 +61,11 @@ namespace PCSuit.Tests
                 PortalManager manager = Manager(false);
                 List(manager, PortalType.VIDEO);
                 manager.AddLocalPortal(PortalType.VIDEO, new PortalItem { name = "Clip", Title = "Clip", url = "http://portal.video.example/show?file=clip.xml", AmountLocal = 10 });
+                manager.AddLocalPortal(PortalType.VIDEO, new PortalItem { name = "Other", Title = "Other", url = "http://portal.video.example/show?file=other.xml", AmountLocal = 5 });
 
                 manager = Manager(true);
+                Assert.Contains(List(manager, PortalType.VIDEO), i => i.Title == "Other");
+                manager.DelLocalPortal(PortalType.VIDEO, new PortalItem { name = "Other", Title = "Other" });
                 PortalItem item = List(manager, PortalType.VIDEO).Single();
                 Assert.Equal("Clip(3)", item.name);
                 Assert.EndsWith("&diff=3&amountLocal=10", item.url);

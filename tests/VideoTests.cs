@@ -122,6 +122,29 @@ namespace PCSuit.Tests
             Assert.Equal("320x240", resolution);
             Assert.Equal("1000", duration);
             Assert.True(new FileInfo(thumbnail).Length > 0);
+            // ffmpeg describes the JPEG picture as "yuvj420p(pc, bt470bg/unknown/unknown)".
+            VideoDetailRetrieve.Retrieve(thumbnail, Path.Combine(dir, "thumb2.jpg"), ref resolution, ref duration);
+            Assert.Equal("320x240", resolution);
+
+            // ffmpeg gives a PNG picture no duration ("N/A").
+            string picture = Path.Combine(dir, "thumb.png");
+            Process.Start("ffmpeg", "-v error -y -f lavfi -i testsrc=size=16x16 -frames:v 1 \"" + picture + "\"").WaitForExit();
+            VideoDetailRetrieve.Retrieve(picture, Path.Combine(dir, "thumb2.jpg"), ref resolution, ref duration);
+            Assert.Null(duration);
+            Assert.Null(VideoDetailRetrieve.RetrieveDuration(picture));
+
+            // Relative paths name the same files for the encoder as for the check.
+            string current = Environment.CurrentDirectory;
+            Environment.CurrentDirectory = Path.GetDirectoryName(dir);
+            try
+            {
+                Assert.True(manager.Convert(Path.Combine(Path.GetFileName(dir), "clip.flv"), Path.Combine(Path.GetFileName(dir), "relative.mp4"), FlvManager.VideoFormat.MP4));
+            }
+            finally
+            {
+                Environment.CurrentDirectory = current;
+            }
+            Assert.True(File.Exists(Path.Combine(dir, "relative.mp4")));
         }
 
         [Fact]

@@ -36,9 +36,9 @@ namespace DALMEVIA.PCSuit
                     {
                         duration = a.Substring(0, end).Trim();
                         // Turns the "hh:mm:ss.ff" text into milliseconds, e.g. "00:01:02.50"
-                        // becomes "62500". TimeSpan.Parse throws on text it cannot read, and
-                        // nothing here catches that.
-                        duration =  TimeSpan.Parse(duration).TotalMilliseconds.ToString();
+                        // becomes "62500". Text that is no time, such as "N/A", gives null.
+                        TimeSpan time;
+                        duration = TimeSpan.TryParse(duration, out time) ? time.TotalMilliseconds.ToString() : null;
                     }
                 }
             }
@@ -47,8 +47,9 @@ namespace DALMEVIA.PCSuit
             if (start != -1)
             {
                 // The size is taken as the text after the second comma and before the next "[" or
-                // ",", following the "Video:" stream line.
-                string a = cmdOutput.Substring(start);
+                // ",", following the "Video:" stream line. Parenthesised details such as
+                // "yuv420p(tv, bt709)" are dropped first, since their commas are no separators.
+                string a = System.Text.RegularExpressions.Regex.Replace(cmdOutput.Substring(start), @"\([^)]*\)", "");
                 int end = a.IndexOf(",");
                 if (end != -1)
                 {
@@ -101,7 +102,8 @@ namespace DALMEVIA.PCSuit
                     if (end != -1)
                     {
                         duration = a.Substring(0, end).Trim();
-                        duration = TimeSpan.Parse(duration).TotalMilliseconds.ToString();
+                        TimeSpan time;
+                        duration = TimeSpan.TryParse(duration, out time) ? time.TotalMilliseconds.ToString() : null;
                     }
                 }
             }

@@ -92,8 +92,8 @@ namespace PCSuitLibary.Cache
 			string curPath = "";
 			GetParentPath(path, fileNameWithoutExtension, extension, out curPath);
 			bool flag2 = false;
-			// Disk clashes are resolved first, then in-progress clashes. The number only goes up,
-			// so a name taken in the second loop is not checked against the disk again.
+			// Disk clashes are resolved first, then in-progress clashes, where each name is checked
+			// against the disk again and reserved under the same lock as the check.
 			while (File.Exists(path))
 			{
 				flag2 = true;
@@ -104,7 +104,11 @@ namespace PCSuitLibary.Cache
 			{
 				lock (mLockObject)
 				{
-					flag = mProcessingItems.Contains(path);
+					flag = mProcessingItems.Contains(path) || File.Exists(path);
+					if (!flag)
+					{
+						mProcessingItems.Add(path);
+					}
 				}
 				if (flag)
 				{
@@ -112,12 +116,6 @@ namespace PCSuitLibary.Cache
 					num++;
 					path = curPath + fileNameWithoutExtension + "(" + num + ")" + extension;
 				}
-			}
-			// The check and the add are made under separate locks, so two callers can reserve the
-			// same name.
-			lock (mLockObject)
-			{
-				mProcessingItems.Add(path);
 			}
 			CallbackEvent(null);
 			if (flag2)

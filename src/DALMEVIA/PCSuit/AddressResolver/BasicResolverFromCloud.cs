@@ -136,7 +136,7 @@ namespace DALMEVIA.PCSuit.AddressResolver
 		/// <summary>
 		/// A title holding seperateCode appends its addresses to the earlier video whose title is
 		/// the text before the marker; if none matches, the parts are dropped. Any other title
-		/// starts a new video.
+		/// with addresses starts a new video.
 		/// </summary>
 		private void deal4000(Command commandNow)
 		{
@@ -162,9 +162,11 @@ namespace DALMEVIA.PCSuit.AddressResolver
 					video.videoParts.Add(url);
 					video.title=commandNow.title;
 				}
-				// Throws when url is empty, because the first element is read.
-				video.format = GetFormat(commandNow.url[0]);
-				_videoList.Add(video);
+				// A new video with no addresses is not added.
+				if(commandNow.url.Length>0){
+					video.format = GetFormat(commandNow.url[0]);
+					_videoList.Add(video);
+				}
 			}
 		}
 		

@@ -192,7 +192,7 @@ namespace DALMEVIA.PCSuit.AddressResolver
 		}
 		
 		/// <summary>
-		/// Unlike deal4000, a new video with no addresses is not added, and GetFormat is not
+		/// As in deal4000, a new video with no addresses is not added, and GetFormat is not
 		/// reached with an empty array.
 		/// </summary>
 		private void DealDownloadAll(DownloadCommand DownloadCommandNow)

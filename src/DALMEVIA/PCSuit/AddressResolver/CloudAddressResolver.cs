@@ -37,17 +37,17 @@ namespace DALMEVIA.PCSuit.AddressResolver
 		}
 		
 		/// <summary>
-		/// _session is read again outside the lock, so concurrent calls may pass or return an id
-		/// raised by another call.
+		/// Each call takes its own session id under the lock.
 		/// </summary>
 		public int GetFlvAddress(String origUrl){
+			int session;
 			lock(this) {
-				_session++;
+				session = ++_session;
 			}
 			
-			BasicResolverFromCloudUseDll resolver = new BasicResolverFromCloudUseDll(GUID, origUrl, _session, this);
+			BasicResolverFromCloudUseDll resolver = new BasicResolverFromCloudUseDll(GUID, origUrl, session, this);
 			ThreadPool.QueueUserWorkItem(new WaitCallback(resolver.decodeUrl));
-			return _session;
+			return session;
 		}
 		
 		private void ResolveThread(Object o)

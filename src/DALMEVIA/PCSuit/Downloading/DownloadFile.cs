@@ -233,6 +233,8 @@ namespace DALMEVIA.PCSuit.Downloading
 			if (mOutStream != null)
 			{
 				mOutStream.Seek(0, SeekOrigin.Begin);
+				ReceivedBytes = 0;
+				return true;
 			}
 			return false;
 		}
@@ -300,9 +302,12 @@ namespace DALMEVIA.PCSuit.Downloading
 			{
 				DownloadLog.E("Write buff into file error: " + e.Message); 
 
-				// After a failure the stream is closed and set to null, so a later Write would
-				// throw on the lock before reaching this handler.
-				mOutStream.Close();
+				// After a failure the stream is closed and set to null; a later Write fails on the
+				// lock and ends here too.
+				if (mOutStream != null)
+				{
+					mOutStream.Close();
+				}
 				mOutStream = null;
 				
 				return false;

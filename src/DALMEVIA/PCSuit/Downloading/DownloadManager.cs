@@ -619,9 +619,16 @@ namespace DALMEVIA.PCSuit.Downloading
                 return;
             }
 
+           // Each unfinished file is queued and started as AddTask does.
            foreach(DownloadFile sender in list)
            {
-                new Downloader(sender);
+                Downloader task = new Downloader(sender);
+                task.StateListener += new EventHandler(this.DownloadStateChanged);
+                lock (this.mTasksNotReady)
+                {
+                    this.mTasksNotReady.Add(task.Sid, task);
+                }
+                this.StartTask(task.SessionId);
            }           
         }
         public void RestoreDownloadingFromDir()

@@ -53,14 +53,13 @@ namespace DALMEVIA.PCSuit.Downloading
         }
 
         /// <summary>
-        /// Continues an unfinished download read back from its .wd file, at once.
+        /// Continues an unfinished download read back from its .wd file when it is started.
         /// </summary>
         public Downloader(DownloadFile file)
             : this(file.ResourceUrl, file.OriginalUrl ?? file.ResourceUrl, file.DestFileName)
         {
             mFile = file;
             UpdateProgress();
-            Start();
         }
 
         public int Sid { get; private set; }

@@ -224,12 +224,12 @@ namespace DALMEVIA.PCSuit.Portal
                                 category.hasSubdata = true;
                                 category.disabled = true;
                             }
-                            // Items get 1000 added to their id so they cannot clash with the root
-                            // id 1. Cached items are shared objects, so each call adds 1000 again:
-                            // 3 becomes 1003, then 2003.
-                            childItem.id = (1000) + childItem.id;
-                            childItem.editable = true;
-                            category.subDatas.Add(childItem);
+                            // Copies of the items get 1000 added to their id so they cannot clash
+                            // with the root id 1; the cached items keep their own ids.
+                            PortalItem subItem = childItem.Clone();
+                            subItem.id = (1000) + subItem.id;
+                            subItem.editable = true;
+                            category.subDatas.Add(subItem);
                         }
                     }
                 }

@@ -183,14 +183,16 @@ namespace DALMEVIA.PCSuit.Protocols
             HttpWebResponse ret;
             try
             {
-                ret = (HttpWebResponse)httpWebRequest.GetResponse();
-                if (ret.StatusCode == HttpStatusCode.OK)
+                using (ret = (HttpWebResponse)httpWebRequest.GetResponse())
                 {
-                    return true;
-                }
-                else
-                {
-                    return false;
+                    if (ret.StatusCode == HttpStatusCode.OK)
+                    {
+                        return true;
+                    }
+                    else
+                    {
+                        return false;
+                    }
                 }
             }
             catch (System.Exception e)
@@ -438,6 +440,7 @@ namespace DALMEVIA.PCSuit.Protocols
             {
                 request = (HttpWebRequest)WebRequest.Create(url);
                 request.Timeout = 30000;
+                AddProxy(ref request);
             }
             catch (System.Exception e)
             {
@@ -448,10 +451,10 @@ namespace DALMEVIA.PCSuit.Protocols
             {
                 if (end == 0)
                 {
-                    request.AddRange((int)start);
+                    request.AddRange(start);
                 }  else
                 {
-                    request.AddRange((int)start, (int)end);
+                    request.AddRange(start, end);
                 }
             }
             WebResponse response;

@@ -67,6 +67,11 @@ namespace PCSuitLibary.Model.Portal
         /// Item count reported by the remote video service; -1 when it is unknown.
         /// </summary>
         public int AmountRemote;
+
+        public PortalItem Clone()
+        {
+            return (PortalItem)MemberwiseClone();
+        }
     }
 
     /// <summary>

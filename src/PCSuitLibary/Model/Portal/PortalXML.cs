@@ -50,9 +50,9 @@ namespace PCSuitLibary.Model.Portal
         private string mDownloadPortalFilename;
 
         /// <summary>
-        /// 存储已经下载的视频最大数量，防止重复汇报数据
+        /// 存储每个视频已经下载的最大数量，防止重复汇报数据
         /// </summary>
-        private int _maxAmountDownloaded;
+        private readonly Dictionary<string, int> _maxAmountDownloaded = new Dictionary<string, int>();
 
         /// <summary>
         /// 构造函数
@@ -201,9 +201,11 @@ namespace PCSuitLibary.Model.Portal
 
         public void Add(string type, PortalItem item)
         {
-            // Items whose count is not above the largest count written so far are skipped, so the
-            // same download is not recorded twice. A count of 0 is always written.
-            if (item.AmountLocal != 0 && item.AmountLocal <= this._maxAmountDownloaded)
+            // Items whose count is not above the largest count written so far for the same name
+            // are skipped, so the same download is not recorded twice. A count of 0 is always
+            // written.
+            int maxAmount;
+            if (item.AmountLocal != 0 && item.name != null && this._maxAmountDownloaded.TryGetValue(item.name, out maxAmount) && item.AmountLocal <= maxAmount)
             {
                 return;
             }
@@ -221,7 +223,10 @@ namespace PCSuitLibary.Model.Portal
                     {
                         itemnode.SetAttribute("amountLocal", item.AmountLocal.ToString());
                         // The limit follows the most recent write, not the largest one ever seen.
-                        this._maxAmountDownloaded = item.AmountLocal;
+                        if (item.name != null)
+                        {
+                            this._maxAmountDownloaded[item.name] = item.AmountLocal;
+                        }
                     }
 
                     node.AppendChild(itemnode);
@@ -255,8 +260,9 @@ namespace PCSuitLibary.Model.Portal
                         string nodeName = xn.Attributes["name"].Value;
                         if (nodeName.Equals(item.name) || nodeName.Equals(item.Title))
                         {
-                            // Resetting the limit lets the next Add record any count again.
-                            this._maxAmountDownloaded = 0;
+                            // Resetting the limit lets the next Add of this name record any
+                            // count again.
+                            this._maxAmountDownloaded.Remove(nodeName);
                             node.RemoveChild(xn);
                             mXmlDoc.Save(mLocalPortalFilename);
 

@@ -75,12 +75,12 @@ namespace DALMEVIA.PCSuit.Downloading.FlvCore
             {
                 return false;
             }
-            // The encoder runs in the source file's folder, so relative paths in the arguments
-            // resolve against it.
+            // The encoder runs in the source file's folder and gets full paths, so relative paths
+            // mean the same to it as to the check below.
             string workdir = Path.GetDirectoryName(fileName);
             try
             {
-                cmdLine = string.Format(cmdLine, fileName, toFileName);
+                cmdLine = string.Format(cmdLine, Path.GetFullPath(fileName), Path.GetFullPath(toFileName));
                 string currentPath = Path.GetDirectoryName(System.Windows.Forms.Application.ExecutablePath);
                 ProcessStartInfo info = new ProcessStartInfo(Path.Combine(currentPath, ffmpeg), cmdLine)
                 {
@@ -272,9 +272,8 @@ namespace DALMEVIA.PCSuit.Downloading.FlvCore
                         // are appended.
                         byte[] f2bytes = new byte[ms2.Length - ef2.HeadSize - 4];
                         ms2.Seek(ef2.HeadSize + 4, SeekOrigin.Begin);
-                        // Reads 4 bytes less than the buffer holds, so the last 4 bytes of the
-                        // buffer stay zero.
-                        ms2.Read(f2bytes, 0, f2bytes.Length - 4);
+                        // Reads the rest of src2, its last PreviousTagSize included.
+                        ms2.Read(f2bytes, 0, f2bytes.Length);
                         OnCombindProgress(40, mCurrentFlv, mTotalFlv);
                         ms2.Close();
                         // create head:dest, byte[] headbin,double duration, long durationPos,long fileSize, long filesizePos
@@ -333,10 +332,10 @@ namespace DALMEVIA.PCSuit.Downloading.FlvCore
 
         private void OnCombindProgress(int progress, int current, int total)
         {
-            // Overall percent = (current - 1) * (100 / total) + progress; with 4 merges, merge 2
-            // at 40 gives 65. Values above 100 can result, because progress itself reaches 100.
+            // Overall percent = (current - 1) * (100 / total) + progress / total; with 4 merges,
+            // merge 2 at 40 gives 35, and the last merge at 100 gives 100.
             // The current and total arguments are ignored in favor of the fields.
-            int p = (int)((mCurrentFlv - 1) * (100.0 / mTotalFlv *1.0) + progress);
+            int p = (int)((mCurrentFlv - 1) * (100.0 / mTotalFlv *1.0) + progress / (mTotalFlv * 1.0));
             
             ProgressEvent pe = new ProgressEvent();
             pe.progress = p;
