@@ -131,6 +131,22 @@ namespace PCSuit.Tests
             Assert.True(cache.Contains("\\sdcard\\a.jpg"));
             cache.DeleteData(new List<string> { "p1" });
             Assert.Equal(new[] { "p2" }, cache.GetImagesByIds(new List<string> { "p1", "p2" }).Select(i => i._id));
+            Assert.False(cache.Contains("\\sdcard\\a.jpg"));
+            cache.Clear();
+            Assert.False(cache.Contains("\\sdcard\\b.jpg"));
+
+            // The thumbnail cache keeps its path entries with the id entries.
+            CacheThumbnailSyn thumbnails = CacheThumbnailSyn.GetInstance();
+            thumbnails.Clear();
+            thumbnails.FeedData(new List<PhoneImage> { new PhoneImage { _id = "t1", path = "/sdcard/a.jpg", thumbnail_Path = "old" } });
+            thumbnails.FeedData(new List<PhoneImage> { new PhoneImage { _id = "t1", path = "/sdcard/a.jpg", thumbnail_Path = "new" } });
+            Assert.True(thumbnails.Contains("\\sdcard\\a.jpg"));
+            Assert.Equal("new", thumbnails.GetImagesByIds(new List<string>()).Single().thumbnail_Path);
+            thumbnails.DeleteData(new List<string> { "t1" });
+            Assert.False(thumbnails.Contains("\\sdcard\\a.jpg"));
+            thumbnails.FeedData(new List<PhoneImage> { new PhoneImage { _id = "t2", thumbnail_Path = "x" } });
+            Assert.Equal("y", thumbnails.GetCacheList(new List<PhoneImage> { new PhoneImage { _id = "t2", path = "/sdcard/b.jpg", thumbnail_Path = "y" } }).Single().thumbnail_Path);
+            thumbnails.Clear();
 
             CachePullImageSyn pulls = CachePullImageSyn.GetInstance();
             pulls.Clear();
@@ -155,6 +171,14 @@ namespace PCSuit.Tests
             Assert.True(cache.Contains(new EBook { title = "b" }));
             cache.DeleteBookItem("0");
             Assert.Null(cache.GetEBookItem("0"));
+            // After a deletion a new book takes no id still in use ("1" is b's).
+            Assert.Equal("2", cache.AddEBookItem(new EBook { path = "/sdcard/c.txt", title = "c" })._id);
+
+            // A book with the path of one whose id is no number is added with its own id.
+            cache.SetEBooks(new List<EBook> { new EBook { _id = "0", path = "/sdcard/a.txt" }, new EBook { _id = "x", path = "/sdcard/x.txt" } });
+            Assert.Equal("1", cache.AddEBookItem(new EBook { path = "/sdcard/x.txt", title = "x" })._id);
+            cache.SetEBooks(null);
+            Assert.False(cache.Contains(new EBook { title = "b" }));
         }
 
         [Fact]

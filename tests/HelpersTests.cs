@@ -68,6 +68,8 @@ namespace PCSuit.Tests
 
             Assert.Equal(new object[] { "kept" }, called);
             TestPaths.WaitFor(() => sawCancel);
+            source.Token.Register(state => called.Add(state), "late");
+            Assert.Equal(new object[] { "kept", "late" }, called);
         }
 
         [Fact]

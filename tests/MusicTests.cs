@@ -111,7 +111,7 @@ namespace PCSuit.Tests
             try
             {
                 MusicFileItemInfo item = new PlaylistImportTT().Import().Single();
-                Assert.Equal(new object[] { "Song", song, 100L }, new object[] { item.title, item.url, item.filesize });
+                Assert.Equal(new object[] { "Song", song, 100L, 215L }, new object[] { item.title, item.url, item.filesize, item.duration });
             }
             finally
             {

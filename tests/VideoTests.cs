@@ -213,6 +213,9 @@ namespace PCSuit.Tests
 
             Assert.Equal(file, ZipandUnZip.UnzipZLib(block, 2, block.Length - 2, file));
             Assert.Equal(text, File.ReadAllBytes(file));
+
+            byte[] gzip = ZipandUnZip.CompressData("lyrics line one\nline two");
+            Assert.Equal("lyrics line one\nline two", ZipandUnZip.DecompressData(gzip, 0, gzip.Length));
         }
     }
 }

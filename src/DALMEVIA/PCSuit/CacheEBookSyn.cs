@@ -70,25 +70,30 @@ namespace DALMEVIA.PCSuit
 
 		/// <summary>
 		/// Returns false when an item with the same path and a numeric id already exists, and
-		/// reuses that id. Otherwise the new id is the list count, so after deletions an id already
-		/// in use can be handed out again.
+		/// reuses that id. Otherwise the new id is one above the largest numeric id in the list, so
+		/// an id still in use is not handed out again after deletions.
 		/// </summary>
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private bool GenerateIDForNewItem(PCSuitLibary.DataStruct.EBook newItem, ref string id)
 		{
 			if (mEBooksList != null)
 			{
-				// TryParse sets num to 0 when parsing fails, so num is no longer -1 after the
-				// first checked item. A matching path with a non-numeric id then ends the loop
-				// with num at 0.
+				// num stays -1 unless an item with the same path has a numeric id.
 				int num = -1;
+				int next = 0;
 				lock (mEBooksList)
 				{
 					foreach (PCSuitLibary.DataStruct.EBook item in mEBooksList)
 					{
-						if (item.path == newItem.path && int.TryParse(item._id, out num))
+						int parsed;
+						if (item.path == newItem.path && int.TryParse(item._id, out parsed))
 						{
+							num = parsed;
 							break;
+						}
+						if (int.TryParse(item._id, out parsed) && parsed >= next)
+						{
+							next = parsed + 1;
 						}
 					}
 				}
@@ -97,7 +102,7 @@ namespace DALMEVIA.PCSuit
 					id = num.ToString();
 					return false;
 				}
-				id = mEBooksList.Count.ToString();
+				id = next.ToString();
 				return true;
 			}
 			id = "0";
@@ -132,8 +137,11 @@ namespace DALMEVIA.PCSuit
 		internal bool Contains(PCSuitLibary.DataStruct.EBook item)
 		{
 			bool result = false;
-			// Throws when the list has never been set. Duplicates are detected by title, not by id
-			// or path.
+			// Duplicates are detected by title, not by id or path.
+			if (mEBooksList == null)
+			{
+				return false;
+			}
 			lock (mEBooksList)
 			{
 				foreach (PCSuitLibary.DataStruct.EBook mEBooks in mEBooksList)

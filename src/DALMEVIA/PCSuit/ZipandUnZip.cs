@@ -163,22 +163,14 @@ namespace DALMEVIA.PCSuit
                     System.Buffer.BlockCopy(b, 0, buffer, 0, buffer.Length);
 
                     aOutputStream.Position = 0;
-                    int count;
-                    using (GZipStream aGZipStream = new GZipStream(aOutputStream, CompressionMode.Compress))
+                    using (GZipStream aGZipStream = new GZipStream(aOutputStream, CompressionMode.Compress, true))
                     {
                         aGZipStream.Write(buffer, 0, buffer.Length);
 
-                        // The output stream is rewound and read into a buffer the size of the
-                        // input, so at most that many bytes are returned, taken before the gzip
-                        // stream is closed.
-                        aOutputStream.Position = 0;
-                        count = aOutputStream.Read(buffer, 0, buffer.Length);
-
                         aGZipStream.Close();
                     }
-                    byte[] outbuff = new byte[count];
-                    System.Buffer.BlockCopy(buffer, 0, outbuff, 0, count);
-                    return outbuff;
+                    // The output is taken once the gzip stream is closed and has written it all.
+                    return aOutputStream.ToArray();
                 }
             }
             catch (Exception ex)
@@ -196,14 +188,12 @@ namespace DALMEVIA.PCSuit
                 string result;
                 using (MemoryStream aOutputStream = new MemoryStream())
                 {
-                    using (Stream aZipOutputStream = new ZipOutputStream(aOutputStream))
+                    using (Stream input = new ICSharpCode.SharpZipLib.Zip.Compression.Streams.InflaterInputStream(new MemoryStream(cstream)))
                     {
-                        using (Stream input = new MemoryStream(cstream))
-                        {
-                            ZipandUnZip.CopyStream(input, aZipOutputStream);
-                            byte[] buff = aOutputStream.ToArray();
-                            result = Encoding.Default.GetString(buff);
-                        }
+                        // The zlib data is inflated while it is copied out.
+                        ZipandUnZip.CopyStream(input, aOutputStream);
+                        byte[] buff = aOutputStream.ToArray();
+                        result = Encoding.Default.GetString(buff);
                     }
                 }
                 return result;

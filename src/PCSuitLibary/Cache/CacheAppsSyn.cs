@@ -16,6 +16,8 @@ namespace PCSuitLibary.Cache
 
 		private object mLockObject;
 
+		private static readonly object mInstanceLock = new object();
+
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private CacheAppsSyn()
 		{
@@ -25,11 +27,14 @@ namespace PCSuitLibary.Cache
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		internal static CacheAppsSyn GetInstance()
 		{
-			// Lazy creation without a lock, so two threads calling this at the same time could
-			// each get their own instance.
-			if (CacheAppsSyn.mInstance == null)
+			// Lazy creation under a lock, so two threads calling this at the same time get one
+			// instance.
+			lock (mInstanceLock)
 			{
-				CacheAppsSyn.mInstance = new CacheAppsSyn();
+				if (CacheAppsSyn.mInstance == null)
+				{
+					CacheAppsSyn.mInstance = new CacheAppsSyn();
+				}
 			}
 			return CacheAppsSyn.mInstance;
 		}

@@ -165,8 +165,9 @@ namespace PCSuitLibary.Cache
                 {
                     if (mId2data.ContainsKey(ids[i]))
                     {
-                        // Only the id map is cleared, so the path map keeps removed images and
-                        // Contains still reports their paths.
+                        // The path entry of the removed image goes too, so Contains no longer
+                        // reports its path.
+                        CacheThumbnailSyn.RemovePath(mPath2data, mId2data[ids[i]]);
                         mId2data.Remove(ids[i]);
                     }
                 }
@@ -180,6 +181,7 @@ namespace PCSuitLibary.Cache
                 lock (mId2data)
                 {
                     mId2data.Clear();
+                    mPath2data.Clear();
                 }
                 CallbackEvent(null);
             }

@@ -19,11 +19,15 @@ namespace PCSuitLibary.Cache
         }
         private static CachePullImageSyn instance = null;
         private static object mLockedObject;
+        private static readonly object mInstanceLock = new object();
         public static CachePullImageSyn GetInstance()
         {
-            if (instance == null)
+            lock (mInstanceLock)
             {
-                instance = new CachePullImageSyn();
+                if (instance == null)
+                {
+                    instance = new CachePullImageSyn();
+                }
             }
             return instance;
         }

@@ -111,12 +111,27 @@ namespace PCSuitLibary.Cache
                 {
                     if (mId2data.ContainsKey(ids[i]))
                     {
+                        RemovePath(mPath2data, mId2data[ids[i]]);
                         mId2data.Remove(ids[i]);
                     }
                 }
             }
             CallbackEvent(null);
         }
+
+        /// <summary>
+        /// Drops the image's entry from a path map when it belongs to the same id. Called under the
+        /// map's lock.
+        /// </summary>
+        internal static void RemovePath(Dictionary<string, PhoneImage> path2data, PhoneImage image)
+        {
+            PhoneImage cached;
+            if (!string.IsNullOrEmpty(image.path) && path2data.TryGetValue(image.path.Replace("/", "\\"), out cached) && cached._id == image._id)
+            {
+                path2data.Remove(image.path.Replace("/", "\\"));
+            }
+        }
+
         public void Clear()
         {
             lock ((object)mLockedObject)
@@ -181,9 +196,12 @@ namespace PCSuitLibary.Cache
                         {
                             mId2data[imageList[i]._id].thumbnail_Path = imageList[i].thumbnail_Path;
 
-                            // This assumes the image's backslash-normalized path is in the path
-                            // map, because the indexer throws when it is not.
-                            mPath2data[imageList[i].path.Replace('/', '\\')].thumbnail_Path = imageList[i].thumbnail_Path;
+                            // The path entry, when the image has one, gets the same path.
+                            PhoneImage cached;
+                            if (!string.IsNullOrEmpty(imageList[i].path) && mPath2data.TryGetValue(imageList[i].path.Replace('/', '\\'), out cached))
+                            {
+                                cached.thumbnail_Path = imageList[i].thumbnail_Path;
+                            }
                         }
                         else
                         {
@@ -225,6 +243,15 @@ namespace PCSuitLibary.Cache
                                 is_new = true;
                                 ssss = data[i].Clone();
                                 mId2data[data[i]._id] = ssss;
+                                // The path entry of this id takes the new clone too.
+                                if (!string.IsNullOrEmpty(data[i].path))
+                                {
+                                    RemovePath(mPath2data, ssss);
+                                    if (!mPath2data.ContainsKey(data[i].path.Replace("/", "\\")))
+                                    {
+                                        mPath2data.Add(data[i].path.Replace("/", "\\"), ssss);
+                                    }
+                                }
                             }
                         }
                         else if (!mId2data.ContainsKey(data[i]._id))//没有，是新图片

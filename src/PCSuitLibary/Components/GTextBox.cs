@@ -135,6 +135,7 @@ namespace PCSuitLibary.Components
                         0, 0,
                         control.Width - Nwidth,
                         control.Height - Nwidth);
+                    g.Dispose();
                     myPen.Dispose();
                 }
 

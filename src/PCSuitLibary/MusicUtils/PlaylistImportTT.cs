@@ -135,12 +135,12 @@ namespace PCSuitLibary.MusicUtils
                         byte[] titleData = br.ReadBytes(nTitleLena);
                         info.title = System.Text.Encoding.Unicode.GetString(titleData, 0, nTitleLena);
                         LogEx.TRACE("[Music]", "Title: " + info.title);
-                        // The duration is only logged and never stored in info.duration.
                         UInt32 nDuration = 0;
                         if (bHasDuration)
                         {
                             nDuration = br.ReadUInt32();
                         }
+                        info.duration = nDuration;
                         LogEx.TRACE("[Music]", "Duration: " + nDuration);
                         int nEndTag = br.ReadInt32();
                         // An unexpected end tag is only logged; parsing carries on from the

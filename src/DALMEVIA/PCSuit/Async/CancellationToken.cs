@@ -31,12 +31,16 @@ namespace DALMEVIA.PCSuit.Async {
         public CancellationTokenRegistration Register(ICancellable action) {
             Action<EventArgs> handler = x => action.Cancel();
             mCancelListeners.Event += handler;
+            // A token already cancelled calls the new callback at once.
+            if (IsCancellationRequested) handler(new EventArgs());
             return new CancellationTokenRegistration(mCancelListeners, handler);
         }
 
         public CancellationTokenRegistration Register(SimpleAction action) {
             Action<EventArgs> handler = x => action();
             mCancelListeners.Event += handler;
+            // A token already cancelled calls the new callback at once.
+            if (IsCancellationRequested) handler(new EventArgs());
             return new CancellationTokenRegistration(mCancelListeners, handler);
         }
 
@@ -54,6 +58,8 @@ namespace DALMEVIA.PCSuit.Async {
         public CancellationTokenRegistration Register(Action<Object> callback, Object state) {
             Action<EventArgs> handler = x => callback(state);
             mCancelListeners.Event += handler;
+            // A token already cancelled calls the new callback at once.
+            if (IsCancellationRequested) handler(new EventArgs());
             return new CancellationTokenRegistration(mCancelListeners, handler);
         }
 

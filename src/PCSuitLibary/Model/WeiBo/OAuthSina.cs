@@ -127,20 +127,33 @@ namespace PCSuitLibary.Model.WeiBo
         private string readResponse(HttpWebRequest request)
         {
             StreamReader reader = null;
+            WebResponse response = null;
             string result = "";
             try
             {
-                reader = new StreamReader(request.GetResponse().GetResponseStream());
+                response = request.GetResponse();
+                reader = new StreamReader(response.GetResponseStream());
                 result = reader.ReadToEnd();
             }
-            catch
+            catch (WebException e)
             {
+                // An error status still carries a response, which is closed here.
+                if (e.Response != null)
+                {
+                    e.Response.Close();
+                }
                 throw;
             }
             finally
             {
-                request.GetResponse().GetResponseStream().Close();
-                reader.Close();
+                if (reader != null)
+                {
+                    reader.Close();
+                }
+                if (response != null)
+                {
+                    response.Close();
+                }
                 reader = null;
             }
 
@@ -304,7 +317,10 @@ namespace PCSuitLibary.Model.WeiBo
             }
             finally
             {
-                reqStream.Close();
+                if (reqStream != null)
+                {
+                    reqStream.Close();
+                }
             }
 
             //从服务器读取应答
@@ -315,13 +331,25 @@ namespace PCSuitLibary.Model.WeiBo
                 sr = new StreamReader(rspStream, Encoding.UTF8);
                 str_result = sr.ReadToEnd();
             }
-            catch (Exception ex)
+            catch (WebException ex)
             {
+                // An error status still carries a response, which is closed here.
+                if (ex.Response != null)
+                {
+                    ex.Response.Close();
+                }
                 throw;
             }
             finally
             {
-                sr.Close();
+                if (sr != null)
+                {
+                    sr.Close();
+                }
+                if (rsp != null)
+                {
+                    rsp.Close();
+                }
             }
             return str_result;
         }
