@@ -56,11 +56,13 @@ namespace PCSuit.Tests
             CacheContactsSyn cache = CacheContactsSyn.GetInstance();
             Contact ann = Person("1", "Ann", "100");
             ann.person.starred = "0";
+            ann.ringtone = new Contact.Ringtone { uri_id = "r1" };
             cache.ReplaceExistList(new List<Contact> { ann }, new List<Group> { new Group { _id = "g", name = "Old" } }, null, null);
             Contact update = new Contact
             {
                 person = new Contact.Person { _id = "1", starred = "1" },
                 phones = new List<Contact.Phone> { new Contact.Phone { _id = "1-0", number = "101", type = -1 }, new Contact.Phone { _id = "x", number = "102", type = 3 } },
+                ringtone = new Contact.Ringtone { title = "Bell" },
             };
 
             cache.UpdateCacheContacts(null, update, false, APILevel.Level_2_2);
@@ -73,10 +75,17 @@ namespace PCSuit.Tests
             Assert.Equal(new[] { "101:2", "102:3" }, merged.phones.Select(p => p.number + ":" + p.type));
             Assert.Equal("New", cache.GetGroupsList().Single().name);
             Assert.Equal("g", merged.groupsMember.Single().group_id);
+            Assert.Equal("r1", merged.ringtone.uri_id);
+            cache.UpdateCacheContacts(null, new Contact { person = new Contact.Person { _id = "1" }, ringtone = new Contact.Ringtone() }, true, APILevel.Level_2_2);
+            Assert.Null(merged.ringtone.uri_id);
+            Assert.False(Contact.ValueEquals(merged, null, false));
+            Assert.False(Contact.ValueEquals(null, merged, false));
 
             Contact replacement = Person("1", "Annie");
             cache.ReplaceExistedCacheContacts(null, replacement);
             Assert.Same(replacement, cache.GetContactsList().Single());
+            Assert.Null(cache.InsertCacheContacts(new Contact { name = new Contact.Name { value = "Bea" } }));
+            Assert.Equal(2, cache.GetContactsList().Count);
         }
 
         [Fact]

@@ -27,7 +27,7 @@ namespace PCSuit.Tests
                         new Contact.Phone { number = "010-6666", type = 3 },
                     },
                     emails = new List<Contact.Email> { new Contact.Email { address = "ann@home.example", type = 1 } },
-                    companies = new List<Contact.Company> { new Contact.Company { name = "Acme,Engineer", type = 1 } },
+                    companies = new List<Contact.Company> { new Contact.Company { name = "Acme \"Intl\",Engineer", type = 1 } },
                     note = new Contact.Note { value = "met at work" },
                     groupsMember = new List<Contact.GroupMember> { new Contact.GroupMember { group_id = "7" }, new Contact.GroupMember { group_id = "1" } },
                 },
@@ -57,6 +57,9 @@ namespace PCSuit.Tests
             Assert.StartsWith("\"" + firstColumn + "\",", lines[0]);
             Assert.Contains("\"Ann\"", lines[1]);
             Assert.Contains("\"13800000001\"", lines[1]);
+            // Of a name of two parts, the second is the surname.
+            string[] header = lines[0].Split(',');
+            Assert.Equal("\"Wu\"", lines[2].Split(',')[Array.FindIndex(header, h => h.Equals("\"Last Name\"", StringComparison.OrdinalIgnoreCase))]);
         }
 
         [Theory]
@@ -74,7 +77,7 @@ namespace PCSuit.Tests
             Assert.Contains(ann.phones, p => p.number == "13800000001" && p.type == 2);
             Assert.Contains(ann.phones, p => p.number == "010-5555" && p.type == 1);
             Assert.Contains(ann.phones, p => p.number == "010-6666" && p.type == 3);
-            Assert.Equal("Acme,Engineer", ann.companies.Single().name);
+            Assert.Equal("Acme \"Intl\",Engineer", ann.companies.Single().name);
             Assert.Equal("Bo Wu", contacts[1].name.value);
         }
 
@@ -82,14 +85,14 @@ namespace PCSuit.Tests
         public void OthersMatchesTheFilesOwnHeader()
         {
             string path = Path.Combine(TestPaths.NewDir("csv"), "others.csv");
-            File.WriteAllLines(path, new[] { "Email1,\"Name\",group,Phone2", "a@b.example,Cy Sun,Family:::Work,555" });
+            File.WriteAllLines(path, new[] { "Email1,\"Name\",group,Phone2", "a@b.example,\"Sun, Cy\",Family:::Work,555" });
             List<Contact> contacts = new List<Contact>();
             List<Group> groups = null;
 
             ContactsCSV.ImportCSV(CsvType.CSV_OTHERS, path, ref contacts, ref groups);
 
             Contact cy = contacts.Single();
-            Assert.Equal("Cy Sun", cy.name.value);
+            Assert.Equal("Sun, Cy", cy.name.value);
             Assert.Equal("a@b.example", cy.emails.Single().address);
             Assert.Equal(1, cy.phones.Single().type);
             Assert.Equal(new[] { "Family", "Work" }, cy.groupsMember.Select(m => m.group_id));
@@ -123,7 +126,8 @@ namespace PCSuit.Tests
                 "TEL:99", "EMAIL;TYPE=WORK:ann@work.example", "X-QQ:12345", "ORG;TYPE=WORK:Acme", "TITLE:Engineer",
                 "ADR;TYPE=HOME:1 Road", "NOTE;ENCODING=QUOTED-PRINTABLE;CHARSET=UTF-8:=E4=BD=A0=E5=A5=BD",
                 "CATEGORIES:Friends", "PHOTO;TYPE=.png;ENCODING=BASE64:" + Convert.ToBase64String(photo), "END:VCARD",
-                "BEGIN:VCARD", "VERSION:3.0", "N:Wu;Bo", "TEL;TYPE=WORK:777", "END:VCARD", "",
+                "BEGIN:VCARD", "VERSION:3.0", "N:Wu;Bo", "TEL;TYPE=WORK;PREF:777", "NOTE;ENCODING=QUOTED-PRINTABLE;CHARSET=UTF-8:=E4=BD=A0=", "=E5=A5=BD",
+                "PHOTO;ENCODING=BASE64;TYPE=PNG:" + Convert.ToBase64String(photo), "END:VCARD", "",
             });
             string path = Path.Combine(dir, "in.vcf");
             File.WriteAllText(path, vcf);
@@ -147,6 +151,19 @@ namespace PCSuit.Tests
             Assert.True(File.Exists(ann.photos.Single().path));
             Assert.Equal("Wu Bo", contacts[1].name.value);
             Assert.Equal(3, contacts[1].phones.Single().type);
+            Assert.Equal("你好", contacts[1].note.value);
+            Assert.True(File.Exists(contacts[1].photos.Single().path));
+
+            // The same cards with CRLF line ends.
+            File.WriteAllText(path, vcf.Replace(nl, "\r\n"));
+            List<Contact> crlf = new List<Contact>();
+            ContactsVCard.ImportVCard(path, ref crlf, ref groups);
+            Assert.Equal(new[] { "Ann Lee", "Wu Bo" }, crlf.Select(c => c.name.value));
+
+            // A file sampled past a cut-off UTF-8 character still gives an encoding.
+            string sample = Path.Combine(dir, "sample.vcf");
+            File.WriteAllBytes(sample, System.Text.Encoding.ASCII.GetBytes(new string('a', 998)).Concat(System.Text.Encoding.UTF8.GetBytes("中")).ToArray());
+            Assert.NotNull(DALMEVIA.PCSuit.FileEncoding.GetType(sample));
 
             groups[0]._id = "g1";
             ann.groupsMember[0].group_id = "g1";

@@ -57,7 +57,7 @@ namespace PCSuit.Tests
             Assert.Equal("boat", ann.phones[3].label);
             Assert.Equal(2, ann.emails.Single().type);
             Assert.Equal("pre:4", ann.ims.Single().aux);
-            Assert.Equal("AcmeEngineer", ann.companies.Single().name);
+            Assert.Equal("Acme,Engineer", ann.companies.Single().name);
             Assert.Equal(1, ann.addresses.Single().type);
             Assert.Equal(new[] { "朋友", "Chess club" }, ann.groupsMember.Select(m => m.group_id));
             Assert.Equal(100, progress.Last());

@@ -25,15 +25,15 @@ namespace DALMEVIA.PCSuit {
 			}
 
 			if (ss[0] >= 0xEF) {
-				if (ss[0] == 0xEF && ss[1] == 0xBB && ss[2] == 0xBF) {
+				if (ss[0] == 0xEF && ss.Length > 2 && ss[1] == 0xBB && ss[2] == 0xBF) {
 					reVal = System.Text.Encoding.UTF8;
 
 				}
-				else if (ss[0] == 0xFE && ss[1] == 0xFF) {
+				else if (ss[0] == 0xFE && ss.Length > 1 && ss[1] == 0xFF) {
 					reVal = System.Text.Encoding.BigEndianUnicode;
 
 				}
-				else if (ss[0] == 0xFF && ss[1] == 0xFE) {
+				else if (ss[0] == 0xFF && ss.Length > 1 && ss[1] == 0xFE) {
 					reVal = System.Text.Encoding.Unicode;
 
 				} else {
@@ -55,6 +55,9 @@ namespace DALMEVIA.PCSuit {
 
 				if ((b & 0xF0) == 0xE0) {
 					//%1110XXXX 二、三、四字节符号
+					// A lead byte cut off at the end of the sample can't be checked.
+					if (i + 2 >= len)
+						break;
 					i++;
 					b = buf[i];
 					if ((b & 0xc0) == 0x80) {

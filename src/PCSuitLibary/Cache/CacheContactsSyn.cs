@@ -184,7 +184,7 @@ namespace PCSuitLibary.Cache
                 }
                 // When isRemoveRingtone is set, a null uri_id in the update clears the cached one.
                 // Otherwise uri_id is copied only when the update carries one.
-                if (!isRemoveRingtone || newContact.ringtone.uri_id != null)
+                if (isRemoveRingtone || newContact.ringtone.uri_id != null)
                 {
                     oldContact.ringtone.uri_id = newContact.ringtone.uri_id;
                 }
@@ -637,7 +637,7 @@ namespace PCSuitLibary.Cache
                     // A contact whose person id is already cached is returned at once, with no
                     // insert and no listener callback, so adding the same contact twice keeps a
                     // single copy.
-                    if (hs.ContainsKey(contactId))
+                    if (contactId != null && hs.ContainsKey(contactId))
                     {
                         return contactId;
                     }

@@ -73,8 +73,9 @@ namespace PCSuitLibary.DataStruct
             }
             else if (itemA != null)
             {
-                bool contactEmptyB = IsValueNullOrEmpty(itemB, isCheckId);
-                if (contactEmptyB)
+                // itemB is null: the two are equal only when itemA holds nothing.
+                bool contactEmptyA = IsValueNullOrEmpty(itemA, isCheckId);
+                if (contactEmptyA)
                 {
                     return true;
                 }
@@ -82,11 +83,9 @@ namespace PCSuitLibary.DataStruct
             }
             else
             {
-                // Here itemA is null and itemB is not, so IsValueNullOrEmpty just returns true. A
-                // null contact therefore equals any non-null contact in this branch, whatever it
-                // holds.
-                bool contactEmptyA = IsValueNullOrEmpty(itemA, isCheckId);
-                if (contactEmptyA)
+                // itemA is null: the two are equal only when itemB holds nothing.
+                bool contactEmptyB = IsValueNullOrEmpty(itemB, isCheckId);
+                if (contactEmptyB)
                 {
                     return true;
                 }
@@ -1101,14 +1100,18 @@ namespace PCSuitLibary.DataStruct
                 }
                 // Fallback when paths differ or data differs: both images are loaded from disk and
                 // compared byte by byte. Any failure (missing file, unreadable image) is swallowed
-                // and the photos count as different. The images from Image.FromFile are never
-                // disposed here, so the files stay locked until collected.
+                // and the photos count as different. The loaded images are disposed again.
                 if (itemA.path != null && itemB.path != null)
                 {
                     try
                     {
-                        byte[] bytes = TypeConvert.Image2Bytes(Image.FromFile(itemA.path));
-                        byte[] bytes2 = TypeConvert.Image2Bytes(Image.FromFile(itemB.path));
+                        byte[] bytes, bytes2;
+                        using (Image imageA = Image.FromFile(itemA.path))
+                        using (Image imageB = Image.FromFile(itemB.path))
+                        {
+                            bytes = TypeConvert.Image2Bytes(imageA);
+                            bytes2 = TypeConvert.Image2Bytes(imageB);
+                        }
                         if (bytes != null && bytes2 != null && bytes.Length == bytes2.Length)
                         {
                             for (int i = 0; i < bytes.Length; i++)

@@ -61,6 +61,7 @@ namespace PCSuitLibary.DataStruct
                 && itemA.should_sync == itemB.should_sync
                 && itemA.account_name == itemB.account_name
                 && itemA.account_type == itemB.account_type
+                && itemA.color_rgb == itemB.color_rgb
                 ) {
                 return true;
             }

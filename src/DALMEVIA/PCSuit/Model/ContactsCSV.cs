@@ -76,8 +76,8 @@ namespace DALMEVIA.PCSuit.Model
                         if (row[i] != null && row[i].ToString() != "")
                         {
                             // Line breaks inside a value become spaces so each record stays on one
-                            // line. Embedded quotes are written as they stand.
-                            writer.Write("\"" + row[i].ToString().Replace('\r', ' ').Replace('\n', ' ') + "\",");
+                            // line. Embedded quotes are doubled.
+                            writer.Write("\"" + row[i].ToString().Replace('\r', ' ').Replace('\n', ' ').Replace("\"", "\"\"") + "\",");
                         }
                         else
                         {

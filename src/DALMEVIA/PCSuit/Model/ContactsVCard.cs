@@ -362,8 +362,11 @@ namespace DALMEVIA.PCSuit.Model
                         type = VCardProperties.Type.TYPE + extension;
                         lable = VCardProperties.ENCODING_BASE64;
                         //图片base64编码
-                        Image img = Image.FromFile(photo.path);
-                        byte[] imgBytes = TypeConvert.Image2Bytes(img);
+                        byte[] imgBytes;
+                        using (Image img = Image.FromFile(photo.path))
+                        {
+                            imgBytes = TypeConvert.Image2Bytes(img);
+                        }
 
                         int valueLength = 0;
 
@@ -502,6 +505,10 @@ namespace DALMEVIA.PCSuit.Model
                     {
                         typeString = VCardProperties.Type.INTERNET;
                     }
+                    else if (eachHeaders.StartsWith(VCardProperties.CHARSET) || eachHeaders.Equals("PREF") || eachHeaders.Equals("TYPE=PREF"))
+                    {
+                        // A charset or preference parameter names no type.
+                    }
                     else
                     {
                         int typeIndex = eachHeaders.LastIndexOf(VCardProperties.Type.TYPE);
@@ -549,6 +556,15 @@ namespace DALMEVIA.PCSuit.Model
                         if ((!String.IsNullOrEmpty(value) && !String.IsNullOrEmpty(key)) || (!String.IsNullOrEmpty(key) && key.StartsWith(VCardProperties.PHOTO)))
                         {
                             string[] options = key.Split(new char[] { ';' });
+                            // A quoted-printable line ending in "=" (a soft line break) goes on
+                            // in the next line.
+                            if (Array.IndexOf(options, VCardProperties.ENCODING_QUOTED) != -1)
+                            {
+                                while (value.EndsWith("=") && i + 1 < lines.Length)
+                                {
+                                    value = value.Substring(0, value.Length - 1) + lines[++i];
+                                }
+                            }
                             string typeString = null;
                             string labelString = null;
                             int pre = 0;

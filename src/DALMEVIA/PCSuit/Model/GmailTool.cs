@@ -108,15 +108,19 @@ namespace DALMEVIA.PCSuit.Model
                     {
                         // Percentage of the total, for example the 3rd of 12 contacts gives 25.
                         progress.Invoke(true, true, ResourceCommunication.Contact_Import_Reading, (++i) * 100 / (float)f.TotalResults, mIsGetContactsCanceled);
-                        if (mIsGetContactsCanceled)
+                    }
+                    // Cancellation is checked with or without a progress callback.
+                    if (mIsGetContactsCanceled)
+                    {
+                        contactsList = null;
+                        groupsList = null;
+                        // i is incremented again here, so the last report on cancel can exceed
+                        // the real count.
+                        if (progress != null)
                         {
-                            contactsList = null;
-                            groupsList = null;
-                            // i is incremented again here, so the last report on cancel can exceed
-                            // the real count.
                             progress.Invoke(true, true, ResourceCommunication.Contact_Import_Reading, (++i) * 100 / (float)f.TotalResults, mIsGetContactsCanceled);
-                            break;
                         }
+                        break;
                     }
 
                     // Deleted entries are skipped, yet still count toward the percentage.

@@ -52,19 +52,23 @@ namespace DALMEVIA.PCSuit.Model
                         // reports 25.0. The cancel flag is passed along so the listener sees the
                         // current state.
                         progress(true, true, ResourceCommunication.Contact_Import_Reading, (float)(i * 100) / (float)count, mIsGetContactsCanceled);
-                        // Cancellation is checked once per item, after the progress call, so a
-                        // cancel raised from inside the callback takes effect on the same item.
-                        if (mIsGetContactsCanceled)
+                    }
+                    // Cancellation is checked once per item, after the progress call, so a
+                    // cancel raised from inside the callback takes effect on the same item; it is
+                    // checked with or without a callback.
+                    if (mIsGetContactsCanceled)
+                    {
+                        // A cancelled run drops everything read so far; callers get null lists
+                        // yet the method still returns true.
+                        contactsList = null;
+                        groupsList = null;
+                        // A second report after the cancel tells the listener the loop is
+                        // stopping, at the same percent as the report just before it.
+                        if (progress != null)
                         {
-                            // A cancelled run drops everything read so far; callers get null lists
-                            // yet the method still returns true.
-                            contactsList = null;
-                            groupsList = null;
-                            // A second report after the cancel tells the listener the loop is
-                            // stopping, at the same percent as the report just before it.
                             progress(true, true, ResourceCommunication.Contact_Import_Reading, (float)(i * 100) / (float)count, mIsGetContactsCanceled);
-                            break;
                         }
+                        break;
                     }
                     // The list is created lazily on the first item, so an empty folder leaves
                     // contactsList null rather than empty.
@@ -323,8 +327,8 @@ namespace DALMEVIA.PCSuit.Model
                                 + contact_item.HomeAddressStreet + " "
                                 + contact_item.HomeAddressPostalCode + " "
                                 + contact_item.HomeAddressPostOfficeBox;
-                            // The home address gets the same type 2 as the business address.
-                            address.type = 2;
+                            // The home address gets the home type 1; the business address has 2.
+                            address.type = 1;
                             if (contact.addresses == null)
                             {
                                 contact.addresses = new List<Contact.Address>();

@@ -140,7 +140,7 @@ namespace PCSuitLibary.Model.Contact
 					{
 						if (dr[i] != null && dr[i].ToString() != "")
 						{
-							writer.Write("\"" + dr[i].ToString().Replace('\r', ' ').Replace('\n', ' ') + "\",");
+							writer.Write("\"" + dr[i].ToString().Replace('\r', ' ').Replace('\n', ' ').Replace("\"", "\"\"") + "\",");
 						}
 						else
 						{
@@ -367,8 +367,8 @@ namespace PCSuitLibary.Model.Contact
 					if (data[index[i]] != DBNull.Value)
 					{
 						// Non-empty name columns are joined with single spaces. Example: "Ann",
-						// DBNull, "Lee" becomes "Ann Lee". Exporting splits on spaces again, so a
-						// missing middle column moves the surname one column left.
+						// DBNull, "Lee" becomes "Ann Lee". Exporting splits on spaces again and
+						// puts the second of two parts back in the surname column.
 						name.value = name.value + data[index[i]] + " ";
 					}
 				}
@@ -385,8 +385,12 @@ namespace PCSuitLibary.Model.Contact
 		{
 			if (name != null && !string.IsNullOrEmpty(name.value))
 			{
-				// FirstName, MiddleName, SurName
+				// FirstName, MiddleName, SurName; a name of two parts has no middle name.
 				var names = name.value.Split(' ');
+				if (names.Length == 2 && index.Length == 3)
+				{
+					names = new[] { names[0], "", names[1] };
+				}
 				for (var i = 0; i < names.Length && i < index.Length; i++)
 				{
 					newRow[index[i]] = names[i];
@@ -593,9 +597,9 @@ namespace PCSuitLibary.Model.Contact
 				for (var i = 0; i < phones.Count; i++)
 				{
 					var phone = phones[i];
-					// Phones, e-mails and IMs all draw on item.type from one shared format entry,
-					// and GetPhoneTypeSequence marks entries used as it goes. Slot choice
-					// therefore depends on the order across all contacts exported with that entry.
+					// GetItemIndexType gives each contact its own item.type, and
+					// GetPhoneTypeSequence marks entries used as it goes, so a second value of one
+					// type goes to the next slot of that contact.
 					var sequence = GetPhoneTypeSequence(type, phone.type);
 					var writeIndex = index[sequence];
 
@@ -801,6 +805,11 @@ namespace PCSuitLibary.Model.Contact
 				}
 				catch (InvalidOperationException)
 				{
+					// The provider's failure is passed on and logged below, not read as an empty
+					// table.
+					oleadapter.Dispose();
+					File.Delete(strTempPath);
+					throw;
 				}
 				oleadapter.Dispose();
 				File.Delete(strTempPath);
@@ -829,6 +838,43 @@ namespace PCSuitLibary.Model.Contact
 				}
 				return headerOut;
 			}
+		}
+
+		/// <summary>
+		/// Splits one CSV line on the commas outside double quotes; a doubled quote inside quotes
+		/// is one quote character.
+		/// </summary>
+		private static string[] SplitCSVLine(string line)
+		{
+			var fields = new List<string>();
+			var field = new System.Text.StringBuilder();
+			var quoted = false;
+			for (var i = 0; i < line.Length; i++)
+			{
+				if (line[i] == '"')
+				{
+					if (quoted && i + 1 < line.Length && line[i + 1] == '"')
+					{
+						field.Append('"');
+						i++;
+					}
+					else
+					{
+						quoted = !quoted;
+					}
+				}
+				else if (line[i] == ',' && !quoted)
+				{
+					fields.Add(field.ToString());
+					field.Length = 0;
+				}
+				else
+				{
+					field.Append(line[i]);
+				}
+			}
+			fields.Add(field.ToString());
+			return fields.ToArray();
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -861,20 +907,17 @@ namespace PCSuitLibary.Model.Contact
 							newRow[i] = tmpStr[i];
 						}
 					}
-					// Fields are split on plain commas, so a quoted value that contains a comma
-					// spreads over several columns. Surrounding quotes are trimmed, and extra
-					// fields beyond the header width are ignored.
+					// Fields are split on commas outside quotes, so a quoted value keeps its commas,
+					// and its surrounding quotes go. Extra fields beyond the header width are
+					// ignored.
 					while ((t1 = reader.ReadLine()) != null)
 					{
 						var newRow = dt.NewRow();
 						dt.Rows.Add(newRow);
 
-						var tmpStr = t1.Split(',');
+						var tmpStr = SplitCSVLine(t1);
 						for (var i = 0; i < tmpStr.Length && i < dt.Columns.Count; i++)
 						{
-							tmpStr[i] = tmpStr[i].TrimStart('"');
-							tmpStr[i] = tmpStr[i].TrimEnd('"');
-
 							// Empty fields stay DBNull, which IsAllNull and the Parse methods
 							// treat as absent.
 							if (!String.IsNullOrEmpty(tmpStr[i]))

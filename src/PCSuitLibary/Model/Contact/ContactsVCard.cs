@@ -33,7 +33,8 @@ namespace PCSuitLibary.Model.Contact
                 using (StreamReader sw =
                     new StreamReader(vcardFilePathList, encoding, true))
                 {
-                    string itemString = sw.ReadToEnd();
+                    // Lines may end in CRLF or LF, whatever the system's own line end is.
+                    string itemString = sw.ReadToEnd().Replace("\r\n", "\n").Replace("\n", Environment.NewLine);
                     if (!string.IsNullOrEmpty(itemString))
                     {
                         string[] vcardlist = itemString.Split(
@@ -487,6 +488,10 @@ namespace PCSuitLibary.Model.Contact
                     {
                         type = VCardDefinition.Type.INTERNET;
                     }
+                    else if (str.StartsWith(VCardDefinition.CHARSET) || str.Equals("PREF") || str.Equals("TYPE=PREF"))
+                    {
+                        // A charset or preference parameter names no type.
+                    }
                     else
                     {
                         int index = str.LastIndexOf(VCardDefinition.Type.TYPE);
@@ -539,6 +544,16 @@ namespace PCSuitLibary.Model.Contact
                             )
                         {
                             string[] splits = item.Split(';');
+
+                            // A quoted-printable line ending in "=" (a soft line break) goes on
+                            // in the next line.
+                            if (Array.IndexOf(splits, VCardDefinition.ENCODING_QUOTED) != -1)
+                            {
+                                while (content.EndsWith("=") && lineIndex + 1 < lines.Length)
+                                {
+                                    content = content.Substring(0, content.Length - 1) + lines[++lineIndex];
+                                }
+                            }
 
                             string deqType = null;
                             string dequotedContentType = null;
@@ -824,7 +839,7 @@ namespace PCSuitLibary.Model.Contact
                                     }
 
 
-                                    if (deqType == VCardDefinition.ENCODING_BASE64)
+                                    if (Array.IndexOf(splits, VCardDefinition.ENCODING_BASE64) != -1)
                                     {
                                         byte[] temBytes = Convert.FromBase64String(content);
                                         using (Image image = TypeConvert.Bytes2Image(temBytes))

@@ -31,8 +31,8 @@ namespace PCSuitLibary.Model.Contact
 
                 foreach (var entry in groups.Entries)
                 {
-                    // A cancel during the group pass clears both outputs and leaves this loop, but
-                    // the contact pass below still runs. That pass can rebuild contactsList.
+                    // A cancel during the group pass clears both outputs and leaves this loop; the
+                    // contact pass below stops at its first contact.
                     if (mIsGetContactsCanceled)
                     {
                         contactsList = null;
@@ -97,19 +97,21 @@ namespace PCSuitLibary.Model.Contact
                         // of 12 reports 25. Deleted entries still advance the count, so the value
                         // reaches 100 only when every entry is visited.
                         progress(true, true, PCSuitLibary.Properties.ResourceLibary.Contact_Import_Reading, (float)((++index) * 100) / feedContacts.TotalResults, mIsGetContactsCanceled);
-                        // Cancellation is checked only when a progress callback is supplied.
-                        // Without one, the read runs to the end even after CancelGetContacts has
-                        // been called.
-                        if (mIsGetContactsCanceled)
-                        {                       
-                            contactsList = null;
-                            groupsList = null;
-                            // The second report increments index again, so the final value sent
-                            // with the cancelled flag is one step past the entry being read when
-                            // the cancel was seen.
+                    }
+                    // Cancellation is checked with or without a progress callback, so a cancel
+                    // during the group pass also stops here at the first contact.
+                    if (mIsGetContactsCanceled)
+                    {                       
+                        contactsList = null;
+                        groupsList = null;
+                        // The second report increments index again, so the final value sent
+                        // with the cancelled flag is one step past the entry being read when
+                        // the cancel was seen.
+                        if (progress != null)
+                        {
                             progress(true, true, PCSuitLibary.Properties.ResourceLibary.Contact_Import_Reading, (float)((++index) * 100) / feedContacts.TotalResults, mIsGetContactsCanceled);
-                            break;
                         }
+                        break;
                     }
                     if (false == contact.Deleted)
                     {
@@ -333,7 +335,9 @@ namespace PCSuitLibary.Model.Contact
                                     }
                                     PCSuitLibary.DataStruct.Contact.Company company = new PCSuitLibary.DataStruct.Contact.Company()
                                     {
-                                        name = item.Name + item.Title,
+                                        // Company and title are joined with a comma, as the CSV
+                                        // layouts keep them.
+                                        name = string.IsNullOrEmpty(item.Title) ? item.Name : item.Name + "," + item.Title,
                                         type = (int)type,
                                         label = label
                                     };

@@ -58,19 +58,21 @@ namespace PCSuitLibary.Model.Contact
                         // Percent as a float, e.g. item 3 of 12 gives 25. The cast keeps the
                         // division from truncating to an integer.
                         progress(true, true, ResourceLibary.Contact_Import_Reading, 100 * i / (float)count, mIsGetContactsCanceled);
-                        // Cancellation is checked only when a progress callback is given; with a
-                        // null callback the loop always reads every item.
-                        if (mIsGetContactsCanceled)
+                    }
+                    // Cancellation is checked with or without a progress callback.
+                    if (mIsGetContactsCanceled)
+                    {
+                        // A cancelled read discards everything gathered so far rather than
+                        // returning a partial list.
+                        contactsList = null;
+                        groupsList = null;
+                        // Reports a second time so the callback sees the cancelled state
+                        // before the loop ends.
+                        if (progress != null)
                         {
-                            // A cancelled read discards everything gathered so far rather than
-                            // returning a partial list.
-                            contactsList = null;
-                            groupsList = null;
-                            // Reports a second time so the callback sees the cancelled state
-                            // before the loop ends.
                             progress(true, true, ResourceLibary.Contact_Import_Reading, 100 * i / (float)count, mIsGetContactsCanceled);
-                            break;
                         }
+                        break;
                     }
                     // Created lazily here, so an empty folder leaves contactsList null, not an
                     // empty list.
