@@ -1,5 +1,4 @@
 // One thing under several names: the callers' names point at the existing, fuller classes.
-global using UserLogBase = PCSuitLibary.UserLog.UserLogBase2;
 global using LogEx = DALMEVIA.PCSuit.LogEx;
 global using Config = DALMEVIA.PCSuit.Config;
 global using FileUtil = DALMEVIA.PCSuit.FileUtil;

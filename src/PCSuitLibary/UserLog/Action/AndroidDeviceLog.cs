@@ -5,7 +5,7 @@ namespace PCSuitLibary.UserLog.Action
     /// <summary>
     /// Device identity record; it keeps the default class-name tag.
     /// </summary>
-    class AndroidDeviceLog : UserLogBase2
+    class AndroidDeviceLog : UserLogBase
     {
         public string productId;
         public string duid;

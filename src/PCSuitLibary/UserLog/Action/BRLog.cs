@@ -1,7 +1,7 @@
 using System;
 namespace PCSuitLibary.UserLog.Action
 {
-    public class BRLog : UserLogBase2
+    public class BRLog : UserLogBase
     {
         /// <summary>
         /// Which direction the backup operation ran.

@@ -4,7 +4,7 @@ namespace PCSuitLibary.UserLog.Action
     /// <summary>
     /// Records one GIF making session and its mode.
     /// </summary>
-    class GifMakerLog : UserLogBase2
+    class GifMakerLog : UserLogBase
     {
         public enum GifMode { RECORD, MANUAL}
 

@@ -6,7 +6,7 @@ namespace PCSuitLibary.UserLog.Action
     /// <summary>
     /// CPU speed readings of the PC.
     /// </summary>
-    class PCPhysicLog : UserLogBase2
+    class PCPhysicLog : UserLogBase
     {
         public List<int> cpuspeed;
     }

@@ -4,7 +4,7 @@ namespace PCSuitLibary.UserLog.Action
     /// <summary>
     /// Carries no fields; the record's type name alone identifies the event.
     /// </summary>
-    public class RestoreViaVcardLog : UserLogBase2
+    public class RestoreViaVcardLog : UserLogBase
     {
     }
 }

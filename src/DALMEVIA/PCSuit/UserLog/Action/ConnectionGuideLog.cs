@@ -1,4 +1,5 @@
 using System;
+using PCSuitLibary.UserLog;
 using System.Collections.Generic;
 
 namespace DALMEVIA.PCSuit.UserLog.Action

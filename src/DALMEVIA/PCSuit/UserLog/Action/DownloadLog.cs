@@ -1,4 +1,5 @@
 using System;
+using PCSuitLibary.UserLog;
 
 namespace DALMEVIA.PCSuit.UserLog.Action
 {

@@ -1,3 +1,5 @@
+using PCSuitLibary.UserLog;
+
 namespace DALMEVIA.PCSuit.UserLog.Data
 {
     /// <summary>

@@ -1,4 +1,5 @@
 using DALMEVIA.PCSuit.Model;
+using PCSuitLibary.UserLog;
 
 
 namespace DALMEVIA.PCSuit.UserLog.Data

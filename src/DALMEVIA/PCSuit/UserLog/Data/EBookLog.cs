@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using PCSuitLibary.UserLog;
 
 namespace DALMEVIA.PCSuit.UserLog.Data
 {

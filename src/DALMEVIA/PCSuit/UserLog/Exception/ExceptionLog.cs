@@ -1,4 +1,5 @@
 using System;
+using PCSuitLibary.UserLog;
 using DALMEVIA.PCSuit.Model;
 
 namespace DALMEVIA.PCSuit.UserLog.Exception

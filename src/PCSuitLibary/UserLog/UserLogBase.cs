@@ -6,7 +6,7 @@ namespace PCSuitLibary.UserLog
     /// Base of the usage records; Serializable so instances can be serialized.
     /// </summary>
     [Serializable]
-    public class UserLogBase2
+    public class UserLogBase
     {
         /// <summary>
         /// Defaults to the runtime type name; subclasses override it to report a fixed tag.
