@@ -80,7 +80,7 @@ namespace PCSuit.Tests
             string cache = Config.GetExternalCachePath();
             File.Delete(cache + "UnSend.log");
             File.Delete(cache + "SentFailed.log");
-            FieldInfo instance = typeof(InstanceLog).GetField("mInstane", BindingFlags.NonPublic | BindingFlags.Static);
+            FieldInfo instance = typeof(InstanceLog).GetField("mInstance", BindingFlags.NonPublic | BindingFlags.Static);
             instance.SetValue(null, null);
             using (HttpStub http = new HttpStub())
             {
@@ -89,13 +89,13 @@ namespace PCSuit.Tests
 
                 WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + TestPaths.FreePort() + "/");
                 UserActionLog.GetInstance().AddLog(new LogDataItem("CrashLog", "second"), true);
-                TestPaths.WaitFor(() => Field<int>(typeof(InstanceLog), InstanceLog.GetInstace(), "mSentFailedCount") == 1);
+                TestPaths.WaitFor(() => Field<int>(typeof(InstanceLog), InstanceLog.GetInstance(), "mSentFailedCount") == 1);
                 UserActionLog.GetInstance().Exit();
                 Assert.Equal("1", File.ReadAllText(cache + "SentFailed.log"));
 
                 instance.SetValue(null, null);
                 WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + http.Port + "/");
-                InstanceLog.GetInstace();
+                InstanceLog.GetInstance();
                 TestPaths.WaitFor(() => !File.Exists(cache + "SentFailed.log"));
                 Assert.Contains(Records(http), r => (string)r["record"]["logPair"][0]["type"] == "SentFailedCountLog");
                 Assert.DoesNotContain(Records(http), r => r.ToString().Contains("second"));

@@ -8,7 +8,6 @@ using CoreUtils.Common;
 using PCSuitLibary.UserLog;
 using PCSuitLibary.UserLog.Action;
 using CoreUtils.Network.Protocols;
-using System.Runtime.CompilerServices;
 
 namespace PCSuitLibary.CloudServer
 {
@@ -27,22 +26,12 @@ namespace PCSuitLibary.CloudServer
 			public string patch;
 			public string versionMD5;
 			public string patchMD5;
-
-			[MethodImpl(MethodImplOptions.NoInlining)]
-			public ServerUpgradeInfo()
-			{
-			}
 		}
 
 		public class UpgradeDownloadArgs : EventArgs
 		{
 			public DownloadState state;
 			public double progress;
-
-			[MethodImpl(MethodImplOptions.NoInlining)]
-			public UpgradeDownloadArgs()
-			{
-			}
 		}
 
 		private EventHandler mDownloadEventHandler;
@@ -50,25 +39,21 @@ namespace PCSuitLibary.CloudServer
 		private FENVILIAUpdateLog mUpdateLog;
 		private PCSuitLibary.Delegates.BasicCallback mCheckUpdateCallback;
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private AutoUpgrade()
 		{
 			mRand = new Random();
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public string GetNewUpgradeVersion()
 		{
 			return mNewVersionValue;
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public void SetNewUpgradeVersion(string value)
 		{
 			mNewVersionValue = value;
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static AutoUpgrade GetInstance()
 		{
 			if (mInstance == null)
@@ -78,7 +63,6 @@ namespace PCSuitLibary.CloudServer
 			return mInstance;
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		internal void CheckUpdate(PCSuitLibary.Delegates.BasicCallback callback)
 		{
 			if (callback == null)
@@ -89,11 +73,10 @@ namespace PCSuitLibary.CloudServer
 			{
 				mIsCheckingUpdate = true;
 				mCheckUpdateCallback = callback;
-				ThreadPool.QueueUserWorkItem(new WaitCallback(DoCheckUpdate), callback);
+				ThreadPool.QueueUserWorkItem(DoCheckUpdate, callback);
 			}
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void DoCheckUpdate(object state)
 		{
 			try
@@ -129,29 +112,27 @@ namespace PCSuitLibary.CloudServer
 			}
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		internal void StartUpdate(EventHandler downloadEvent)
 		{
 			mDownloadEventHandler = downloadEvent;
-			ThreadPool.QueueUserWorkItem(new WaitCallback(DoStartUpdate));
+			ThreadPool.QueueUserWorkItem(DoStartUpdate);
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void DoStartUpdate(object state)
 		{
 			try
 			{
 				if (!string.IsNullOrEmpty(mDownloadUrl))
 				{
-					string diffcrUpgradeFile = Config.GetOfflineAutoUpgradeFileName();
-					if (TypeConvert.CheckIsFileMd5Equal(diffcrUpgradeFile, mNewVersionMd5))
+					string upgradeFile = Config.GetOfflineAutoUpgradeFileName();
+					if (TypeConvert.CheckIsFileMd5Equal(upgradeFile, mNewVersionMd5))
 					{
 						UpgradeDownloadArgs upgradeDownloadArgs = new UpgradeDownloadArgs();
 						upgradeDownloadArgs.state = DownloadState.FINISHED;
 						NotifyDownloadEvent(upgradeDownloadArgs);
 						return;
 					}
-					StartDownload(mDownloadUrl, diffcrUpgradeFile);
+					StartDownload(mDownloadUrl, upgradeFile);
 				}
 				else
 				{
@@ -166,33 +147,31 @@ namespace PCSuitLibary.CloudServer
 			}
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private static bool NeedUpgrade(string currentVersion, BranchConfig.UpgradeInfo upgradeInfo, ref string downloadUrl, ref string md5)
 		{
 			if (upgradeInfo == null)
 			{
 				return false;
 			}
-			string value;
-			value = upgradeInfo.version;
+			string newVersion = upgradeInfo.version;
 			downloadUrl = upgradeInfo.address;
 			md5 = upgradeInfo.versionMD5;
-			if (currentVersion == null || value == null)
+			if (currentVersion == null || newVersion == null)
 			{
 				return true;
 			}
-			if (UserSettings.GetKeyValue(UserSettings.Type.AUTO_UPGRADE_IGNORE_CURRENT_VERSION) == bool.TrueString && UserSettings.GetKeyValue(UserSettings.Type.AUTO_UPGRADE_TARGET_VERSION) == value)
+			if (UserSettings.GetKeyValue(UserSettings.Type.AUTO_UPGRADE_IGNORE_CURRENT_VERSION) == bool.TrueString && UserSettings.GetKeyValue(UserSettings.Type.AUTO_UPGRADE_TARGET_VERSION) == newVersion)
 			{
 				return false;
 			}
 			int i;
-			string[] array = currentVersion.Split('.');
-			string[] array2 = value.Split('.');
-			for (i = 0; i < array.Length && i < array2.Length; i++)
+			string[] currentParts = currentVersion.Split('.');
+			string[] newParts = newVersion.Split('.');
+			for (i = 0; i < currentParts.Length && i < newParts.Length; i++)
 			{
-				int num = Convert.ToInt32(array[i]);
-				int num2 = Convert.ToInt32(array2[i]);
-				if (num < num2)
+				int currentPart = Convert.ToInt32(currentParts[i]);
+				int newPart = Convert.ToInt32(newParts[i]);
+				if (currentPart < newPart)
 				{
 					if (i > 1 && !string.IsNullOrEmpty(upgradeInfo.patch))
 					{
@@ -201,21 +180,20 @@ namespace PCSuitLibary.CloudServer
 					}
 					return true;
 				}
-				if (num > num2)
+				if (currentPart > newPart)
 				{
 					return false;
 				}
 			}
-			return i < array2.Length;
+			return i < newParts.Length;
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void StartDownload(string url, string localFile)
 		{
 			try
 			{
 				mDownloader = new Downloader(url, localFile);
-				mDownloader.StateListener += new EventHandler(OnDownloadStateChanged);
+				mDownloader.StateListener += OnDownloadStateChanged;
 				mDownloader.Start();
 			}
 			catch (Exception ex)
@@ -224,7 +202,6 @@ namespace PCSuitLibary.CloudServer
 			}
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void OnDownloadStateChanged(object sender, EventArgs e)
 		{
 			try
@@ -236,21 +213,22 @@ namespace PCSuitLibary.CloudServer
 					upgradeDownloadArgs.state = DownloadState.ERROR;
 					return;
 				}
-				DownloadState state = ((Downloader)sender).State;
-				upgradeDownloadArgs.state = ((Downloader)sender).State;
-				upgradeDownloadArgs.progress = ((Downloader)sender).Progress / 100.0;
+				Downloader downloader = (Downloader)sender;
+				DownloadState state = downloader.State;
+				upgradeDownloadArgs.state = downloader.State;
+				upgradeDownloadArgs.progress = downloader.Progress / 100.0;
 				if (state == DownloadState.FINISHED)
 				{
-					bool flag = false;
+					bool md5Matched = false;
 					FileInfo fileInfo = null;
 					string offlineAutoUpgradeFileName = Config.GetOfflineAutoUpgradeFileName();
-					if (File.Exists(((Downloader)sender).LocalFile))
+					if (File.Exists(downloader.LocalFile))
 					{
-						fileInfo = new FileInfo(((Downloader)sender).LocalFile);
+						fileInfo = new FileInfo(downloader.LocalFile);
 					}
 					if (TypeConvert.CheckIsFileMd5Equal(offlineAutoUpgradeFileName, mNewVersionMd5))
 					{
-						flag = true;
+						md5Matched = true;
 						string offlineAutoUpgradeCheckFileName = Config.GetOfflineAutoUpgradeCheckFileName();
 						NewUpgradeCheckInfo newUpgradeCheckInfo = new NewUpgradeCheckInfo();
 						newUpgradeCheckInfo.value = mNewVersionMd5;
@@ -272,7 +250,7 @@ namespace PCSuitLibary.CloudServer
 						{
 							mUpdateLog.size = fileInfo.Length;
 						}
-						if (flag)
+						if (md5Matched)
 						{
 							mUpdateLog.status = FENVILIAUpdateLog.DownloadStatus.SUCCESS;
 						}
@@ -286,7 +264,6 @@ namespace PCSuitLibary.CloudServer
 				else if (state == DownloadState.STARTING)
 				{
 					mUpdateLog = new FENVILIAUpdateLog(DateTime.Now);
-					Downloader downloader = sender as Downloader;
 					mUpdateLog.domain = TypeConvert.GetUrlDomainName(downloader.ResourceUrl);
 				}
 				else if (state == DownloadState.ERROR && mUpdateLog != null)
@@ -299,14 +276,13 @@ namespace PCSuitLibary.CloudServer
 			}
 			catch (Exception)
 			{
-				UpgradeDownloadArgs upgradeDownloadArgs2 = new UpgradeDownloadArgs();
-				upgradeDownloadArgs2.state = DownloadState.ERROR;
-				NotifyDownloadEvent(upgradeDownloadArgs2);
+				UpgradeDownloadArgs errorArgs = new UpgradeDownloadArgs();
+				errorArgs.state = DownloadState.ERROR;
+				NotifyDownloadEvent(errorArgs);
 			}
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
-		private void NotifyDownloadEvent(AutoUpgrade.UpgradeDownloadArgs args)
+		private void NotifyDownloadEvent(UpgradeDownloadArgs args)
 		{
 			if (mDownloadEventHandler != null)
 			{
@@ -318,7 +294,6 @@ namespace PCSuitLibary.CloudServer
 			}
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		internal void StopUpdate()
 		{
 			if (mDownloader != null)
@@ -331,11 +306,6 @@ namespace PCSuitLibary.CloudServer
 		{
 			public string value;
 			public string version;
-
-			[MethodImpl(MethodImplOptions.NoInlining)]
-			public NewUpgradeCheckInfo()
-			{
-			}
 		}
 	}
 }

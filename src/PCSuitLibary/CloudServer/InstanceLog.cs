@@ -10,51 +10,48 @@ using PCSuitLibary.UserLog;
 using System.Security.Cryptography;
 using CoreUtils.Network.Protocols;
 using System.Text;
-using System.Runtime.CompilerServices;
 using System.Collections.Generic;
 
 namespace PCSuitLibary.CloudServer
 {
 	internal class InstanceLog
 	{
-		private static InstanceLog mInstane;
+		private static InstanceLog mInstance;
 		private string mUnSendLogFilePath;
 		private string mSentFailedLogFilePath;
 		private volatile bool mIsExit;
 		private LogStruct mLogAction;
 		private int mSentFailedCount;
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
-		public static InstanceLog GetInstace()
+		public static InstanceLog GetInstance()
 		{
-			if (mInstane == null)
+			if (mInstance == null)
 			{
-				mInstane = new InstanceLog();
+				mInstance = new InstanceLog();
 			}
-			return mInstane;
+			return mInstance;
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private InstanceLog()
 		{
 			mUnSendLogFilePath = Config.GetExternalCachePath() + "UnSend.log";
 			mSentFailedLogFilePath = Config.GetExternalCachePath() + "SentFailed.log";
-			bool flag = false;
+			bool loaded = false;
 			if (File.Exists(mUnSendLogFilePath))
 			{
-				string text = FileUtil.SafeReadAllFileContent(mUnSendLogFilePath);
-				if (text != null)
+				string json = FileUtil.SafeReadAllFileContent(mUnSendLogFilePath);
+				if (json != null)
 				{
 					try
 					{
-						mLogAction = JsonConvert.DeserializeObject<LogStruct>(text);
+						mLogAction = JsonConvert.DeserializeObject<LogStruct>(json);
 						if (mLogAction != null)
 						{
 							if (mLogAction.logPair == null)
 							{
 								mLogAction.logPair = new List<LogDataItem>();
 							}
-							flag = true;
+							loaded = true;
 						}
 					}
 					catch (Exception ex)
@@ -63,7 +60,7 @@ namespace PCSuitLibary.CloudServer
 					}
 				}
 			}
-			if (!flag)
+			if (!loaded)
 			{
 				mLogAction = new LogStruct();
 				mLogAction.logPair = new List<LogDataItem>();
@@ -74,43 +71,34 @@ namespace PCSuitLibary.CloudServer
 			}.Start();
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public void AddLog(LogDataItem item)
 		{
-			object obj;
-			Monitor.Enter(obj = mLogAction);
-			try
+			lock (mLogAction)
 			{
 				mLogAction.logPair.Add(item);
 			}
-			finally
-			{
-				Monitor.Exit(obj);
-			}
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void SendFailedCountLog()
 		{
 			try
 			{
 				if (File.Exists(mSentFailedLogFilePath))
 				{
-					string text = FileUtil.SafeReadAllFileContent(mSentFailedLogFilePath);
-					if (text != null)
+					string countText = FileUtil.SafeReadAllFileContent(mSentFailedLogFilePath);
+					if (countText != null)
 					{
 						LogStruct logStruct = new LogStruct();
 						logStruct.logPair = new List<LogDataItem>();
-						logStruct.logPair.Add(new LogDataItem("SentFailedCountLog", text));
+						logStruct.logPair.Add(new LogDataItem(LogConstant.Action.SENT_FAILED_COUNT_LOG, countText));
 						UserActionLog.SetUserLogItems(logStruct);
-						string s = JsonConvert.SerializeObject(logStruct);
-						byte[] array = Encoding.UTF8.GetBytes(s);
-						Encrypt(ref array);
-						if (200 != HttpService.UploadActionLogContent(array, ResourceLibary.LogUploadAddress))
+						byte[] content = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(logStruct));
+						Encrypt(ref content);
+						if (200 != HttpService.UploadActionLogContent(content, ResourceLibary.LogUploadAddress))
 						{
-							if (!int.TryParse(text, out mSentFailedCount))
+							if (!int.TryParse(countText, out mSentFailedCount))
 							{
-								LogEx.ERROR("[LOG]", "Parse sent failed count failed!, it's " + text);
+								LogEx.ERROR("[LOG]", "Parse sent failed count failed!, it's " + countText);
 							}
 						}
 						else
@@ -127,7 +115,6 @@ namespace PCSuitLibary.CloudServer
 			}
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public void SendLogThread()
 		{
 			UserActionLog.SetUserLogItems(mLogAction);
@@ -143,35 +130,28 @@ namespace PCSuitLibary.CloudServer
 		/// </summary>
 		internal static void ExitIfStarted()
 		{
-			if (mInstane != null)
+			if (mInstance != null)
 			{
-				mInstane.Exit();
+				mInstance.Exit();
 			}
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public void Exit()
 		{
 			try
 			{
 				mIsExit = true;
-				string s = null;
-				object obj;
-				Monitor.Enter(obj = mLogAction);
-				try
+				string json = null;
+				lock (mLogAction)
 				{
 					if (mLogAction.logPair.Count > 0)
 					{
-						s = JsonConvert.SerializeObject(mLogAction);
+						json = JsonConvert.SerializeObject(mLogAction);
 					}
 				}
-				finally
+				if (json != null)
 				{
-					Monitor.Exit(obj);
-				}
-				if (s != null)
-				{
-					FileUtil.SafeFileCreate(mUnSendLogFilePath, s);
+					FileUtil.SafeFileCreate(mUnSendLogFilePath, json);
 				}
 				else
 				{
@@ -192,29 +172,21 @@ namespace PCSuitLibary.CloudServer
 			}
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void SendPendingLogs()
 		{
-			byte[] array = null;
-			object obj;
-			Monitor.Enter(obj = mLogAction);
-			try
+			byte[] content = null;
+			lock (mLogAction)
 			{
 				if (mLogAction.logPair.Count > 0)
 				{
-					string s = JsonConvert.SerializeObject(mLogAction);
-					array = Encoding.UTF8.GetBytes(s);
-					Encrypt(ref array);
+					content = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(mLogAction));
+					Encrypt(ref content);
 					mLogAction.logPair.Clear();
 				}
 			}
-			finally
+			if (content != null)
 			{
-				Monitor.Exit(obj);
-			}
-			if (array != null)
-			{
-				UploadLog(array);
+				UploadLog(content);
 			}
 			else
 			{
@@ -222,79 +194,53 @@ namespace PCSuitLibary.CloudServer
 			}
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void UploadLog(byte[] content)
 		{
-			bool flag = false;
+			bool sent = false;
 			try
 			{
-				int num = 0;
+				int failures = 0;
 				do
 				{
-					flag = false;
+					sent = false;
 					if (200 != HttpService.UploadActionLogContent(content, ResourceLibary.LogUploadAddress))
 					{
-						num++;
+						failures++;
 					}
 					else
 					{
-						flag = true;
+						sent = true;
 					}
 				}
-				while (!flag && num < 3);
+				while (!sent && failures < 3);
 			}
 			catch (Exception ex)
 			{
-				flag = false;
+				sent = false;
 				LogEx.TRACE("[LOG]", (ex.Message + ex.StackTrace));
 			}
-			if (!flag)
+			if (!sent)
 			{
 				mSentFailedCount++;
 			}
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void Encrypt(ref byte[] data)
 		{
 			try
 			{
-				byte[] array;
-				byte[] array2;
-				Rijndael aes;
-				MemoryStream memoryStream;
-				CryptoStream cryptoStream;
-				byte[] array3 = new byte[16];
-				array = array3;
-				array2 = Encoding.ASCII.GetBytes("KEY_PLACEHOLDER!");
-				aes = Rijndael.Create();
+				Rijndael aes = Rijndael.Create();
 				aes.Mode = CipherMode.CBC;
 				aes.BlockSize = 128;
-				aes.Key = array2;
-				aes.IV = array;
-				memoryStream = new MemoryStream();
-				try
+				aes.Key = Encoding.ASCII.GetBytes("KEY_PLACEHOLDER!");
+				aes.IV = new byte[16];
+				using (MemoryStream memoryStream = new MemoryStream())
 				{
-					cryptoStream = new CryptoStream(memoryStream, aes.CreateEncryptor(), CryptoStreamMode.Write);
-					try
+					using (CryptoStream cryptoStream = new CryptoStream(memoryStream, aes.CreateEncryptor(), CryptoStreamMode.Write))
 					{
 						cryptoStream.Write(data, 0, data.Length);
 						cryptoStream.FlushFinalBlock();
 						data = memoryStream.ToArray();
-					}
-					finally
-					{
-						if (cryptoStream != null)
-						{
-							cryptoStream.Dispose();
-						}
-					}
-				}
-				finally
-				{
-					if (memoryStream != null)
-					{
-						memoryStream.Dispose();
 					}
 				}
 			}

@@ -44,7 +44,6 @@ namespace PCSuitLibary.CloudServer
         }
 
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         ~LogProcess()
         {
             ForceFlushBufferToFile();            
@@ -57,17 +56,17 @@ namespace PCSuitLibary.CloudServer
             {
                 if (File.Exists(LogFilePath))
                 {
-                    var reader = new byte[BUFFERMAXSIZE];
+                    var buffer = new byte[BUFFERMAXSIZE];
                     using (FileStream fs = new FileStream(LogFilePath, FileMode.Open))
                     {
                         using (BinaryReader br = new BinaryReader(fs, Encoding.UTF8))
                         {
-                            int readLength = br.Read(reader, 0, BUFFERMAXSIZE);
+                            int readLength = br.Read(buffer, 0, BUFFERMAXSIZE);
                             if (readLength > 0)
                             {
-                                byte[] newReader = AesDecrypt(reader, readLength);
+                                byte[] plain = AesDecrypt(buffer, readLength);
                             
-                                string json = Encoding.UTF8.GetString(newReader, 0, newReader.Length);
+                                string json = Encoding.UTF8.GetString(plain, 0, plain.Length);
                                 LogStruct localLogAction = JsonConvert.DeserializeObject<LogStruct>(json);
                                 if (mLogAction == null)
                                 {
@@ -105,16 +104,16 @@ namespace PCSuitLibary.CloudServer
             {
                 if (File.Exists(LogFilePath))
                 {
-                    var reader = new byte[BUFFERMAXSIZE];
+                    var buffer = new byte[BUFFERMAXSIZE];
                     using (FileStream fs = new FileStream(LogFilePath, FileMode.Open))
                     {
                         using (BinaryReader br = new BinaryReader(fs, Encoding.UTF8))
                         {
-                            int readLength = br.Read(reader, 0, BUFFERMAXSIZE);
+                            int readLength = br.Read(buffer, 0, BUFFERMAXSIZE);
                             if (readLength > 0)
                             {
-                                byte[] newReader = AesDecrypt(reader, readLength);
-                                string json = Encoding.UTF8.GetString(newReader, 0, newReader.Length);
+                                byte[] plain = AesDecrypt(buffer, readLength);
+                                string json = Encoding.UTF8.GetString(plain, 0, plain.Length);
                                 someLogStruct = JsonConvert.DeserializeObject<LogStruct>(json);
                             }
                         }
@@ -137,11 +136,10 @@ namespace PCSuitLibary.CloudServer
                 {
                     if ((mLogAction.logPair != null) && (mLogAction.logPair.Count > 0))
                     {
-                        string tmpJsonString = JsonConvert.SerializeObject(mLogAction);
-                        data = Encoding.UTF8.GetBytes(tmpJsonString);
+                        string json = JsonConvert.SerializeObject(mLogAction);
+                        data = Encoding.UTF8.GetBytes(json);
                         AesEncrypt(ref data);
                         mLogAction.logPair.Clear();                        
-                        mLogAction.logPair = null;
                         mLogAction.logPair = new List<LogDataItem>();
                     }
                 }
@@ -160,14 +158,13 @@ namespace PCSuitLibary.CloudServer
                     using (BinaryWriter bw = new BinaryWriter(fs, Encoding.UTF8))
                     {
                         string json = JsonConvert.SerializeObject(mLogAction);
-                        byte[] writter = Encoding.UTF8.GetBytes(json);
+                        byte[] bytes = Encoding.UTF8.GetBytes(json);
                         if (isEncrypted)
                         {
-                            AesEncrypt(ref writter);
+                            AesEncrypt(ref bytes);
                         }
-                        bw.Write(writter, 0, writter.Length);
+                        bw.Write(bytes, 0, bytes.Length);
                         mLogAction.logPair.Clear();                        
-                        mLogAction.logPair = null;
                         mLogAction.logPair = new List<LogDataItem>();
                     }
                 }
@@ -184,14 +181,14 @@ namespace PCSuitLibary.CloudServer
             {
                 byte[] IV = new byte[16];
                 byte[] key = Encoding.UTF8.GetBytes("KEY_PLACEHOLDER_");
-                SymmetricAlgorithm encryptorSymmetric = Rijndael.Create();
-                encryptorSymmetric.Mode = CipherMode.CBC;
-                encryptorSymmetric.BlockSize = 128;
-                encryptorSymmetric.Key = key;
-                encryptorSymmetric.IV = IV;
+                SymmetricAlgorithm aes = Rijndael.Create();
+                aes.Mode = CipherMode.CBC;
+                aes.BlockSize = 128;
+                aes.Key = key;
+                aes.IV = IV;
                 using (MemoryStream memoryStream = new MemoryStream())
                 {
-                    using (CryptoStream cryptoStream = new CryptoStream(memoryStream, encryptorSymmetric.CreateEncryptor(), CryptoStreamMode.Write))
+                    using (CryptoStream cryptoStream = new CryptoStream(memoryStream, aes.CreateEncryptor(), CryptoStreamMode.Write))
                     {
                         cryptoStream.Write(data, 0, data.Length);
                         cryptoStream.FlushFinalBlock();
@@ -211,22 +208,22 @@ namespace PCSuitLibary.CloudServer
             {
                 byte[] IV = new byte[16];
                 byte[] key = Encoding.UTF8.GetBytes("KEY_PLACEHOLDER_");
-                SymmetricAlgorithm encryptorSymmetric = Rijndael.Create();
-                encryptorSymmetric.Mode = CipherMode.CBC;
-                encryptorSymmetric.BlockSize = 128;
-                encryptorSymmetric.Key = key;
-                encryptorSymmetric.IV = IV;
-                byte[] mRespedBytes;
+                SymmetricAlgorithm aes = Rijndael.Create();
+                aes.Mode = CipherMode.CBC;
+                aes.BlockSize = 128;
+                aes.Key = key;
+                aes.IV = IV;
+                byte[] decrypted;
                 using (MemoryStream memoryStream = new MemoryStream())
                 {
-                    using (CryptoStream cryptoStream = new CryptoStream(memoryStream, encryptorSymmetric.CreateDecryptor(), CryptoStreamMode.Write))
+                    using (CryptoStream cryptoStream = new CryptoStream(memoryStream, aes.CreateDecryptor(), CryptoStreamMode.Write))
                     {
                         cryptoStream.Write(data, 0, readLength);
                         cryptoStream.FlushFinalBlock();
-                        mRespedBytes = memoryStream.ToArray();
+                        decrypted = memoryStream.ToArray();
                     }
                 }
-                return mRespedBytes;
+                return decrypted;
             }
             catch (Exception)
             {
@@ -335,9 +332,9 @@ namespace PCSuitLibary.CloudServer
                     if (localLogStruct.logPair == null) localLogStruct.logPair = new List<LogDataItem>();
                     if (mLogAction != null && mLogAction.logPair != null)
                     {
-                        foreach (LogDataItem mLogDataItem in mLogAction.logPair)
+                        foreach (LogDataItem item in mLogAction.logPair)
                         {
-                            localLogStruct.logPair.Add(mLogDataItem);
+                            localLogStruct.logPair.Add(item);
                         }
                     }
                     mLogAction = localLogStruct;

@@ -246,7 +246,7 @@ namespace PCSuitLibary.CloudServer
             // Immediate sends go straight to InstanceLog, bypassing the queue and the exit flag.
             if (isTrigtoSend)
             {
-                InstanceLog.GetInstace().AddLog(content);
+                InstanceLog.GetInstance().AddLog(content);
                 return true;
             }
             else

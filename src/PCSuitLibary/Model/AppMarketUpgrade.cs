@@ -26,29 +26,29 @@ namespace PCSuitLibary.Model
                     postData.Add("data", JsonConvert.SerializeObject(appsInfo));
                     string sourceUrl = @"http://sj.appmarket.example/app/getUpdate.php" + @"?duid=" + duid + @"&guid=" + Config.GetGUIDValue()
                         + @"&clientVersion=" + Config.GetApplicationVersion();
-                    string httpResult_Post = HttpService.GetHttpPostResponseContent(sourceUrl, postData);
-                    if (httpResult_Post != null)
+                    string result = HttpService.GetHttpPostResponseContent(sourceUrl, postData);
+                    if (result != null)
                     {
-                        updateApps = JsonConvert.DeserializeObject<UpdateMarketApps>(httpResult_Post);
+                        updateApps = JsonConvert.DeserializeObject<UpdateMarketApps>(result);
                         if (updateApps != null) {
-                            UpdateMarketApps updateApps_new = new UpdateMarketApps();
+                            UpdateMarketApps nonNullApps = new UpdateMarketApps();
                             if (updateApps.userApps != null && updateApps.userApps.Count > 0) {
-                                updateApps_new.userApps = new List<MarketAppInfo>();
+                                nonNullApps.userApps = new List<MarketAppInfo>();
                                 foreach (MarketAppInfo info in updateApps.userApps) {
                                     if (info != null) {
-                                        updateApps_new.userApps.Add(info);
+                                        nonNullApps.userApps.Add(info);
                                     }
                                 }
                             }
                             if (updateApps.sysApps != null && updateApps.sysApps.Count > 0) {
-                                updateApps_new.sysApps = new List<MarketAppInfo>();
+                                nonNullApps.sysApps = new List<MarketAppInfo>();
                                 foreach (MarketAppInfo info in updateApps.sysApps) {
                                     if (info != null) {
-                                        updateApps_new.sysApps.Add(info);
+                                        nonNullApps.sysApps.Add(info);
                                     }
                                 }
                             }
-                            updateApps = updateApps_new;
+                            updateApps = nonNullApps;
                         }
                     }
                     else
@@ -170,10 +170,10 @@ namespace PCSuitLibary.Model
                     string sourceUrl = @"http://portal.appmarket.example/app/getRecovery.php" + @"?duid=" + duid + @"&usercount=" + usercount
                         + @"&syscount=" + syscount;
 
-                    string httpResult_Post = HttpService.GetHttpPostResponseContent(sourceUrl, postData);
-                    if (httpResult_Post != null)
+                    string result = HttpService.GetHttpPostResponseContent(sourceUrl, postData);
+                    if (result != null)
                     {
-                        recoveryApps = JsonConvert.DeserializeObject<RecoveryMarketApps>(httpResult_Post);
+                        recoveryApps = JsonConvert.DeserializeObject<RecoveryMarketApps>(result);
 
                     }
                     else
@@ -208,15 +208,15 @@ namespace PCSuitLibary.Model
             public Result result;
         }
         public static bool RetrieveAppSecurityInfo(SourceAppInfo app,out List<SecurityInfo> secInfo) {
-            bool bpass = true;
+            bool pass = true;
             secInfo = null;
             try {
                 if (app != null) {
                     string sourceUrl = @"http://sd.appmarket.example/app/getSecurity.php?packageName=" + app.packageName + "&versionCode=" + app.versionCode
                         + "&title=" + HttpUtility.UrlEncode(app.title) + "&fileMd5=" + app.fileMd5 + "&cerStrMd5=" + app.cerStrMd5;
-                    string result_Get = HttpService.GetHttpResponseContent(sourceUrl);
-                    if (result_Get != null) {
-                        secInfo = JsonConvert.DeserializeObject<List<SecurityInfo>>(result_Get);
+                    string result = HttpService.GetHttpResponseContent(sourceUrl);
+                    if (result != null) {
+                        secInfo = JsonConvert.DeserializeObject<List<SecurityInfo>>(result);
 
                     } else {
                         LogEx.TRACE("[APP]","Network error while retrieve app's Security info");
@@ -225,7 +225,7 @@ namespace PCSuitLibary.Model
                 if (secInfo != null) {
                     foreach (SecurityInfo info in secInfo) {
                         if (info!=null && info.result == SecurityInfo.Result.FAILED) {
-                            bpass = false;
+                            pass = false;
                             break;
                         }
                     }
@@ -235,7 +235,7 @@ namespace PCSuitLibary.Model
                 LogEx.TRACE("[APP]",ex.Message + ex.StackTrace);
             }
 
-            return bpass;
+            return pass;
         }
 
         /// <summary>

@@ -183,7 +183,7 @@ namespace DALMEVIA.PCSuit.CloudCommunicate {
 
         private  void GetCaptchaThreadMain() {
             CloudReturnData crd = CallCloudAPI(Api, UseKey, Param);
-            if (crd != null && crd.code == 1) {
+            if (crd != null && crd.code == CloudAPICode.SUCCESS) {
                 CaptchaInfo ci = Newtonsoft.Json.JsonConvert.DeserializeObject<CaptchaInfo>(crd.data.ToString());
                 GetCaptchaCB(ci);
             } else {
@@ -197,7 +197,7 @@ namespace DALMEVIA.PCSuit.CloudCommunicate {
                 CheckCloudKeyCB(false);
                 return;
             }
-            if (crd.code == 1) {
+            if (crd.code == CloudAPICode.SUCCESS) {
                 CheckCloudKeyCB(true);
             } else {
                 CheckCloudKeyCB(false);
@@ -210,7 +210,7 @@ namespace DALMEVIA.PCSuit.CloudCommunicate {
             if (String.IsNullOrEmpty(Key)) return false;
             var crd = CallCloudAPI(API_AUTH_VERIFYKEY, true, "{}");
             if (crd == null) return false;
-            if (crd.code != 1) return false;
+            if (crd.code != CloudAPICode.SUCCESS) return false;
             return true;
         }
 
@@ -296,9 +296,9 @@ namespace DALMEVIA.PCSuit.CloudCommunicate {
                 using (Stream reqstream = req.GetRequestStream()) {
                     reqstream.Write(bytes, 0, bytes.Length);
                     using (var resp = (HttpWebResponse) req.GetResponse()) {
-                        using (Stream respString = resp.GetResponseStream()) {
-                            using (var respStream = new StreamReader(respString)) {
-                                String respHtml = respStream.ReadToEnd();
+                        using (Stream respStream = resp.GetResponseStream()) {
+                            using (var respReader = new StreamReader(respStream)) {
+                                String respHtml = respReader.ReadToEnd();
                                 CloudReturnData crd = Newtonsoft.Json.JsonConvert.DeserializeObject<CloudReturnData>(respHtml);
                                 //尝试修改状态
                                 TryChangeLogin(Api, crd);

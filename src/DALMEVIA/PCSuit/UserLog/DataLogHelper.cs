@@ -41,84 +41,84 @@ namespace DALMEVIA.PCSuit.UserLog
         public static ContactLog GenerateContactLog(List<Contact> contacts)
         {
             // A null list gives a log with count 0 and every bucket at zero.
-            ContactLog agent = new ContactLog();
+            ContactLog log = new ContactLog();
 
             if (contacts != null)
             {
-                agent.count = contacts.Count;
-                int temp;
+                log.count = contacts.Count;
+                int count;
                 // Null contacts are counted in count but not in any bucket.
                 foreach (Contact c in contacts)
                 {
                     if (c != null)
                     {
                         // A null collection counts the same as an empty one, in the zero bucket.
-                        temp = 0;
+                        count = 0;
                         //公司
                         if (c.companies != null)
                         {
-                            temp = c.companies.Count;
+                            count = c.companies.Count;
                         }
-                        FillContactLog(temp, ref agent.company);
+                        FillContactLog(count, ref log.company);
 
 
                         //电话号码
-                        temp = 0;
+                        count = 0;
                         if (c.phones != null)
                         {
-                            temp = c.phones.Count;
+                            count = c.phones.Count;
                         }
-                        FillContactLog(temp, ref agent.phone);
+                        FillContactLog(count, ref log.phone);
 
 
                         // email
-                        temp = 0;
+                        count = 0;
                         if (c.emails != null)
                         {
-                            temp = c.emails.Count;
+                            count = c.emails.Count;
                         }
-                        FillContactLog(temp, ref agent.email);
+                        FillContactLog(count, ref log.email);
 
 
                         //address
-                        temp = 0;
+                        count = 0;
                         if (c.addresses != null)
                         {
-                            temp = c.addresses.Count;
+                            count = c.addresses.Count;
                         }
-                        FillContactLog(temp, ref agent.address);
+                        FillContactLog(count, ref log.address);
 
 
                         //im
-                        temp = 0;
+                        count = 0;
                         if (c.ims != null)
                         {
-                            temp = c.ims.Count;
+                            count = c.ims.Count;
                         }
-                        FillContactLog(temp, ref agent.im);
+                        FillContactLog(count, ref log.im);
 
 
                         //photo
-                        temp = 0;
+                        count = 0;
                         if (c.photos != null)
                         {
-                            temp = c.photos.Count;
+                            count = c.photos.Count;
                         }
-                        FillContactLog(temp, ref agent.photo);
+                        FillContactLog(count, ref log.photo);
 
 
                         //member
-                        temp = 0;
+                        count = 0;
                         if (c.groupsMember != null)
                         {
-                            temp = c.groupsMember.Count;
+                            count = c.groupsMember.Count;
                         }
-                        FillContactLog(temp, ref agent.member);
+                        FillContactLog(count, ref log.member);
                     }
                 }
             }
 
-            return agent;
+            return log;
         }
 
 
@@ -126,18 +126,18 @@ namespace DALMEVIA.PCSuit.UserLog
         /// Puts a contact into one of three buckets by how many entries of a field it has: 0, 1, or
         /// 2 and more.
         /// </summary>
-        static void FillContactLog(int o, ref ContactLog.ItemCount x)
+        static void FillContactLog(int count, ref ContactLog.ItemCount bucket)
         {
-            switch (o)
+            switch (count)
             {
                 case 0:
-                    x.zero++;
+                    bucket.zero++;
                     break;
                 case 1:
-                    x.one++;
+                    bucket.one++;
                     break;
                 default:
-                    x.more++;
+                    bucket.more++;
                     break;
             }
         }
@@ -165,8 +165,7 @@ namespace DALMEVIA.PCSuit.UserLog
                     {
                         if (person.ContainsKey(s.address))
                         {
-                            int temp = (int)person[s.address];
-                            person[s.address] = temp = temp + 1;
+                            person[s.address] = (int)person[s.address] + 1;
 
                         }
                         else
@@ -180,8 +179,7 @@ namespace DALMEVIA.PCSuit.UserLog
                         // whatever their time.
                         if (date.ContainsKey(s.date.Date))
                         {
-                            int d = (int)date[s.date.Date];
-                            date[s.date.Date] = d = d + 1;
+                            date[s.date.Date] = (int)date[s.date.Date] + 1;
                         }
                         else
                         {
@@ -190,16 +188,16 @@ namespace DALMEVIA.PCSuit.UserLog
                     }
                 }
 
-                IDictionaryEnumerator ide = person.GetEnumerator();
-                while (ide.MoveNext())
+                IDictionaryEnumerator senders = person.GetEnumerator();
+                while (senders.MoveNext())
                 {
                     // The same bucketing is used for senders and for days.
-                    GeneratePersonSMSLog((int)ide.Value, ref log.person);
+                    GeneratePersonSMSLog((int)senders.Value, ref log.person);
                 }
-                IDictionaryEnumerator ide1 = date.GetEnumerator();
-                while (ide1.MoveNext())
+                IDictionaryEnumerator days = date.GetEnumerator();
+                while (days.MoveNext())
                 {
-                    GeneratePersonSMSLog((int)ide1.Value, ref log.date);
+                    GeneratePersonSMSLog((int)days.Value, ref log.date);
                 }
             }
 
@@ -210,41 +208,41 @@ namespace DALMEVIA.PCSuit.UserLog
         /// Buckets: 0, 1, 2, 3–5, 6–10, 11–50, 51–100, and everything above. 7 goes into ten, and
         /// 101 into more.
         /// </summary>
-        static void GeneratePersonSMSLog(int o, ref SMSLog.ItemCount x)
+        static void GeneratePersonSMSLog(int count, ref SMSLog.ItemCount bucket)
         {
-            switch (o)
+            switch (count)
             {
                 case 0:
-                    x.zero++;
+                    bucket.zero++;
                     break;
                 case 1:
-                    x.one++;
+                    bucket.one++;
                     break;
                 case 2:
-                    x.two++;
+                    bucket.two++;
                     break;
                 default:
                     // Negative values can't come from GenerateSMSLog, but here they would fall
                     // through to more.
-                    if (o > 2 && o <= 5)
+                    if (count > 2 && count <= 5)
                     {
-                        x.five++;
+                        bucket.five++;
                     }
-                    else if (o > 5 && o <= 10)
+                    else if (count > 5 && count <= 10)
                     {
-                        x.ten++;
+                        bucket.ten++;
                     }
-                    else if (o > 10 && o <= 50)
+                    else if (count > 10 && count <= 50)
                     {
-                        x.fifty++;
+                        bucket.fifty++;
                     }
-                    else if (o > 50 && o <= 100)
+                    else if (count > 50 && count <= 100)
                     {
-                        x.hundred++;
+                        bucket.hundred++;
                     }
                     else
                     {
-                        x.more++;
+                        bucket.more++;
                     }
                     break;
             }
@@ -300,12 +298,12 @@ namespace DALMEVIA.PCSuit.UserLog
                 System.Collections.IDictionaryEnumerator ide = book_ex.GetEnumerator();
                 while (ide.MoveNext())
                 {
-                    EBookLog.BookItem appender = new EBookLog.BookItem();
+                    EBookLog.BookItem item = new EBookLog.BookItem();
 
-                    appender.extension = (String)ide.Key;
-                    appender.count = (int)ide.Value;
+                    item.extension = (String)ide.Key;
+                    item.count = (int)ide.Value;
 
-                    ebookLog.table.Add(appender);
+                    ebookLog.table.Add(item);
                 }
             }
 

@@ -172,13 +172,13 @@ namespace PCSuitLibary.Model.App
             {
                 string hotdegree = null;
                 string rateUninstall = null;
-                int helth = 0;
+                int health = 0;
                 int uninstallRateInt = 0;
                 foreach (var item in appsList)
                 {
                     hotdegree = null;
                     rateUninstall = null;
-                    helth = 0;
+                    health = 0;
                     uninstallRateInt = 0;
                     lock (mScoresList)
                     {
@@ -219,23 +219,23 @@ namespace PCSuitLibary.Model.App
 
                                     if (uninstallRate <= 0.03)
                                     {
-                                        helth = 5;
+                                        health = 5;
                                     }
                                     else if (uninstallRate <= 0.063f)
                                     {
-                                        helth = 4;
+                                        health = 4;
                                     }
                                     else if (uninstallRate <= 0.15f)
                                     {
-                                        helth = 3;
+                                        health = 3;
                                     }
                                     else if (uninstallRate <= 0.5f)
                                     {
-                                        helth = 2;
+                                        health = 2;
                                     }
                                     else
                                     {
-                                        helth = 1;
+                                        health = 1;
                                     }
                                 }
                                 if (float.TryParse(scoreItem.rateHot, out hotdegreeRate))
@@ -249,7 +249,7 @@ namespace PCSuitLibary.Model.App
                     item.rateHot = hotdegree;
                     item.rateUninstall = rateUninstall;
                     item.uninstallRateInt = uninstallRateInt;
-                    item.helth = helth;
+                    item.helth = health;
                 }
             }
             catch (Exception exce)
@@ -268,19 +268,18 @@ namespace PCSuitLibary.Model.App
                 mInstalledPackageNamesList = new List<string>();
                 if (null != info.userAppList)
                 {
-                    foreach (AppItemInfo temp in info.userAppList)
+                    foreach (AppItemInfo app in info.userAppList)
                     {
-                        mInstalledPackageNamesList.Add(temp.packageName);
+                        mInstalledPackageNamesList.Add(app.packageName);
                     }
                 }
                 if (null != info.sysAppList)
                 {
-                    foreach (AppItemInfo temp in info.sysAppList)
+                    foreach (AppItemInfo app in info.sysAppList)
                     {
-                        mInstalledPackageNamesList.Add(temp.packageName);
+                        mInstalledPackageNamesList.Add(app.packageName);
                     }
                 }
-                string result = UserSettings.GetKeyValue(UserSettings.Type.InstalledApps);
                 UserSettings.SetKeyValue(UserSettings.Type.InstalledApps, JsonConvert.SerializeObject(mInstalledPackageNamesList));
                 //更新本地的推荐列表
                 AppUserRecommendHelper.UpdateUserRecommendAppsCache();
@@ -316,16 +315,16 @@ namespace PCSuitLibary.Model.App
                 {
                     if (mItemRecommendsList.ContainsKey(key))
                     {
-                        List<MarketRecommandItem> value = mItemRecommendsList[key];
-                        if (value != null)
+                        List<MarketRecommandItem> recommends = mItemRecommendsList[key];
+                        if (recommends != null)
                         {
                             // Removes recommendations that are already installed. The i-- keeps
                             // the shifted element from being skipped.
-                            for (int i = 0; i < value.Count; i++)
+                            for (int i = 0; i < recommends.Count; i++)
                             {
-                                if (mInstalledPackageNamesList.Contains(value[i].packageName))
+                                if (mInstalledPackageNamesList.Contains(recommends[i].packageName))
                                 {
-                                    value.RemoveAt(i);
+                                    recommends.RemoveAt(i);
                                     i--;
                                 }
                             }
@@ -364,8 +363,8 @@ namespace PCSuitLibary.Model.App
             string result = HttpService.GetHttpResponseContent(ResourceLibary.App_Recommend_Item_Url + packageName + "&guid=" + Config.GetGUIDValue());
             if (null != result)
             {
-                List<MarketRecommandItem> scoreList = JsonConvert.DeserializeObject<List<MarketRecommandItem>>(result);
-                if (null != scoreList && scoreList.Count > 0)
+                List<MarketRecommandItem> recommends = JsonConvert.DeserializeObject<List<MarketRecommandItem>>(result);
+                if (null != recommends && recommends.Count > 0)
                 {
                     if (mItemRecommendsList == null)
                     {
@@ -376,7 +375,7 @@ namespace PCSuitLibary.Model.App
                         // Another caller may have added this key meanwhile; the first entry stays.
                         if (!mItemRecommendsList.ContainsKey(packageName))
                         {
-                            mItemRecommendsList.Add(packageName, scoreList);
+                            mItemRecommendsList.Add(packageName, recommends);
                         }
                     }
                     // Prunes the cached list in place. When the key was new, that is the same
@@ -384,7 +383,7 @@ namespace PCSuitLibary.Model.App
                     UpdateItemRecommend(packageName);
                 }
                 // An empty result is returned but not cached, so the next call requests it again.
-                return scoreList;
+                return recommends;
             }
             return null;
         }

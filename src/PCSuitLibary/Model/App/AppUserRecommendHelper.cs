@@ -131,8 +131,8 @@ namespace PCSuitLibary.Model.App
                 }
 
                 // Remove the omit items
-                bool b = false;
-                bool IsRemoved = false;
+                bool refetch = false;
+                bool isRemoved = false;
                 // This lock is taken on the list object itself. If another thread replaces
                 // mUserRecommendsList with a new list or null, later callers lock a different
                 // object and this guard no longer excludes them.
@@ -150,7 +150,7 @@ namespace PCSuitLibary.Model.App
                             // packages would leave the second one in the list.
                             mUserRecommendsList.RemoveAt(i);
                             i--;
-                            IsRemoved = true;
+                            isRemoved = true;
                         }
 
                     }
@@ -161,18 +161,18 @@ namespace PCSuitLibary.Model.App
                     // removed.
                     if (mUserRecommendsList.Count < MAXSHOWCOUNT)
                     {
-                        b = true;
+                        refetch = true;
                     }
                 }
 
                 // Check the items to add
-                if (b)
+                if (refetch)
                 {
                     RetrieveUserRecommend();
                 }
                 else
                 {
-                    if (IsRemoved)
+                    if (isRemoved)
                     {
                         try
                         {
@@ -222,9 +222,9 @@ namespace PCSuitLibary.Model.App
             {
                 try
                 {
-                    MyWorkItem item = (MyWorkItem)o;
+                    RemoveRequest item = (RemoveRequest)o;
                     AppMarketHelper.MarketRecommandItem removeItem = null;
-                    bool IsRemoved = false;
+                    bool isRemoved = false;
                     if (item != null && item.json != null)
                     {
                         removeItem = JsonConvert.DeserializeObject<AppMarketHelper.MarketRecommandItem>(item.json);
@@ -271,7 +271,7 @@ namespace PCSuitLibary.Model.App
                                 {
                                     if (mUserRecommendsList[i] != null && removeItem != null && mUserRecommendsList[i].packageName == removeItem.packageName)
                                     {
-                                        IsRemoved = true;
+                                        isRemoved = true;
                                         // Break after the first match. Only one entry per package
                                         // name is removed, even if the server sent duplicates.
                                         mUserRecommendsList.Remove(mUserRecommendsList[i]);
@@ -311,7 +311,7 @@ namespace PCSuitLibary.Model.App
 
                             try
                             {
-                                if (IsRemoved && UserRecommendAppsRemovedEvent != null)
+                                if (isRemoved && UserRecommendAppsRemovedEvent != null)
                                 {
                                     UserRecommendAppsRemovedEvent(null, new UserRecommendAppsArgs() { RemovedUserRecommendItem = removeItem });
                                 }
@@ -353,10 +353,10 @@ namespace PCSuitLibary.Model.App
                 {
                     LogEx.ERROR("[APP]", ex.Message + ex.StackTrace);
                 }
-            }, new MyWorkItem() { json = json, removeTag = logTag });
+            }, new RemoveRequest() { json = json, removeTag = logTag });
         }
 
-        private class MyWorkItem
+        private class RemoveRequest
         {
             public string json;
             public string removeTag;
@@ -365,13 +365,13 @@ namespace PCSuitLibary.Model.App
         /// <summary>
         /// Retrieve list raw data from PC server
         /// </summary>
-        /// <param name="o">Retrieve state</param>
+        /// <param name="state">Retrieve state</param>
         /// <returns></returns>
-        private static List<AppMarketHelper.MarketRecommandItem> RetrieveRawUserRecommendApps(out UserRecommendAppsArgs.Type o)
+        private static List<AppMarketHelper.MarketRecommandItem> RetrieveRawUserRecommendApps(out UserRecommendAppsArgs.Type state)
         {
             // This returns Success with an empty list when the server's first page is empty. It
             // returns Failed with null only when an HTTP response is null.
-            o = UserRecommendAppsArgs.Type.Success;
+            state = UserRecommendAppsArgs.Type.Success;
             List<AppMarketHelper.MarketRecommandItem> list = new List<AppMarketHelper.MarketRecommandItem>();
             List<string> list_omit = null;
             try
@@ -399,7 +399,7 @@ namespace PCSuitLibary.Model.App
                     LogEx.TRACE("[APP]", "User recommend apps deserialize error: " + ex.Message + ex.StackTrace);
                 }
             }
-            int count = 0;
+            int start = 0;
             // The list is paged 30 items at a time. start advances 0, 30, 60 … until at least
             // MAXSHOWCOUNT items survive the omit filters.
             int max = 30;
@@ -413,19 +413,19 @@ namespace PCSuitLibary.Model.App
                 if (deviceName != null)
                 {
                     s = HttpService.GetHttpResponseContent(Properties.ResourceLibary.App_Recommend_User_Url
-                            + Config.GetGUIDValue() + "&duid=" + deviceName + "&start=" + count + "&max=" + max);
+                            + Config.GetGUIDValue() + "&duid=" + deviceName + "&start=" + start + "&max=" + max);
                 }
                 else
                 {
                     s = HttpService.GetHttpResponseContent(Properties.ResourceLibary.App_Recommend_User_Url
-                            + Config.GetGUIDValue() + "&start=" + count + "&max=" + max);
+                            + Config.GetGUIDValue() + "&start=" + start + "&max=" + max);
 
                 }
                 // A null response at any page discards the pages already gathered and reports
                 // Failed.
                 if (s == null)
                 {
-                    o = UserRecommendAppsArgs.Type.Failed;
+                    state = UserRecommendAppsArgs.Type.Failed;
                     list = null;
                     break;
                 }
@@ -461,7 +461,7 @@ namespace PCSuitLibary.Model.App
                     break;
                 }
 
-                count += max;
+                start += max;
             } while (list.Count < MAXSHOWCOUNT);
             return list;
         }

@@ -18,7 +18,7 @@ namespace DALMEVIA.PCSuit.UserLog.Action
                 return info;
             }
         }
-        volatile bool mIsExisted = false;
+        volatile bool mIsExited = false;
         private AppMarketClickLog()
         {
             info = new Dictionary<string, long>();
@@ -52,7 +52,7 @@ namespace DALMEVIA.PCSuit.UserLog.Action
             {
                 // Checked before taking the lock, so a click racing with Exit may still be
                 // counted.
-                if (mIsExisted)
+                if (mIsExited)
                 {
                     return;
                 }
@@ -78,7 +78,7 @@ namespace DALMEVIA.PCSuit.UserLog.Action
 
         public void Exit()
         {
-            mIsExisted = true;
+            mIsExited = true;
         }
     }
 }
