@@ -33,10 +33,10 @@ namespace PCSuitLibary.CloudServer
                     string guid = Config.GetGUIDValue();
                     string ver = Config.GetApplicationVersion();
                     string src = Config.GetFirstSource();
-                    string protocol = "http://stats.example/tj/mark.php";
+                    string markUrl = "http://stats.example/tj/mark.php";
                     // The action is sent as its integer enum value. For example, an ACT value of
                     // 12 gives "&id=12".
-                    string url = string.Format("{0}?guid={1}&ver={2}&src={3}&id={4}", protocol, guid, ver, src, (int)type);
+                    string url = string.Format("{0}?guid={1}&ver={2}&src={3}&id={4}", markUrl, guid, ver, src, (int)type);
                     // A single worker is reused. RunWorkerAsync throws while a previous post is
                     // still running, so that action is dropped by the empty catch.
                     if (mWorkerPost == null)

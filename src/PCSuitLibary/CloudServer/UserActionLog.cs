@@ -103,12 +103,12 @@ namespace PCSuitLibary.CloudServer
                 }
                 // A foreground thread, so queued logs keep being forwarded after the UI closes.
                 // The thread ends only once mIsExited is set and the queue is empty.
-                Thread source_threat = new Thread(DeLogQueue)
+                Thread queueThread = new Thread(DeLogQueue)
                 {
                     ApartmentState = ApartmentState.STA,
                     IsBackground = false,
                 };
-                source_threat.Start();
+                queueThread.Start();
             }
             catch (Exception) 
             {
@@ -124,11 +124,11 @@ namespace PCSuitLibary.CloudServer
         public static bool NotifyHelper()
         {
 
-            IntPtr copyDataIntPtr = IntPtr.Zero;
+            IntPtr helperWindow = IntPtr.Zero;
             COPYDATASTRUCT myStruct = new COPYDATASTRUCT();
             try
             {
-                copyDataIntPtr = FindWindow(null, "豌豆荚自动启动");
+                helperWindow = FindWindow(null, "豌豆荚自动启动");
 
             }
             catch(Exception)
@@ -136,10 +136,10 @@ namespace PCSuitLibary.CloudServer
                 LogEx.EXCEPT("FindWinow", "cannot find it correctly");
             }
 
-            if (copyDataIntPtr != IntPtr.Zero)
+            if (helperWindow != IntPtr.Zero)
             {
                 // 0x0401 is sent on start; Exit sends 0x0402 to the same window.
-                SendMessage(copyDataIntPtr, 0x0401, 0, ref myStruct);
+                SendMessage(helperWindow, 0x0401, 0, ref myStruct);
                 Console.WriteLine("sendmessage successd");
                 return true;
             }
@@ -163,18 +163,18 @@ namespace PCSuitLibary.CloudServer
         {
             try
             {
-                IntPtr copyDataIntPtr = IntPtr.Zero;
+                IntPtr helperWindow = IntPtr.Zero;
                 COPYDATASTRUCT myStruct = new COPYDATASTRUCT();
                 try
                 {
-                    Console.WriteLine("the result of findwindow when exits is {0}", copyDataIntPtr = FindWindow(null, "豌豆荚自动启动"));
+                    Console.WriteLine("the result of findwindow when exits is {0}", helperWindow = FindWindow(null, "豌豆荚自动启动"));
                 }catch(Exception)
                 {
                 }
 
-                if (copyDataIntPtr != IntPtr.Zero)
+                if (helperWindow != IntPtr.Zero)
                 {
-                    SendMessage(copyDataIntPtr, 0x0402, 0, ref myStruct);
+                    SendMessage(helperWindow, 0x0402, 0, ref myStruct);
                     Console.WriteLine("send the Exit success");
                 }
             }catch(Exception)

@@ -23,7 +23,7 @@ namespace PCSuitLibary.UserLog.Action
         {
             get
             {
-                if (String.IsNullOrEmpty(mFormart))
+                if (String.IsNullOrEmpty(mFormat))
                 {
                     if (mParts.Values.Count > 0)
                     {
@@ -31,10 +31,10 @@ namespace PCSuitLibary.UserLog.Action
                         // is arbitrary.
                         foreach (DownloadLog value in mParts.Values)
                         {
-                            mFormart = value.format;
+                            mFormat = value.format;
                             break;
                         }
-                        return mFormart;
+                        return mFormat;
                     }
                     else
                     {
@@ -43,12 +43,12 @@ namespace PCSuitLibary.UserLog.Action
                 }
                 else
                 {
-                    return mFormart;
+                    return mFormat;
                 }
             }
             set
             {
-                mFormart = value;
+                mFormat = value;
             }
         }
         public DateTime vstart;
@@ -112,9 +112,9 @@ namespace PCSuitLibary.UserLog.Action
             get
             {
                 List<DownloadLog> list = new List<DownloadLog>();
-                foreach (DownloadLog o in mParts.Values)
+                foreach (DownloadLog part in mParts.Values)
                 {
-                    list.Add(o);
+                    list.Add(part);
                 }
                 return list;
             }
@@ -170,6 +170,6 @@ namespace PCSuitLibary.UserLog.Action
         /// Seconds already used by runs before the latest ReStart.
         /// </summary>
         private long preCost = 0;
-        private string mFormart;
+        private string mFormat;
     }
 }
