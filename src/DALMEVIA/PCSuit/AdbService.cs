@@ -169,9 +169,9 @@ namespace DALMEVIA.PCSuit
 
         public void KillADBs()
         {
-            Process[] temp = Process.GetProcesses();
+            Process[] processes = Process.GetProcesses();
 
-            foreach (Process pro in temp)
+            foreach (Process pro in processes)
             {
                 if (pro.ProcessName == "adb")
                 {
@@ -204,12 +204,12 @@ namespace DALMEVIA.PCSuit
             // Takes the third whitespace-separated field as the size, as in "-rw-r--r-- system
             // 123456 ...". Output with a different column layout makes the match fail or pick
             // another number, and the result falls back to NOT_LATEST.
-            Regex nr = new Regex(@"\w+\s+\w+\s+(\d+)\s+.*");
-            Match m = nr.Match(ret);
+            Regex sizeRegex = new Regex(@"\w+\s+\w+\s+(\d+)\s+.*");
+            Match m = sizeRegex.Match(ret);
             if (m.Success)
             {
-                Int64 l = Convert.ToInt64(m.Groups[1].Value);
-                if (len == l)
+                Int64 size = Convert.ToInt64(m.Groups[1].Value);
+                if (len == size)
                 {
                     return APK_STATE.LATEST;
                 }
@@ -822,40 +822,40 @@ namespace DALMEVIA.PCSuit
 			    return ADB_STATUS.NO_DEVICES;
 		    }
 
-		    string[]  temp = Format(ret); //splited by '\r\n'
+		    string[]  lines = Format(ret); //splited by '\r\n'
 
 		    // Fewer than two lines means only the header, that is no devices.
-		    if (temp.Length < 2)
+		    if (lines.Length < 2)
 		    {
 			    LogEx.TRACE("[ADB]","no handset or emulator available");
 			    return ADB_STATUS.NO_DEVICES;
 		    }
 
-		    // pattern1 also matches "device" with no tab before it. Its Replace leaves the serial
+		    // onlinePattern also matches "device" with no tab before it. Its Replace leaves the serial
 		    // and strips the state. Lines in other states, such as "unauthorized", are skipped.
-		    String pattern1="\\t*device[\\r]?$";
-		    String pattern2="\\toffline[\\r]?$";
+		    String onlinePattern="\\t*device[\\r]?$";
+		    String offlinePattern="\\toffline[\\r]?$";
 
 
-            Regex r1 = new Regex(pattern1);
-            Regex r2 = new Regex(pattern2);
+            Regex onlineRegex = new Regex(onlinePattern);
+            Regex offlineRegex = new Regex(offlinePattern);
 
             // Starts at 1 to skip the header line.
-            for (int i = 1; i < temp.Length; i++)
+            for (int i = 1; i < lines.Length; i++)
             {
                 Device d = new Device();
 
-                if (r1.IsMatch(temp[i]))
+                if (onlineRegex.IsMatch(lines[i]))
 			    {
-				    String tempdev = r1.Replace(temp[i],"");
-				    d.name=tempdev;
+				    String serial = onlineRegex.Replace(lines[i],"");
+				    d.name=serial;
                     d.state = Device.STATE.ONLINE;
 			    }
-			    else if (r2.IsMatch(temp[i]))
+			    else if (offlineRegex.IsMatch(lines[i]))
 			    {
-				    String tempdev = r2.Replace(temp[i],"");
+				    String serial = offlineRegex.Replace(lines[i],"");
 
-				    d.name=tempdev;
+				    d.name=serial;
                     d.state = Device.STATE.OFFLINE;
 			    }
 			    else

@@ -168,8 +168,7 @@ namespace DALMEVIA.PCSuit
         internal static int getOneColResult(byte[] data)
         {
             RawDataTable tData = new RawDataTable(data);
-            string t = tData.GetString(0, 0);
-            return int.Parse(t);
+            return int.Parse(tData.GetString(0, 0));
         }
     }
 }

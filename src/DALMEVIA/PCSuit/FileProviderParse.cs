@@ -109,8 +109,8 @@ namespace DALMEVIA.PCSuit
             }
             //消息ID 整数
             int messageId = TypeConvert.Bytes2Int(data, seek);
-            byte[] temp = TypeConvert.Int2Bytes(messageId);
-            var sizeOf4Bytes = temp.Length;
+            byte[] idBytes = TypeConvert.Int2Bytes(messageId);
+            var sizeOf4Bytes = idBytes.Length;
             seek += sizeOf4Bytes;
 
             // Four more integers (type, total, current, name length) must follow the message ID.
@@ -718,7 +718,7 @@ namespace DALMEVIA.PCSuit
         /// datastream, and sends it. Connection errors pass through unchanged; any other error is
         /// logged and rethrown wrapped.
         /// </summary>
-        private bool SendTransFile(int messageId, int flag, int total, int current, string remotepath, byte[] datastream)
+        private bool SendTransFile(int messageId, int messageType, int total, int current, string remotepath, byte[] datastream)
         {
             try
             {
@@ -728,18 +728,18 @@ namespace DALMEVIA.PCSuit
                     WriteUpdate(ms, TypeConvert.Int2Bytes(messageId));
 
                     //4,消息类型 FILE_PUSH FILE_PULL
-                    WriteUpdate(ms, TypeConvert.Int2Bytes(flag));
+                    WriteUpdate(ms, TypeConvert.Int2Bytes(messageType));
                     //文件总大小
                     WriteUpdate(ms, TypeConvert.Int2Bytes(total));
                     //本次数据在文件中的位置
                     WriteUpdate(ms, TypeConvert.Int2Bytes(current));
 
-                    var tempPath = Encoding.UTF8.GetBytes(remotepath);
+                    var pathBytes = Encoding.UTF8.GetBytes(remotepath);
 
-                    WriteUpdate(ms, TypeConvert.Int2Bytes(tempPath.Length));
+                    WriteUpdate(ms, TypeConvert.Int2Bytes(pathBytes.Length));
 
                     //文件名
-                    WriteUpdate(ms, tempPath);
+                    WriteUpdate(ms, pathBytes);
 
                     WriteUpdate(ms, TypeConvert.Int2Bytes(datastream.Length));
                     //数据

@@ -105,7 +105,6 @@ namespace DALMEVIA.PCSuit
         /// Lazily created singleton. The first call also registers it with AdapterWatcher, so the
         /// watcher holds exactly the one instance created here.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static ImageListHandleAdapter GetInstance()
         {
             if (instance == null)
@@ -116,7 +115,6 @@ namespace DALMEVIA.PCSuit
             return instance;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private ImageListHandleAdapter()
             : base()
         {
@@ -152,31 +150,26 @@ namespace DALMEVIA.PCSuit
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public override void OnDataReceived(byte[] data)
         {
             OnData(data);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public override void OnDataReceivedError(int messageId)
         {
             OnGlobalError(messageId);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public override void OnDataSent(int messageId)
         {
             // A sent request waits for its reply.
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public override void OnDataSendError(int messageId)
         {
             OnGlobalError(messageId);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public override void Refresh()
         {
             // Only the image dictionary is cleared here. Pending message ids and the thumbnail
@@ -184,7 +177,6 @@ namespace DALMEVIA.PCSuit
             phoneImageDict = new Dictionary<string, PhoneImage>();
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void CompletedOperation(ref List<int> identification, int operationID, FileTransferStatusCode code, string status, List<PhoneImage> imageList, EventHandler<PhoneImageQueryEventArgs> queryEvent, EventHandler<PhoneImageStatusEventArgs> normalEvent)
         {
             // The completion event for an operation kind fires only once, when the last
@@ -236,7 +228,6 @@ namespace DALMEVIA.PCSuit
         /// The first matching kind gets the failure result, in the order query, edit, delete,
         /// wallpaper. An id that is in no list produces no event.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void FilterAndCallBack(int messageId, bool isQuery, bool isEdit, bool isDelete, bool isSetWallpaper)
         {
             if (isQuery)
@@ -260,7 +251,6 @@ namespace DALMEVIA.PCSuit
         /// <summary>
         /// An id is looked up in all four tracking lists, and each list is locked separately.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void FilterByMessageId(int messageId, out bool isQuery, out bool isEdit, out bool isDelete, out bool isSetWallpaper)
         {
             isQuery = false;
@@ -314,7 +304,6 @@ namespace DALMEVIA.PCSuit
         /// Send and receive errors share this path, and each reports the failure for whichever
         /// operation owns the id.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void OnGlobalError(int messageId)
         {
             bool isQuery = false;
@@ -330,7 +319,6 @@ namespace DALMEVIA.PCSuit
         /// Decodes a reply into its message id, error code and table, then dispatches it by which
         /// tracking list holds the id.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void OnData(byte[] data)
         {
             DataTable table = null;
@@ -437,7 +425,6 @@ namespace DALMEVIA.PCSuit
         /// Returns null on success or the exception text. The rows replace or add dictionary
         /// entries and queue images that need thumbnails.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private string OnDataForList(DataTable table)
         {
             // if has data, set the data.
@@ -567,7 +554,6 @@ namespace DALMEVIA.PCSuit
             return strException;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private bool FilterPath(string path, string[] scope)
         {
             if (string.IsNullOrEmpty(path))
@@ -592,7 +578,6 @@ namespace DALMEVIA.PCSuit
         /// Builds the tags from the path alone. A photo in both scan sets gets both camera and
         /// album tags. The album tag carries the user's configured album path as its data.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void GetTags(PhoneImage item, InScopeFunc inScope)
         {
             // A null item or an empty path returns before tags are assigned.
@@ -618,7 +603,6 @@ namespace DALMEVIA.PCSuit
 
         public delegate bool InScopeFunc(string path, string[] scope);
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void SendThumbnailQueryCmd()
         {
             try
@@ -701,7 +685,6 @@ namespace DALMEVIA.PCSuit
         /// Always returns null, so a thumbnail reply counts toward Success when the query
         /// completes.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private string OnDataForThumbnail(DataTable table)
         {
             // if has data, set the data.
@@ -711,7 +694,7 @@ namespace DALMEVIA.PCSuit
                 if (table != null && table.Rows.Count > 0)
                 {
                     Random random = new Random();
-                    string tempvalue = null;
+                    string imageId = null;
                     PhoneImage item = null;
 
                     List<PhoneImage> thumbnailImageList = new List<PhoneImage>();
@@ -719,7 +702,7 @@ namespace DALMEVIA.PCSuit
                     {
                         // Column 0 of a thumbnail row is the image id and column 1 is the image
                         // bytes.
-                        tempvalue = TypeConvert.BinaryObjectToString(table.Rows[i][0]);
+                        imageId = TypeConvert.BinaryObjectToString(table.Rows[i][0]);
 
                         using (Image image = TypeConvert.Bytes2Image(TypeConvert.BinaryObjectToBytes(table.Rows[i][1])))
                         {
@@ -736,14 +719,14 @@ namespace DALMEVIA.PCSuit
 
                                     // Only ids still in the dictionary get a thumbnail path. The
                                     // image file is saved even for ids that are no longer known.
-                                    if (phoneImageDict.ContainsKey(tempvalue))
+                                    if (phoneImageDict.ContainsKey(imageId))
                                     {
-                                        item = phoneImageDict[tempvalue];
+                                        item = phoneImageDict[imageId];
                                         item.thumbnail_Path = imagePath;
                                         if (imagePath != null)
                                         {
                                             thumbnailImageList.Add(item);
-                                            imageIdList.Add(tempvalue);
+                                            imageIdList.Add(imageId);
                                         }
                                     }
                                 }
@@ -789,7 +772,6 @@ namespace DALMEVIA.PCSuit
             return null;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public bool SetWallPaper(string path)
         {
             bool retCode = false;
@@ -830,7 +812,6 @@ namespace DALMEVIA.PCSuit
             return retCode;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void QueryImageList(bool isForceRefresh)
         {
             if (isForceRefresh)
@@ -843,13 +824,11 @@ namespace DALMEVIA.PCSuit
             ThreadPool.QueueUserWorkItem(new WaitCallback(ThreadRemoveQueryImageList), null);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void QueryImageList()
         {
             QueryImageList(true);
         }
         
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void ThreadRemoveQueryImageList(object state)
         {
             try
@@ -926,7 +905,6 @@ namespace DALMEVIA.PCSuit
             #endregion
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void OnNetwork()
         {
             if (queryDataCompleted != null)
@@ -944,13 +922,11 @@ namespace DALMEVIA.PCSuit
         /// <summary>
         /// Scans the configured photo folders on the local disk for files with photo extensions.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private List<FileInfo> GetLocalFileList()
         {
             return LocalDiskConnectionHelper.GetLocalFileList(MediaFormats.Photo.currentScanDirectories, MediaFormats.Photo.extensions);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void LocalConnectionImageList()
         {
             List<FileInfo> list = GetLocalFileList();
@@ -1055,7 +1031,6 @@ namespace DALMEVIA.PCSuit
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private bool FilterPhotoByPath(string path, string[] scope)
         {
             if (string.IsNullOrEmpty(path))
@@ -1090,7 +1065,6 @@ namespace DALMEVIA.PCSuit
             return false;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private string GetLocalGuid(string name)
         {
             MD5 md5 = MD5.Create();
@@ -1107,19 +1081,16 @@ namespace DALMEVIA.PCSuit
         /// Both edit and delete return at once, and their results arrive only through the
         /// completion events.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void EditImageList(List<PhoneImage> imageList)
         {
             ThreadPool.QueueUserWorkItem(new WaitCallback(BackgroundEditImageWork), imageList);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void DeleteImageList(List<PhoneImage> idList)
         {
             ThreadPool.QueueUserWorkItem(new WaitCallback(BackgroundDeleteImageWork), idList);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void BackgroundEditImageWork(object state)
         {
             try
@@ -1227,7 +1198,6 @@ namespace DALMEVIA.PCSuit
             #endregion
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void BackgroundDeleteImageWork(object state)
         {
             try

@@ -20,7 +20,7 @@ namespace DALMEVIA.PCSuit
 
 		protected int currentmessageID;
 
-		private JsonAdapter.JSONDataCallback jsoncallback;
+		private JSONDataCallback jsoncallback;
 
 		protected System.Collections.Generic.List<int> jsonMessageID;
 
@@ -28,18 +28,16 @@ namespace DALMEVIA.PCSuit
 
 		protected string transstr;
 
-		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-		private static void WriteBytes(Stream o, byte[] x)
+		private static void WriteBytes(Stream stream, byte[] bytes)
 		{
-			o.Write(x, 0, x.Length);
+			stream.Write(bytes, 0, bytes.Length);
 		}
 
-		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		internal JsonAdapter()
 		{
 			// Every outgoing frame carries this as its second int, marking the payload as a JSON
 			// object.
-			mTypeJSONObject = TypeConvert.Int2Bytes(100);
+			mTypeJSONObject = TypeConvert.Int2Bytes(TYPE_JSON_OBJECT);
 			// If registration with the watcher fails, the adapter is still built but only logs the
 			// failure, so it may never receive data.
 			try
@@ -53,12 +51,6 @@ namespace DALMEVIA.PCSuit
 			}
 		}
 
-		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-		~JsonAdapter()
-		{
-		}
-
-		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		public override void OnDataReceived(byte[] data)
 		{
 			// Incoming frame layout is four ints (id, type, cmd, errcode) followed by compressed
@@ -116,7 +108,6 @@ namespace DALMEVIA.PCSuit
 			}
 		}
 
-		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		public override void OnDataReceivedError(int messageId)
 		{
 			if (jsoncallback != null)
@@ -127,12 +118,10 @@ namespace DALMEVIA.PCSuit
 			}
 		}
 
-		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		public override void OnDataSent(int messageId)
 		{
 		}
 
-		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		public override void OnDataSendError(int messageId)
 		{
 			if (jsoncallback != null)
@@ -141,13 +130,11 @@ namespace DALMEVIA.PCSuit
 			}
 		}
 
-		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		public override void Refresh()
 		{
 		}
 
-		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-		internal bool ExecuteJsonCmd(string cmd, string obj, JsonAdapter.JSONDataCallback callback)
+		internal bool ExecuteJsonCmd(string cmd, string obj, JSONDataCallback callback)
 		{
 			// Ids wrap before int.MaxValue. After 2147483646 is issued, the next id is 1, so an id
 			// still pending from long ago could match again.
@@ -176,7 +163,6 @@ namespace DALMEVIA.PCSuit
 		/// Same dispatch as OnDataReceived, for callers that have already decoded a reply. On
 		/// failure it only logs and does not call the callback again.
 		/// </summary>
-		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		internal void JSONCallback(int msgid, int cmd, int errcode, string obj)
 		{
 			if (this.jsonMessageID != null && this.jsonMessageID.Contains(msgid))
@@ -200,50 +186,43 @@ namespace DALMEVIA.PCSuit
 			}
 		}
 
-		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		protected virtual void RemoveMsgID(int cmd, int msgid)
 		{
 		}
 
-		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		protected virtual int GetCmdID(string strcmd)
 		{
 			return 0;
 		}
 
-		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		protected virtual string GetRetCmd(int cmd)
 		{
 			return null;
 		}
 
-		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		protected virtual bool DisableExcuteCommand()
 		{
 			return false;
 		}
 
-		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		public bool SendJSONObject(int id, int cmd, int errcode, string jsonobj)
 		{
 			try
 			{
-				bool ret;
 				using (MemoryStream memoryStream = new MemoryStream())
 				{
-					JsonAdapter.WriteBytes(memoryStream, TypeConvert.Int2Bytes(id));
-					JsonAdapter.WriteBytes(memoryStream, this.mTypeJSONObject);
-					JsonAdapter.WriteBytes(memoryStream, TypeConvert.Int2Bytes(cmd));
-					JsonAdapter.WriteBytes(memoryStream, TypeConvert.Int2Bytes(errcode));
+					WriteBytes(memoryStream, TypeConvert.Int2Bytes(id));
+					WriteBytes(memoryStream, this.mTypeJSONObject);
+					WriteBytes(memoryStream, TypeConvert.Int2Bytes(cmd));
+					WriteBytes(memoryStream, TypeConvert.Int2Bytes(errcode));
 					// An empty or null payload is sent as "{}", so the receiver always gets a JSON
 					// object.
-					string text = string.IsNullOrEmpty(jsonobj) ? "{}" : jsonobj;
-					JsonAdapter.WriteBytes(memoryStream, Encoding.UTF8.GetBytes(text));
+					string payload = string.IsNullOrEmpty(jsonobj) ? "{}" : jsonobj;
+					WriteBytes(memoryStream, Encoding.UTF8.GetBytes(payload));
 					// Unlike incoming payloads, outgoing text is plain UTF-8 and is not
 					// compressed.
-					ret = this.SendData(memoryStream.ToArray());
+					return this.SendData(memoryStream.ToArray());
 				}
-				return ret;
 			}
 			catch (Exception)
 			{

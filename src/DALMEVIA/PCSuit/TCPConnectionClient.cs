@@ -176,13 +176,13 @@ namespace DALMEVIA.PCSuit {
                 int size = data.Length;
                 // The length prefix includes its own 4 bytes and the tail byte, matching the
                 // PkgLen check in ConsumeData.
-                byte[] lenBytes = IntToByteArray(size + 4 + TAIL_SIZE); //4 bytes length, data, 1 byte packet closure
-                byte[] allData = new byte[size + 4 + TAIL_SIZE];
-                Array.Copy(lenBytes, 0, allData, 0, 4);
-                Array.Copy(data, 0, allData, 4, size);
+                byte[] lenBytes = IntToByteArray(size + SocketState.HEADER_SIZE + TAIL_SIZE); //4 bytes length, data, 1 byte packet closure
+                byte[] allData = new byte[size + SocketState.HEADER_SIZE + TAIL_SIZE];
+                Array.Copy(lenBytes, 0, allData, 0, SocketState.HEADER_SIZE);
+                Array.Copy(data, 0, allData, SocketState.HEADER_SIZE, size);
                 allData[allData.Length - 1] = TERM_FLAG;
 
-                int remained = size + 4 + TAIL_SIZE;
+                int remained = size + SocketState.HEADER_SIZE + TAIL_SIZE;
                 int nSentIndex = 0;
                 while (remained > 0)
                 {
@@ -458,7 +458,7 @@ namespace DALMEVIA.PCSuit {
                 ss.PkgLen = ByteArrayToInt(ss.Header, 0);
                 // A length of 4 or less cannot hold even the header, so the stream framing is
                 // lost.
-                if (ss.PkgLen <= 4)
+                if (ss.PkgLen <= SocketState.HEADER_SIZE)
                 {
                     return -1; // invalid package given
                 }

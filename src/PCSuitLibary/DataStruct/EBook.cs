@@ -1,5 +1,4 @@
 using System;
-using System.Runtime.CompilerServices;
 
 namespace PCSuitLibary.DataStruct
 {
@@ -24,7 +23,6 @@ namespace PCSuitLibary.DataStruct
         public String path;
         public Type type;
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public EBook()
         {
             // long.MinValue marks the size as not yet known, as 0 is a valid size.

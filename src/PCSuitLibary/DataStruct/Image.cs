@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Runtime.CompilerServices;
 
 namespace PCSuitLibary.DataStruct
 {
@@ -41,7 +40,6 @@ namespace PCSuitLibary.DataStruct
         public String date_modified;
         public List<PhotoTag> tags;
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public PhoneImage Clone()
         {
             // Shallow copy: the clone shares the same tags list, so adding or removing tags on one
@@ -50,7 +48,6 @@ namespace PCSuitLibary.DataStruct
             return newImage;
         }
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
         public PhoneImage()
         {
             // DateTime.MinValue marks that no date taken is known.

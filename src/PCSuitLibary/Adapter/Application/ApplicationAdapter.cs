@@ -309,9 +309,8 @@ namespace PCSuitLibary.Adapter.Application
                     string value = TypeConvert.BinaryObjectToString(table.Rows[i][8]);
                     if (value != null)
                     {
-                        long tmp = long.Parse(value);
-                        item.size = tmp;
-                        item.sizeString = CoreUtils.Common.TypeConvert.SetBytesSizetoSizeString(tmp);
+                        item.size = long.Parse(value);
+                        item.sizeString = CoreUtils.Common.TypeConvert.SetBytesSizetoSizeString(item.size);
                     }
                     item.sourcePath = CoreUtils.Common.TypeConvert.BinaryObjectToString(table.Rows[i][9]);
                     if (item.sourcePath != null && item.sourcePath.StartsWith("/mnt"))

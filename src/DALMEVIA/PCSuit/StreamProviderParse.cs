@@ -112,46 +112,46 @@ namespace DALMEVIA.PCSuit
             try
             {
                 int size = 0;
-                byte[] v1 = TypeConvert.Int2Bytes(id);
-                size += v1.Length;
+                byte[] idBytes = TypeConvert.Int2Bytes(id);
+                size += idBytes.Length;
 
-                byte[] v2 = TypeConvert.Int2Bytes(type);
-                size += v2.Length;
+                byte[] typeBytes = TypeConvert.Int2Bytes(type);
+                size += typeBytes.Length;
 
-                byte[] v3 = TypeConvert.Int2Bytes(total);
-                size += v3.Length;
+                byte[] totalBytes = TypeConvert.Int2Bytes(total);
+                size += totalBytes.Length;
 
-                byte[] v4 = TypeConvert.Int2Bytes(current);
-                size += v4.Length;
+                byte[] currentBytes = TypeConvert.Int2Bytes(current);
+                size += currentBytes.Length;
 
-                byte[] v5 = Encoding.UTF8.GetBytes(remotefile);
-                size += v5.Length;
+                byte[] pathBytes = Encoding.UTF8.GetBytes(remotefile);
+                size += pathBytes.Length;
 
-                byte[] v6 = TypeConvert.Int2Bytes(v5.Length);
-                size += v6.Length;
+                byte[] pathLengthBytes = TypeConvert.Int2Bytes(pathBytes.Length);
+                size += pathLengthBytes.Length;
 
-                byte[] v7 = TypeConvert.Int2Bytes(filedata.Length);
-                size += v7.Length;
+                byte[] dataLengthBytes = TypeConvert.Int2Bytes(filedata.Length);
+                size += dataLengthBytes.Length;
 
                 size += filedata.Length;
 
 
                 int pos = 0;
                 byte[] data = new byte[size];
-                v1.CopyTo(data, pos);
-                pos += v1.Length;
-                v2.CopyTo(data, pos);
-                pos += v2.Length;
-                v3.CopyTo(data, pos);
-                pos += v3.Length;
-                v4.CopyTo(data, pos);
-                pos += v4.Length;
-                v6.CopyTo(data, pos);
-                pos += v6.Length;
-                v5.CopyTo(data, pos);
-                pos += v5.Length;
-                v7.CopyTo(data, pos);
-                pos += v7.Length;
+                idBytes.CopyTo(data, pos);
+                pos += idBytes.Length;
+                typeBytes.CopyTo(data, pos);
+                pos += typeBytes.Length;
+                totalBytes.CopyTo(data, pos);
+                pos += totalBytes.Length;
+                currentBytes.CopyTo(data, pos);
+                pos += currentBytes.Length;
+                pathLengthBytes.CopyTo(data, pos);
+                pos += pathLengthBytes.Length;
+                pathBytes.CopyTo(data, pos);
+                pos += pathBytes.Length;
+                dataLengthBytes.CopyTo(data, pos);
+                pos += dataLengthBytes.Length;
                 filedata.CopyTo(data, pos);
                 pos += filedata.Length;
 
@@ -239,8 +239,8 @@ namespace DALMEVIA.PCSuit
             //msg_id|type|total|current|pathlen|path|datalen|datas
             int pos = 0;
             int msg_id = TypeConvert.Bytes2Int(data, pos);
-            byte[] v1 = TypeConvert.Int2Bytes(msg_id);
-            int size = v1.Length;
+            byte[] idBytes = TypeConvert.Int2Bytes(msg_id);
+            int size = idBytes.Length;
             pos += size;
             int type = TypeConvert.Bytes2Int(data, pos);
             pos += size;
