@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Runtime.CompilerServices;
 using PCSuitLibary.DataStruct;
 using PCSuitLibary.Delegates;
 
@@ -19,7 +18,6 @@ namespace PCSuitLibary.Cache
 
 		private static CacheDownloadFileName instance;
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static CacheDownloadFileName GetInstance()
 		{
 			if (instance == null)
@@ -29,7 +27,6 @@ namespace PCSuitLibary.Cache
 			return instance;
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private CacheDownloadFileName()
 		{
 			mProcessingItems = new List<string>();
@@ -38,7 +35,6 @@ namespace PCSuitLibary.Cache
 			mLockObject = new object();
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public void Clear()
 		{
 			lock (mLockObject)
@@ -48,30 +44,28 @@ namespace PCSuitLibary.Cache
 			CallbackEvent(null);
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public void DownloadComplete(string path)
 		{
-			bool flag = false;
+			bool wasTracked = false;
 			lock (mLockObject)
 			{
-				flag = mProcessingItems.Remove(path);
+				wasTracked = mProcessingItems.Remove(path);
 			}
 			// Listeners are notified only when the path was actually being tracked.
-			if (flag)
+			if (wasTracked)
 			{
 				CallbackEvent(null);
 			}
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public void DownloadCanceled(string path)
 		{
-			bool flag = false;
+			bool wasTracked = false;
 			lock (mLockObject)
 			{
-				flag = mProcessingItems.Remove(path);
+				wasTracked = mProcessingItems.Remove(path);
 			}
-			if (flag)
+			if (wasTracked)
 			{
 				CallbackEvent(null);
 			}
@@ -82,50 +76,48 @@ namespace PCSuitLibary.Cache
 		/// progress returns "a(2).txt". The full chosen path is reserved until DownloadComplete or
 		/// DownloadCanceled.
 		/// </summary>
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public string DownloadStart(string path)
 		{
-			int num = 0;
+			int suffix = 0;
 			string fileNameWithoutExtension = Path.GetFileNameWithoutExtension(path);
 			string extension = Path.GetExtension(path);
-			bool flag = true;
+			bool taken = true;
 			string curPath = "";
 			GetParentPath(path, fileNameWithoutExtension, extension, out curPath);
-			bool flag2 = false;
+			bool renamed = false;
 			// Disk clashes are resolved first, then in-progress clashes, where each name is checked
 			// against the disk again and reserved under the same lock as the check.
 			while (File.Exists(path))
 			{
-				flag2 = true;
-				num++;
-				path = curPath + fileNameWithoutExtension + "(" + num + ")" + extension;
+				renamed = true;
+				suffix++;
+				path = curPath + fileNameWithoutExtension + "(" + suffix + ")" + extension;
 			}
-			while (flag)
+			while (taken)
 			{
 				lock (mLockObject)
 				{
-					flag = mProcessingItems.Contains(path) || File.Exists(path);
-					if (!flag)
+					taken = mProcessingItems.Contains(path) || File.Exists(path);
+					if (!taken)
 					{
 						mProcessingItems.Add(path);
 					}
 				}
-				if (flag)
+				if (taken)
 				{
-					flag2 = true;
-					num++;
-					path = curPath + fileNameWithoutExtension + "(" + num + ")" + extension;
+					renamed = true;
+					suffix++;
+					path = curPath + fileNameWithoutExtension + "(" + suffix + ")" + extension;
 				}
 			}
 			CallbackEvent(null);
-			if (flag2)
+			if (renamed)
 			{
-				return fileNameWithoutExtension + "(" + num + ")" + extension;
+				return fileNameWithoutExtension + "(" + suffix + ")" + extension;
 			}
 			return fileNameWithoutExtension + extension;
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void GetParentPath(string path, string name, string ext, out string curPath)
 		{
 			curPath = "";

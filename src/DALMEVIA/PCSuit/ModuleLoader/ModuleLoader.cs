@@ -115,16 +115,16 @@ namespace DALMEVIA.PCSuit.ModuleLoader {
 		private object FindProxiedServiceInAssemblies() {
 			mAppDomain = CreatePrivateAppDomain();
 			
-			object obj;
+			object service;
 			try {
-				obj = mAppDomain.CreateInstanceAndUnwrap(mAssemblyName, mAssemblyTypeName);
+				service = mAppDomain.CreateInstanceAndUnwrap(mAssemblyName, mAssemblyTypeName);
 				LogEx.TRACE(LogTag.GENERAL, string.Format("Successfully loaded assembly {0} and created type {1}", mAssemblyName, mAssemblyTypeName));
 			} catch (System.Exception ex) {
 				LogEx.ERROR(LogTag.GENERAL, string.Format("Failed to load assembly: {0}. See next event for exception.", mAssemblyName));
 				LogEx.ERROR(LogTag.GENERAL, ex.ToString());
 				throw;
 			}
-			return obj;
+			return service;
 		}
 	};
 }

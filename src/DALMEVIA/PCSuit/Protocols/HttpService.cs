@@ -144,12 +144,9 @@ namespace DALMEVIA.PCSuit.Protocols
              }
  
              FillHttpHeader(ref httpWebRequest);
-             HttpWebResponse ret;
              try
              {
-                 ret = (HttpWebResponse)httpWebRequest.GetResponse();
-
-                 return ret;
+                 return (HttpWebResponse)httpWebRequest.GetResponse();
              }
              catch (System.Exception e)
              {
@@ -180,12 +177,11 @@ namespace DALMEVIA.PCSuit.Protocols
                 return false;
             }
 
-            HttpWebResponse ret;
             try
             {
-                using (ret = (HttpWebResponse)httpWebRequest.GetResponse())
+                using (HttpWebResponse response = (HttpWebResponse)httpWebRequest.GetResponse())
                 {
-                    if (ret.StatusCode == HttpStatusCode.OK)
+                    if (response.StatusCode == HttpStatusCode.OK)
                     {
                         return true;
                     }
@@ -230,12 +226,9 @@ namespace DALMEVIA.PCSuit.Protocols
                 return null;
             }
 
-            HttpWebResponse ret;
             try
             {
-                ret = (HttpWebResponse)httpWebRequest.GetResponse();
-
-                return ret;
+                return (HttpWebResponse)httpWebRequest.GetResponse();
             }
             catch (System.Exception e)
             {

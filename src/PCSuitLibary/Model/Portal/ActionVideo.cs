@@ -1,5 +1,4 @@
 using System;
-using System.Runtime.CompilerServices;
 
 namespace PCSuitLibary.Model.Portal
 {
@@ -40,7 +39,6 @@ namespace PCSuitLibary.Model.Portal
 
         #endregion
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public ActionVideo()
         {
         }

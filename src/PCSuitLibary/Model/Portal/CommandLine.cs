@@ -1,5 +1,4 @@
 using System;
-using System.Runtime.CompilerServices;
 
 namespace PCSuitLibary.Model.Portal
 {
@@ -89,9 +88,7 @@ namespace PCSuitLibary.Model.Portal
         private static String viewToShow;
         internal static String ViewToShow
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get { return viewToShow; }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set { viewToShow = value; }
         }
 
@@ -101,9 +98,7 @@ namespace PCSuitLibary.Model.Portal
         private static String cmdToProcess;
         internal static String CmdToProcess
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get { return cmdToProcess; }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set { cmdToProcess = value; }
         }
 
@@ -113,14 +108,11 @@ namespace PCSuitLibary.Model.Portal
         private static String argtoProcess;
         internal static String ArgtoProcess
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get { return argtoProcess; }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set { argtoProcess = value; }
         }
         #endregion
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
         public CommandLine()
         {
         }

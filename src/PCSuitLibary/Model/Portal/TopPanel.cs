@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Runtime.CompilerServices;
 
 namespace PCSuitLibary.Model.Portal
 {
@@ -26,7 +25,6 @@ namespace PCSuitLibary.Model.Portal
         /// </summary>
         public static FeedList Default
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get { return new FeedList() { forceRefresh=false, youkus=null }; }
         }
     }

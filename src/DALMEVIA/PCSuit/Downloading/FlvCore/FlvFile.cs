@@ -9,7 +9,7 @@ namespace DALMEVIA.PCSuit.Downloading.FlvCore
     /// </summary>
     internal static class Utils
     {
-        internal static uint ReadyNInt(byte[] buf, int start, int n)
+        internal static uint ReadNInt(byte[] buf, int start, int n)
         {
             uint value = 0;
             for (int i = 0; i < n; i++)
@@ -48,18 +48,18 @@ namespace DALMEVIA.PCSuit.Downloading.FlvCore
             stream.Read(data, 0, (int)length);
             if (length < 13 || Encoding.ASCII.GetString(data, 0, 3) != "FLV")
                 return false;
-            int tagStart = (int)Utils.ReadyNInt(data, 5, 4) + 4;
+            int tagStart = (int)Utils.ReadNInt(data, 5, 4) + 4;
             FileSize = length;
             HeadSize = tagStart - 4;
             if (tagStart + TAG_HEADER_SIZE > length || data[tagStart] != 0x12)
                 return true;
-            int dataSize = (int)Utils.ReadyNInt(data, tagStart + 1, 3);
+            int dataSize = (int)Utils.ReadNInt(data, tagStart + 1, 3);
             int pos = tagStart + TAG_HEADER_SIZE;
             int end = pos + dataSize;
             HeadSize = end;
             if (data[pos] != 0x02)
                 return true;
-            pos += 3 + (int)Utils.ReadyNInt(data, pos + 1, 2);
+            pos += 3 + (int)Utils.ReadNInt(data, pos + 1, 2);
             if (data[pos] == 0x08)
                 pos += 5;
             else if (data[pos] == 0x03)
@@ -68,7 +68,7 @@ namespace DALMEVIA.PCSuit.Downloading.FlvCore
                 return true;
             while (pos + 3 <= end)
             {
-                int nameLength = (int)Utils.ReadyNInt(data, pos, 2);
+                int nameLength = (int)Utils.ReadNInt(data, pos, 2);
                 if (nameLength == 0 && data[pos + 2] == 0x09)
                     break;
                 string name = Encoding.ASCII.GetString(data, pos + 2, nameLength);
@@ -144,18 +144,18 @@ namespace DALMEVIA.PCSuit.Downloading.FlvCore
             {
                 case 0x00: return pos + 9;
                 case 0x01: return pos + 2;
-                case 0x02: return pos + 3 + (int)Utils.ReadyNInt(data, pos + 1, 2);
-                case 0x0C: return pos + 5 + (int)Utils.ReadyNInt(data, pos + 1, 4);
+                case 0x02: return pos + 3 + (int)Utils.ReadNInt(data, pos + 1, 2);
+                case 0x0C: return pos + 5 + (int)Utils.ReadNInt(data, pos + 1, 4);
                 case 0x05: case 0x06: return pos + 1;
                 case 0x07: return pos + 3;
                 case 0x0B: return pos + 11;
                 case 0x03: case 0x08:
                     pos += data[pos] == 0x08 ? 5 : 1;
                     while (!(data[pos] == 0 && data[pos + 1] == 0 && data[pos + 2] == 0x09))
-                        pos = SkipValue(data, pos + 2 + (int)Utils.ReadyNInt(data, pos, 2));
+                        pos = SkipValue(data, pos + 2 + (int)Utils.ReadNInt(data, pos, 2));
                     return pos + 3;
                 case 0x0A:
-                    int count = (int)Utils.ReadyNInt(data, pos + 1, 4);
+                    int count = (int)Utils.ReadNInt(data, pos + 1, 4);
                     pos += 5;
                     for (int i = 0; i < count; i++)
                         pos = SkipValue(data, pos);

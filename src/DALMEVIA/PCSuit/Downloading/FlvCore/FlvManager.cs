@@ -181,8 +181,8 @@ namespace DALMEVIA.PCSuit.Downloading.FlvCore
             int i = 0;
             string f1 = flvs[0];
             string f2 = null;
-            long currentTik = 0;
-            string temFile = null;
+            long currentTick = 0;
+            string tempFile = null;
 
             // mCurrentFlv still holds the value from an earlier call (0 on the first), so this
             // first report can be off.
@@ -193,9 +193,9 @@ namespace DALMEVIA.PCSuit.Downloading.FlvCore
                 f2 = flvs[i];
                 // Adding i keeps names distinct when two merges fall in the same clock tick. The
                 // file is relative, so it lands in the current working directory.
-                currentTik = DateTime.Now.Ticks + i;
-                temFile = "tmp"+currentTik+".flv";
-                if (!this.Combine2Flvs(f1,f2,temFile))
+                currentTick = DateTime.Now.Ticks + i;
+                tempFile = "tmp"+currentTick+".flv";
+                if (!this.Combine2Flvs(f1,f2,tempFile))
                 {
                     return false;
                 }
@@ -208,18 +208,18 @@ namespace DALMEVIA.PCSuit.Downloading.FlvCore
                         File.Delete(f1);
                     }
                 }
-                f1 = temFile;
+                f1 = tempFile;
                 OnCombindProgress(100, mCurrentFlv, mTotalFlv);
             }
             OnCombindProgress(100, mCurrentFlv, mTotalFlv);
             //rename f1 to destination file name
-            if (File.Exists(temFile))
+            if (File.Exists(tempFile))
             {
                 try
                 {
                     // Sources are deleted only after the move, so a failed move leaves the inputs
                     // in place.
-                    File.Move(temFile,finalFile);
+                    File.Move(tempFile,finalFile);
                     //delete all source file
                     foreach (String f in flvs)
                     {
@@ -230,7 +230,7 @@ namespace DALMEVIA.PCSuit.Downloading.FlvCore
                 }
                 catch (Exception e)
                 {
-                    DownloadLog.E("Error happened when moving file:" + temFile + " : " + e.Message);
+                    DownloadLog.E("Error happened when moving file:" + tempFile + " : " + e.Message);
                     return false;
                 }                
             }

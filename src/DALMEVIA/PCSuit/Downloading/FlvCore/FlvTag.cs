@@ -126,7 +126,7 @@ namespace DALMEVIA.PCSuit.Downloading.FlvCore
         }
         
         /// <summary>
-        /// Expects at least 11 bytes. Multi-byte fields are decoded by Utils.ReadyNInt.
+        /// Expects at least 11 bytes. Multi-byte fields are decoded by Utils.ReadNInt.
         /// </summary>
         public bool Init(byte[] buf)
         {           
@@ -135,13 +135,13 @@ namespace DALMEVIA.PCSuit.Downloading.FlvCore
                 return false;
             }
             _tagType = buf[0];
-            mDataSize = Utils.ReadyNInt(buf,1,3);
-            mTimeStamp = Utils.ReadyNInt(buf, 4, 3);
+            mDataSize = Utils.ReadNInt(buf,1,3);
+            mTimeStamp = Utils.ReadNInt(buf, 4, 3);
             uint t = (uint)buf[7];
             _timeStampExtended = (byte)t;
             // Byte 7 extends the timestamp as its top 8 bits, giving 32 bits in total.
             mTimeStamp += (t << 24); 
-            mStreamId = Utils.ReadyNInt(buf,8,3);
+            mStreamId = Utils.ReadNInt(buf,8,3);
 
             return  true;
         }
