@@ -19,8 +19,8 @@ namespace DALMEVIA.PCSuit.AddressResolver
     /// </summary>
     abstract class BasicResolver : IResolver
     {
-        protected const string _titlePartern = "<title>(.*)</title>";
-        protected string _charsetPatern = "charset=\"(\\w+)\"";
+        protected const string _titlePattern = "<title>(.*)</title>";
+        protected string _charsetPattern = "charset=\"(\\w+)\"";
         protected string _cloudServerUrl = "http://localhost:8080/videoServer/videoServer";
         protected string _guid = "x";
         protected const RegexOptions options = RegexOptions.Multiline | RegexOptions.IgnorePatternWhitespace | RegexOptions.IgnoreCase;
@@ -31,7 +31,7 @@ namespace DALMEVIA.PCSuit.AddressResolver
         protected Regex _regTitle;
         protected Regex _regUrl;
         protected string _url;
-        protected string _urlPatern;
+        protected string _urlPattern;
 
         public abstract bool IsMatch(string url);
 
@@ -52,7 +52,7 @@ namespace DALMEVIA.PCSuit.AddressResolver
         }
         public virtual string GetTitle(string content)
         {
-            _regTitle = new Regex(_titlePartern, RegexOptions.Multiline | RegexOptions.IgnorePatternWhitespace | RegexOptions.IgnoreCase);
+            _regTitle = new Regex(_titlePattern, options);
 
             Match m = _regTitle.Match(content);
             if (m.Success)

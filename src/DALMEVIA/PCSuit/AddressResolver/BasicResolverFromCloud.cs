@@ -23,7 +23,7 @@ namespace DALMEVIA.PCSuit.AddressResolver
 		/// it to find the video that owns the part.
 		/// </summary>
 		const string seperateCode = "_'s_part_";
-		const string titlePartern = "<title>(.*)</title>";
+		const string titlePattern = "<title>(.*)</title>";
 		
 		Queue<Command> commands = new Queue<Command>();
 		/// <summary>
@@ -229,7 +229,7 @@ namespace DALMEVIA.PCSuit.AddressResolver
 		
 		  public virtual string GetTitle(string content)
 		  {
-			Regex reg = new Regex(titlePartern, options);
+			Regex reg = new Regex(titlePattern, options);
 			Match m=reg.Match(content);
 			 if(m.Success){
 				Group g=m.Groups[1];

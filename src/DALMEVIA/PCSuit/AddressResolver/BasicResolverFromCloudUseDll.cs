@@ -24,7 +24,7 @@ namespace DALMEVIA.PCSuit.AddressResolver
 		/// Prefixes each name/result entry in the info text sent by UpdateVideoInfo.
 		/// </summary>
 		const string VideoInfoSeperateCode = "--next-info--";
-		const string titlePartern = "<title>(.*)</title>";
+		const string titlePattern = "<title>(.*)</title>";
 		string _guid = "x";
 		string _title = "";
 		string _url = "";
@@ -281,7 +281,7 @@ namespace DALMEVIA.PCSuit.AddressResolver
 		
 		  public virtual string GetTitle(string content)
 		  {
-			Regex reg = new Regex(titlePartern, options);
+			Regex reg = new Regex(titlePattern, options);
 			Match m=reg.Match(content);
 			 if(m.Success){
 				Group g=m.Groups[1];

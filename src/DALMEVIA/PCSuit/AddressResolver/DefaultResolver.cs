@@ -11,9 +11,9 @@ namespace DALMEVIA.PCSuit.AddressResolver
 		{
 			// Matches any address containing a word character, so it catches whatever earlier
 			// resolvers did not.
-			_urlPatern = @"\w+";
+			_urlPattern = @"\w+";
 			try {
-				_regUrl = new Regex(_urlPatern,RegexOptions.IgnoreCase | RegexOptions.Multiline | RegexOptions.IgnorePatternWhitespace);
+				_regUrl = new Regex(_urlPattern,RegexOptions.IgnoreCase | RegexOptions.Multiline | RegexOptions.IgnorePatternWhitespace);
 			} catch (Exception ex) {
 				DownloadLog.E(ex.Message);
 			}

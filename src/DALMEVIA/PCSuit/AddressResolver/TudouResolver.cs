@@ -11,9 +11,9 @@ namespace DALMEVIA.PCSuit.AddressResolver
 		{
 			// Letter classes are redundant with IgnoreCase; the first path segment after the
 			// domain is captured.
-			_urlPatern = @"(?:[Tt][Uu][Dd][Oo][Uu]\.[Cc][Oo][Mm]/(\w+))";
+			_urlPattern = @"(?:[Tt][Uu][Dd][Oo][Uu]\.[Cc][Oo][Mm]/(\w+))";
 			try {
-				_regUrl = new Regex(_urlPatern,RegexOptions.IgnoreCase | RegexOptions.Multiline | RegexOptions.IgnorePatternWhitespace);
+				_regUrl = new Regex(_urlPattern,RegexOptions.IgnoreCase | RegexOptions.Multiline | RegexOptions.IgnorePatternWhitespace);
 			} catch (Exception ex) {
 				DownloadLog.E(ex.Message);
 			}
