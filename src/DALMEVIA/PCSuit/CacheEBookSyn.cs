@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Runtime.CompilerServices;
 using CoreUtils.Common;
 using CoreUtils.Consts;
 using PCSuitLibary.DataStruct;
@@ -17,12 +16,10 @@ namespace DALMEVIA.PCSuit
 
 		private List<PCSuitLibary.DataStruct.EBook> mEBooksList;
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private CacheEBookSyn()
 		{
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		internal static CacheEBookSyn GetInstance()
 		{
 			if (mInstance == null)
@@ -32,13 +29,11 @@ namespace DALMEVIA.PCSuit
 			return mInstance;
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		internal List<PCSuitLibary.DataStruct.EBook> GetEBooks()
 		{
 			return mEBooksList;
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		internal void SetEBooks(List<PCSuitLibary.DataStruct.EBook> eBooksList)
 		{
 			// Replacing the list marks the query as finished, even when null is passed.
@@ -47,7 +42,6 @@ namespace DALMEVIA.PCSuit
 			CallbackEvent(null);
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		internal PCSuitLibary.DataStruct.EBook GetEBookItem(string id)
 		{
 			PCSuitLibary.DataStruct.EBook ret = null;
@@ -73,13 +67,12 @@ namespace DALMEVIA.PCSuit
 		/// reuses that id. Otherwise the new id is one above the largest numeric id in the list, so
 		/// an id still in use is not handed out again after deletions.
 		/// </summary>
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private bool GenerateIDForNewItem(PCSuitLibary.DataStruct.EBook newItem, ref string id)
 		{
 			if (mEBooksList != null)
 			{
-				// num stays -1 unless an item with the same path has a numeric id.
-				int num = -1;
+				// existingId stays -1 unless an item with the same path has a numeric id.
+				int existingId = -1;
 				int next = 0;
 				lock (mEBooksList)
 				{
@@ -88,7 +81,7 @@ namespace DALMEVIA.PCSuit
 						int parsed;
 						if (item.path == newItem.path && int.TryParse(item._id, out parsed))
 						{
-							num = parsed;
+							existingId = parsed;
 							break;
 						}
 						if (int.TryParse(item._id, out parsed) && parsed >= next)
@@ -97,9 +90,9 @@ namespace DALMEVIA.PCSuit
 						}
 					}
 				}
-				if (num != -1)
+				if (existingId != -1)
 				{
-					id = num.ToString();
+					id = existingId.ToString();
 					return false;
 				}
 				id = next.ToString();
@@ -109,7 +102,6 @@ namespace DALMEVIA.PCSuit
 			return true;
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		internal PCSuitLibary.DataStruct.EBook AddEBookItem(PCSuitLibary.DataStruct.EBook newItem)
 		{
 			if (newItem != null)
@@ -133,7 +125,6 @@ namespace DALMEVIA.PCSuit
 			return null;
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		internal bool Contains(PCSuitLibary.DataStruct.EBook item)
 		{
 			bool result = false;
@@ -144,9 +135,9 @@ namespace DALMEVIA.PCSuit
 			}
 			lock (mEBooksList)
 			{
-				foreach (PCSuitLibary.DataStruct.EBook mEBooks in mEBooksList)
+				foreach (PCSuitLibary.DataStruct.EBook book in mEBooksList)
 				{
-					if (mEBooks.title == item.title)
+					if (book.title == item.title)
 					{
 						result = true;
 						break;
@@ -156,10 +147,9 @@ namespace DALMEVIA.PCSuit
 			return result;
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		internal PCSuitLibary.DataStruct.EBook DeleteBookItem(string id)
 		{
-			bool flag = false;
+			bool removed = false;
 			PCSuitLibary.DataStruct.EBook eBook = null;
 			if (mEBooksList != null)
 			{
@@ -169,14 +159,14 @@ namespace DALMEVIA.PCSuit
 					{
 						if (mEBooksList[i] != null && mEBooksList[i]._id == id)
 						{
-							flag = true;
+							removed = true;
 							eBook = mEBooksList[i];
 							mEBooksList.RemoveAt(i);
 							break;
 						}
 					}
 				}
-				if (flag)
+				if (removed)
 				{
 					CallbackEvent(null);
 				}
@@ -184,7 +174,6 @@ namespace DALMEVIA.PCSuit
 			return eBook;
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		internal PCSuitLibary.DataStruct.EBook UpdateEBookItemName(string id, string newName)
 		{
 			PCSuitLibary.DataStruct.EBook eBookItem = GetEBookItem(id);
@@ -196,12 +185,12 @@ namespace DALMEVIA.PCSuit
 					{
 						// The position is found before the rename, so only the old display name at
 						// the end of the path is replaced.
-						int num = eBookItem.path.LastIndexOf(eBookItem.displayName);
+						int namePos = eBookItem.path.LastIndexOf(eBookItem.displayName);
 						eBookItem.title = newName;
 						eBookItem.displayName = eBookItem.title + eBookItem.extension;
-						if (num != -1)
+						if (namePos != -1)
 						{
-							eBookItem.path = eBookItem.path.Substring(0, num) + eBookItem.displayName;
+							eBookItem.path = eBookItem.path.Substring(0, namePos) + eBookItem.displayName;
 						}
 						DateTime result = default(DateTime);
 						if (DateTime.TryParse(eBookItem.date_modified, out result))

@@ -1,6 +1,5 @@
 using PCSuitLibary.DataStruct;
 using System.Collections.Generic;
-using System.Runtime.CompilerServices;
 
 namespace PCSuitLibary.Cache
 {
@@ -18,13 +17,11 @@ namespace PCSuitLibary.Cache
 
 		private static readonly object mInstanceLock = new object();
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private CacheAppsSyn()
 		{
 			this.mLockObject = new object();
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		internal static CacheAppsSyn GetInstance()
 		{
 			// Lazy creation under a lock, so two threads calling this at the same time get one
@@ -39,11 +36,9 @@ namespace PCSuitLibary.Cache
 			return CacheAppsSyn.mInstance;
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		internal void ClearCache()
 		{
-			object obj = this.mLockObject;
-			lock (obj)
+			lock (this.mLockObject)
 			{
 				this.appsInfo = null;
 			}
@@ -52,11 +47,9 @@ namespace PCSuitLibary.Cache
 			this.CallbackEvent(null);
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		internal void ClearUserApps()
 		{
-			object obj = this.mLockObject;
-			lock (obj)
+			lock (this.mLockObject)
 			{
 				if (this.appsInfo != null)
 				{
@@ -66,11 +59,9 @@ namespace PCSuitLibary.Cache
 			this.CallbackEvent(null);
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		internal void SetAppList(bool isSys, List<AppItemInfo> info, int userAppCount, int sysAppCount)
 		{
-			object obj = this.mLockObject;
-			lock (obj)
+			lock (this.mLockObject)
 			{
 				if (this.appsInfo == null)
 				{
@@ -92,38 +83,36 @@ namespace PCSuitLibary.Cache
 			this.CallbackEvent(null);
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		internal AppItemInfo GetAppInfoByPackage(string package)
 		{
 			AppItemInfo appItemInfo = null;
-			object obj = this.mLockObject;
-			lock (obj)
+			lock (this.mLockObject)
 			{
 				if (this.appsInfo != null)
 				{
-					bool flag = false;
+					bool found = false;
 					if (this.appsInfo.userAppList != null)
 					{
 						// User apps are searched first, so if a package name appears in both
 						// lists, the user entry wins.
-						foreach (AppItemInfo current in this.appsInfo.userAppList)
+						foreach (AppItemInfo app in this.appsInfo.userAppList)
 						{
-							if (current.packageName == package)
+							if (app.packageName == package)
 							{
-								appItemInfo = current;
-								flag = true;
+								appItemInfo = app;
+								found = true;
 								break;
 							}
 						}
 					}
-					if (!flag && this.appsInfo.sysAppList != null)
+					if (!found && this.appsInfo.sysAppList != null)
 					{
-						foreach (AppItemInfo current2 in this.appsInfo.sysAppList)
+						foreach (AppItemInfo app in this.appsInfo.sysAppList)
 						{
-							if (current2.packageName == package)
+							if (app.packageName == package)
 							{
-								appItemInfo = current2;
-								flag = true;
+								appItemInfo = app;
+								found = true;
 								break;
 							}
 						}
@@ -133,7 +122,6 @@ namespace PCSuitLibary.Cache
 			return appItemInfo;
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		internal AppManInfo GetAppList()
 		{
 			// Returned without taking the lock, and the caller gets the live object. Later updates

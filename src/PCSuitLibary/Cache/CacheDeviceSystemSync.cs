@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Runtime.CompilerServices;
 using System.Threading;
 using CoreUtils.Common;
 using CoreUtils.Consts;
@@ -25,13 +24,11 @@ namespace PCSuitLibary.Cache
 
 		private static CacheDeviceSystemSync mInstance;
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private CacheDeviceSystemSync()
 		{
 			mConnectedStatus = DeviceConnectionStatus.NONE;
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static CacheDeviceSystemSync GetInstance()
 		{
 			// Lazy creation without a lock, so two threads calling first at the same time can each
@@ -43,7 +40,6 @@ namespace PCSuitLibary.Cache
 			return mInstance;
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		protected override void CallbackEvent(string error)
 		{
 			// The multi-device cache is told first so its status is current before this cache's
@@ -52,7 +48,6 @@ namespace PCSuitLibary.Cache
 			base.CallbackEvent(error);
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public void SetDeviceSystemInfo(DeviceSystemInfo info)
 		{
 			mDeviceSystemInfo = info;
@@ -71,7 +66,6 @@ namespace PCSuitLibary.Cache
 			CallbackEvent(null);
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public void ClearCacheDeviceSystemInfo()
 		{
 			mDeviceSystemInfo = null;
@@ -84,7 +78,6 @@ namespace PCSuitLibary.Cache
 		/// is exactly zero, otherwise NOT_MOUNTED; over Wi-Fi zero counts as NOT_MOUNTED. A storage
 		/// device with no phone gives SDMODE, and anything else gives NONE.
 		/// </summary>
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void UpdateConnectStatus()
 		{
             IDeviceMonitor deviceMonitor = ConnectionMgr.GetInstance().GetDeviceMonitor();
@@ -126,19 +119,16 @@ namespace PCSuitLibary.Cache
 			}
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public DeviceConnectionStatus GetDeviceStatus()
 		{
 			return mConnectedStatus;
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public DeviceSystemInfo GetDeviceSystemInfo()
 		{
 			return mDeviceSystemInfo;
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public void GetUDiskSystemInfo(BasicCallback finishedCallback)
 		{
 			// The status is only recomputed when nothing is known yet; an established status is
@@ -157,7 +147,6 @@ namespace PCSuitLibary.Cache
 			}
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void UpdateUDiskCacheData(BasicCallback o)
 		{
 			// An empty info object is created so sizes and counts have somewhere to go in
@@ -191,7 +180,6 @@ namespace PCSuitLibary.Cache
 			}
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void StartBackThreadCalMediaFormat(BasicCallback finishedCallback)
 		{
             ThreadPool.QueueUserWorkItem(BackThreadMediaFormatCalProc, finishedCallback);
@@ -202,27 +190,26 @@ namespace PCSuitLibary.Cache
 		/// failure in one type leaves the others and the callback unaffected. Fields are written
 		/// without a lock, and listeners are not notified from here.
 		/// </summary>
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void BackThreadMediaFormatCalProc(object finishedCallback)
 		{
 			try
 			{
 				LocalDiskConnectionHelper localDiskConnectionHelper = new LocalDiskConnectionHelper();
 				List<FileInfo> list = null;
-				long num = 0L;
+				long totalSize = 0L;
 				try
 				{
 					list = localDiskConnectionHelper.GetFiles(MediaFormats.Audio.value, true);
 					if (list != null)
 					{
-						foreach (FileInfo item in list)
+						foreach (FileInfo file in list)
 						{
 							try
 							{
 								// A file that cannot be read (for example, one deleted since the
 								// listing) is skipped in the total but still counted in
 								// list.Count.
-								num += item.Length;
+								totalSize += file.Length;
 							}
 							catch (Exception ex2)
 							{
@@ -232,7 +219,7 @@ namespace PCSuitLibary.Cache
 						if (mDeviceSystemInfo != null)
 						{
 							mDeviceSystemInfo.musicCount = list.Count.ToString();
-							mDeviceSystemInfo.musicSize = TypeConvert.SetBytesSizetoSizeString(num);
+							mDeviceSystemInfo.musicSize = TypeConvert.SetBytesSizetoSizeString(totalSize);
 						}
 					}
 				}
@@ -246,12 +233,12 @@ namespace PCSuitLibary.Cache
 					if (list != null)
 					{
 						// The running total is reset because it is shared between the media types.
-						num = 0L;
-						foreach (FileInfo item2 in list)
+						totalSize = 0L;
+						foreach (FileInfo file in list)
 						{
 							try
 							{
-								num += item2.Length;
+								totalSize += file.Length;
 							}
 							catch (Exception ex4)
 							{
@@ -261,7 +248,7 @@ namespace PCSuitLibary.Cache
 						if (mDeviceSystemInfo != null)
 						{
 							mDeviceSystemInfo.videoCount = list.Count.ToString();
-							mDeviceSystemInfo.videoSize = TypeConvert.SetBytesSizetoSizeString(num);
+							mDeviceSystemInfo.videoSize = TypeConvert.SetBytesSizetoSizeString(totalSize);
 						}
 					}
 				}
@@ -274,12 +261,12 @@ namespace PCSuitLibary.Cache
 					list = LocalDiskConnectionHelper.GetLocalFileList(MediaFormats.EBook.allScanDir, MediaFormats.EBook.extensions);
 					if (list != null)
 					{
-						num = 0L;
-						foreach (FileInfo item3 in list)
+						totalSize = 0L;
+						foreach (FileInfo file in list)
 						{
 							try
 							{
-								num += item3.Length;
+								totalSize += file.Length;
 							}
 							catch (Exception ex6)
 							{
@@ -289,7 +276,7 @@ namespace PCSuitLibary.Cache
 						if (mDeviceSystemInfo != null)
 						{
 							mDeviceSystemInfo.ebookCount = list.Count.ToString();
-							mDeviceSystemInfo.ebookSize = TypeConvert.SetBytesSizetoSizeString(num);
+							mDeviceSystemInfo.ebookSize = TypeConvert.SetBytesSizetoSizeString(totalSize);
 						}
 					}
 				}
@@ -302,12 +289,12 @@ namespace PCSuitLibary.Cache
 					list = localDiskConnectionHelper.GetFiles(MediaFormats.Photo.extensions, true);
 					if (list != null)
 					{
-						num = 0L;
-						foreach (FileInfo item4 in list)
+						totalSize = 0L;
+						foreach (FileInfo file in list)
 						{
 							try
 							{
-								num += item4.Length;
+								totalSize += file.Length;
 							}
 							catch (Exception ex8)
 							{
@@ -317,7 +304,7 @@ namespace PCSuitLibary.Cache
 						if (mDeviceSystemInfo != null)
 						{
 							mDeviceSystemInfo.photoCount = list.Count.ToString();
-							mDeviceSystemInfo.photoSize = TypeConvert.SetBytesSizetoSizeString(num);
+							mDeviceSystemInfo.photoSize = TypeConvert.SetBytesSizetoSizeString(totalSize);
 						}
 					}
 				}

@@ -1,4 +1,3 @@
-using System.Runtime.CompilerServices;
 using DALMEVIA.PCSuit.Network.ConnectionService;
 
 namespace PCSuitLibary.Cache
@@ -15,19 +14,16 @@ namespace PCSuitLibary.Cache
 
 		private static CacheMultiDeviceStatus instance;
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private CacheMultiDeviceStatus()
 		{
 			mDeviceSystem = CacheDeviceSystemSync.GetInstance();
 			currentConnectedStatus = DeviceConnectionStatus.NONE;
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		~CacheMultiDeviceStatus()
 		{
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		internal static CacheMultiDeviceStatus GetInstance()
 		{
 			if (instance == null)
@@ -37,13 +33,11 @@ namespace PCSuitLibary.Cache
 			return instance;
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		internal DeviceConnectionStatus GetConnectedStatus()
 		{
 			return mDeviceSystem.GetDeviceStatus();
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void UpdateCacheStatus(string error)
 		{
 			DeviceConnectionStatus connectedStatus = GetConnectedStatus();
@@ -56,7 +50,6 @@ namespace PCSuitLibary.Cache
 			}
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		internal void USBDevicesChangedCallback()
 		{
 			DeviceConnectionStatus connectedStatus = GetConnectedStatus();
@@ -99,7 +92,6 @@ namespace PCSuitLibary.Cache
 			}
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public void DeviceorStorageChangedSyncCallback(string errorString)
 		{
 			// The error string is not passed on; status listeners always get null.

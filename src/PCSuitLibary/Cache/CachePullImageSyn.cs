@@ -34,7 +34,7 @@ namespace PCSuitLibary.Cache
 
         public void Clear()
         {
-            lock ((object)mLockedObject)
+            lock (mLockedObject)
             {
                 this.mDenyedLocalPath = new List<string>();
             }
@@ -48,7 +48,7 @@ namespace PCSuitLibary.Cache
         public bool Contains(string destPath)
         {
             bool ret = false;
-            lock ((object)mLockedObject)
+            lock (mLockedObject)
             {
                 foreach (var item in this.mDenyedLocalPath)
                 {
@@ -73,8 +73,8 @@ namespace PCSuitLibary.Cache
 
         public void FetchImageComplete(string destPath)
         {
-            bool flag = false;
-            lock ((object)mLockedObject)
+            bool removed = false;
+            lock (mLockedObject)
             {
                 // Every copy of the path is removed, and the index is stepped back after each
                 // removal so the next element is not skipped.
@@ -85,12 +85,12 @@ namespace PCSuitLibary.Cache
                         LogEx.TRACE("[Image]", "Remove Path " + destPath);
                         this.mDenyedLocalPath.RemoveAt(i);
                         --i;
-                        flag = true;
+                        removed = true;
                     }
                 }
             }
             // Listeners are notified only when something was actually removed.
-            if (flag)
+            if (removed)
             {
                 CallbackEvent(null);
             }

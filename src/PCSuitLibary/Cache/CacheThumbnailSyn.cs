@@ -44,7 +44,7 @@ namespace PCSuitLibary.Cache
         public PhoneImage GetImageById(string id)
         {
             PhoneImage return_value = null;
-            lock((object)mLockedObject)
+            lock (mLockedObject)
             {
                 if (mId2data != null)
                 {
@@ -71,7 +71,7 @@ namespace PCSuitLibary.Cache
                 return null;
 
             List<PhoneImage> return_value = new List<PhoneImage>();
-            lock ((object)mLockedObject)
+            lock (mLockedObject)
             {
                 
                 for (int i = 0; i < ids.Count; ++i)
@@ -105,7 +105,7 @@ namespace PCSuitLibary.Cache
         {
             if (ids == null || mId2data == null)
                 return;
-            lock ((object)mLockedObject)
+            lock (mLockedObject)
             {
                 for (int i = 0; i < ids.Count; ++i)
                 {
@@ -134,7 +134,7 @@ namespace PCSuitLibary.Cache
 
         public void Clear()
         {
-            lock ((object)mLockedObject)
+            lock (mLockedObject)
             {
                 if (mId2data != null)
                 {
@@ -161,7 +161,7 @@ namespace PCSuitLibary.Cache
                 return false;
             }
             bool ret = false;
-            lock ((object)mLockedObject)
+            lock (mLockedObject)
             {
                 if(mPath2data.ContainsKey(path))
                 {
@@ -185,7 +185,7 @@ namespace PCSuitLibary.Cache
             }
             for (int i = 0; i < imageList.Count; i++)
             {
-                lock ((object)mLockedObject)
+                lock (mLockedObject)
                 {
                     // Only entries that already have a cached thumbnail path take part. A new
                     // non-null path overwrites the cache, and a null path is filled in from the
@@ -230,7 +230,7 @@ namespace PCSuitLibary.Cache
             {
                 ssss = null;
                 bool is_new = false;
-                lock ((object)mLockedObject)
+                lock (mLockedObject)
                 {
                     if (mId2data != null)
                     {

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Runtime.CompilerServices;
 using PCSuitLibary.Delegates;
 
 namespace PCSuitLibary.Cache
@@ -16,19 +15,16 @@ namespace PCSuitLibary.Cache
 
 		protected CacheStatus mCacheStatus;
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public CacheStatus GetCacheStatus()
 		{
 			return this.mCacheStatus;
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public void SetCacheStatus(CacheStatus newStatus)
 		{
 			this.mCacheStatus = newStatus;
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public virtual void AddContentsChangedCallbackEvent(BasicCallback eventCallback)
 		{
 			if (eventCallback != null)
@@ -37,8 +33,7 @@ namespace PCSuitLibary.Cache
 				// could each create a list, and one registration would be lost.
 				if (this.CallbackEventHandle == null)
 				{
-					object obj = this.lockObj;
-					lock (obj)
+					lock (this.lockObj)
 					{
 						this.CallbackEventHandle = new List<BasicCallback>();
 					}
@@ -47,8 +42,7 @@ namespace PCSuitLibary.Cache
 				// only once.
 				if (this.CallbackEventHandle != null && !this.CallbackEventHandle.Contains(eventCallback))
 				{
-					object obj2 = this.lockObj;
-					lock (obj2)
+					lock (this.lockObj)
 					{
 						this.CallbackEventHandle.Add(eventCallback);
 					}
@@ -56,20 +50,17 @@ namespace PCSuitLibary.Cache
 			}
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public virtual void RemoveContentsChangedCallbackEvent(BasicCallback eventCallback)
 		{
 			if (eventCallback != null && this.CallbackEventHandle != null && this.CallbackEventHandle.Contains(eventCallback))
 			{
-				object obj = this.lockObj;
-				lock (obj)
+				lock (this.lockObj)
 				{
 					this.CallbackEventHandle.Remove(eventCallback);
 				}
 			}
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		protected virtual void CallbackEvent(string error)
 		{
 			if (this.CallbackEventHandle == null)
@@ -80,8 +71,7 @@ namespace PCSuitLibary.Cache
 			// adds or removes listeners therefore cannot change the list while it is being
 			// iterated.
 			List<BasicCallback> list = new List<BasicCallback>();
-			object obj = this.lockObj;
-			lock (obj)
+			lock (this.lockObj)
 			{
 				for (int i = 0; i < this.CallbackEventHandle.Count; i++)
 				{
@@ -98,7 +88,6 @@ namespace PCSuitLibary.Cache
 			});
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public CacheWatcher()
 		{
 			this.lockObj = new object();
