@@ -13,27 +13,27 @@ namespace DALMEVIA.PCSuit {
 		private static Encoding GetType(Stream fs) {
 			System.Text.Encoding reVal = System.Text.Encoding.Default;
 
-			byte[] ss;
+			byte[] head;
 			using (BinaryReader r = new BinaryReader(fs, System.Text.Encoding.Default)) {
 				int count = (int)(fs.Length < 1000 ? fs.Length : 1000);
 
-				ss = r.ReadBytes(count);
+				head = r.ReadBytes(count);
 			}
 
-			if (ss.Length == 0) {
+			if (head.Length == 0) {
 				return reVal;
 			}
 
-			if (ss[0] >= 0xEF) {
-				if (ss[0] == 0xEF && ss.Length > 2 && ss[1] == 0xBB && ss[2] == 0xBF) {
+			if (head[0] >= 0xEF) {
+				if (head[0] == 0xEF && head.Length > 2 && head[1] == 0xBB && head[2] == 0xBF) {
 					reVal = System.Text.Encoding.UTF8;
 
 				}
-				else if (ss[0] == 0xFE && ss.Length > 1 && ss[1] == 0xFF) {
+				else if (head[0] == 0xFE && head.Length > 1 && head[1] == 0xFF) {
 					reVal = System.Text.Encoding.BigEndianUnicode;
 
 				}
-				else if (ss[0] == 0xFF && ss.Length > 1 && ss[1] == 0xFE) {
+				else if (head[0] == 0xFF && head.Length > 1 && head[1] == 0xFE) {
 					reVal = System.Text.Encoding.Unicode;
 
 				} else {
@@ -41,7 +41,7 @@ namespace DALMEVIA.PCSuit {
 				}
 			} else {
 
-				reVal=GetNoBomType(ss, ss.Length);
+				reVal=GetNoBomType(head, head.Length);
 			}
 
 			return reVal;

@@ -626,18 +626,18 @@ namespace PCSuitLibary.Cache
                 {
                     // The table holds each cached person id once and is used only for the
                     // duplicate check below. Contacts without a person are left out of it.
-                    Hashtable hs = new Hashtable();
+                    Hashtable cachedIds = new Hashtable();
                     foreach (Contact contact in contactsList)
                     {
-                        if (contact != null && contact.person != null && !hs.ContainsKey(contact.person._id))
+                        if (contact != null && contact.person != null && !cachedIds.ContainsKey(contact.person._id))
                         {
-                            hs.Add(contact.person._id, null);
+                            cachedIds.Add(contact.person._id, null);
                         }
                     }
                     // A contact whose person id is already cached is returned at once, with no
                     // insert and no listener callback, so adding the same contact twice keeps a
                     // single copy.
-                    if (contactId != null && hs.ContainsKey(contactId))
+                    if (contactId != null && cachedIds.ContainsKey(contactId))
                     {
                         return contactId;
                     }
@@ -675,8 +675,8 @@ namespace PCSuitLibary.Cache
                             contactsList.Add(newContact);
                         }
                     }
-                    hs.Clear();
-                    hs = null;
+                    cachedIds.Clear();
+                    cachedIds = null;
                 }
                 else
                 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using CoreUtils.Common;
-using System.Runtime.CompilerServices;
 
 namespace PCSuitLibary.DataStruct
 {
@@ -23,7 +22,6 @@ namespace PCSuitLibary.DataStruct
         public List<Photo> photos;
         public List<GroupMember> groupsMember;
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static bool ValueEquals(Contact itemA, Contact itemB, bool isCheckId)
         {
             if (itemA != null && itemB != null)
@@ -97,7 +95,6 @@ namespace PCSuitLibary.DataStruct
         /// Returns true when the contact is null or every part holds no values. Null lists and
         /// lists of only empty entries both count as empty. Nickname and ringtone are not checked.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static bool IsValueNullOrEmpty(Contact contact, bool isCheckId)
         {
             if (contact == null)
@@ -164,7 +161,6 @@ namespace PCSuitLibary.DataStruct
         /// <summary>
         /// Drops the list parts and person but keeps raw_id, name, note, nickname and ringtone.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void Clear()
         {
             person = null;
@@ -182,7 +178,6 @@ namespace PCSuitLibary.DataStruct
         /// elsewhere. raw_id and the ringtone are left as they are. The ref parameter is only read,
         /// never reassigned.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static void CleanContactsInfoId(ref Contact contact)
         {
             // Any exception is logged and swallowed, so a caller cannot tell whether every id was
@@ -271,7 +266,6 @@ namespace PCSuitLibary.DataStruct
             public string primary_email_id;
             public string account_name;
             public string account_type;
-            [MethodImpl(MethodImplOptions.NoInlining)]
             public static bool ValueEquals(Person itemA, Person itemB, bool isCheckId)
             {
                 if (itemA == null && itemB == null)
@@ -341,7 +335,6 @@ namespace PCSuitLibary.DataStruct
                 return false;
             }
 
-            [MethodImpl(MethodImplOptions.NoInlining)]
             public static bool IsValueEmptyOrNull(Person item, bool isCheckId)
             {
                 if (item == null)
@@ -368,7 +361,6 @@ namespace PCSuitLibary.DataStruct
 
             public string label;
 
-            [MethodImpl(MethodImplOptions.NoInlining)]
             public static bool ValueEquals(List<Company> itemA, List<Company> itemB, bool isCheckId)
             {
                 // This list comparison is shared in shape by every part type below: null equals
@@ -408,7 +400,6 @@ namespace PCSuitLibary.DataStruct
                 return false;
             }
 
-            [MethodImpl(MethodImplOptions.NoInlining)]
             public static bool ValueEquals(Company itemA, Company itemB, bool isCheckId)
             {
                 // For single items, unlike the list form and unlike Name, Note and Person, a null
@@ -439,7 +430,6 @@ namespace PCSuitLibary.DataStruct
                 return false;
             }
 
-            [MethodImpl(MethodImplOptions.NoInlining)]
             public static bool IsValueEmptyOrNull(Company item, bool isCheckId)
             {
                 if (item == null)
@@ -478,7 +468,6 @@ namespace PCSuitLibary.DataStruct
         {
             public string value;
 
-            [MethodImpl(MethodImplOptions.NoInlining)]
             public static bool IsValueEmptyOrNull(Note item, bool isCheckId)
             {
                 if (item == null)
@@ -499,7 +488,6 @@ namespace PCSuitLibary.DataStruct
                 return false;
             }
 
-            [MethodImpl(MethodImplOptions.NoInlining)]
             public static bool ValueEquals(Note itemA, Note itemB, bool isCheckId)
             {
                 if (itemA == null && itemB == null)
@@ -552,7 +540,6 @@ namespace PCSuitLibary.DataStruct
         {
             public string value;
 
-            [MethodImpl(MethodImplOptions.NoInlining)]
             public static bool IsValueEmptyOrNull(Name item, bool isCheckId)
             {
                 if (item == null)
@@ -571,7 +558,6 @@ namespace PCSuitLibary.DataStruct
                 return false;
             }
 
-            [MethodImpl(MethodImplOptions.NoInlining)]
             public static bool ValueEquals(Name itemA, Name itemB, bool isCheckId)
             {
                 if (itemA == null && itemB == null)
@@ -639,7 +625,6 @@ namespace PCSuitLibary.DataStruct
 
             public string label;
 
-            [MethodImpl(MethodImplOptions.NoInlining)]
             public static bool ValueEquals(List<Phone> itemA, List<Phone> itemB, bool isCheckId)
             {
                 if (itemA == null && itemB == null)
@@ -674,7 +659,6 @@ namespace PCSuitLibary.DataStruct
                 return false;
             }
 
-            [MethodImpl(MethodImplOptions.NoInlining)]
             public static bool ValueEquals(Phone itemA, Phone itemB, bool isCheckId)
             {
                 if (itemA == null && itemB == null)
@@ -706,7 +690,6 @@ namespace PCSuitLibary.DataStruct
                 return false;
             }
 
-            [MethodImpl(MethodImplOptions.NoInlining)]
             public static bool IsValueEmptyOrNull(Phone item, bool isCheckId)
             {
                 if (item == null)
@@ -735,7 +718,6 @@ namespace PCSuitLibary.DataStruct
 
             public string label;
 
-            [MethodImpl(MethodImplOptions.NoInlining)]
             public static bool ValueEquals(List<Email> itemA, List<Email> itemB, bool isCheckId)
             {
                 if (itemA == null && itemB == null)
@@ -770,7 +752,6 @@ namespace PCSuitLibary.DataStruct
                 return false;
             }
 
-            [MethodImpl(MethodImplOptions.NoInlining)]
             public static bool ValueEquals(Email itemA, Email itemB, bool isCheckId)
             {
                 if (itemA == null && itemB == null)
@@ -802,7 +783,6 @@ namespace PCSuitLibary.DataStruct
                 return false;
             }
 
-            [MethodImpl(MethodImplOptions.NoInlining)]
             public static bool IsValueEmptyOrNull(Email item, bool isCheckId)
             {
                 if (item == null)
@@ -829,7 +809,6 @@ namespace PCSuitLibary.DataStruct
 
             public string label;
 
-            [MethodImpl(MethodImplOptions.NoInlining)]
             public static bool ValueEquals(List<Address> itemA, List<Address> itemB, bool isCheckId)
             {
                 if (itemA == null && itemB == null)
@@ -864,7 +843,6 @@ namespace PCSuitLibary.DataStruct
                 return false;
             }
 
-            [MethodImpl(MethodImplOptions.NoInlining)]
             public static bool ValueEquals(Address itemA, Address itemB, bool isCheckId)
             {
                 if (itemA == null && itemB == null)
@@ -896,7 +874,6 @@ namespace PCSuitLibary.DataStruct
                 return false;
             }
 
-            [MethodImpl(MethodImplOptions.NoInlining)]
             public static bool IsValueEmptyOrNull(Address item, bool isCheckId)
             {
                 if (item == null)
@@ -943,7 +920,6 @@ namespace PCSuitLibary.DataStruct
             public string label;
             public string aux;
 
-            [MethodImpl(MethodImplOptions.NoInlining)]
             public static bool ValueEquals(List<InstanceMessage> itemA, List<InstanceMessage> itemB, bool isCheckId)
             {
                 if (itemA == null && itemB == null)
@@ -978,7 +954,6 @@ namespace PCSuitLibary.DataStruct
                 return false;
             }
 
-            [MethodImpl(MethodImplOptions.NoInlining)]
             public static bool ValueEquals(InstanceMessage itemA, InstanceMessage itemB, bool isCheckId)
             {
                 if (itemA == null && itemB == null)
@@ -1015,7 +990,6 @@ namespace PCSuitLibary.DataStruct
                 return false;
             }
 
-            [MethodImpl(MethodImplOptions.NoInlining)]
             public static bool IsValueEmptyOrNull(InstanceMessage item, bool isCheckId)
             {
                 if (item == null)
@@ -1036,7 +1010,6 @@ namespace PCSuitLibary.DataStruct
             public string path;
             public string data;
 
-            [MethodImpl(MethodImplOptions.NoInlining)]
             public static bool ValueEquals(List<Photo> itemA, List<Photo> itemB, bool isCheckId)
             {
                 if (itemA == null && itemB == null)
@@ -1071,7 +1044,6 @@ namespace PCSuitLibary.DataStruct
                 return false;
             }
 
-            [MethodImpl(MethodImplOptions.NoInlining)]
             public static bool ValueEquals(Photo itemA, Photo itemB, bool isCheckId)
             {
                 if (itemA == null && itemB == null)
@@ -1131,7 +1103,6 @@ namespace PCSuitLibary.DataStruct
                 return false;
             }
 
-            [MethodImpl(MethodImplOptions.NoInlining)]
             public static bool IsValueEmptyOrNull(Photo item, bool isCheckId)
             {
                 if (item == null)
@@ -1153,7 +1124,6 @@ namespace PCSuitLibary.DataStruct
             public string group_id;
             public string personID;
 
-            [MethodImpl(MethodImplOptions.NoInlining)]
             public static bool ValueEquals(List<GroupMember> itemA, List<GroupMember> itemB, bool isCheckId)
             {
                 if (itemA == null && itemB == null)
@@ -1188,7 +1158,6 @@ namespace PCSuitLibary.DataStruct
                 return false;
             }
 
-            [MethodImpl(MethodImplOptions.NoInlining)]
             public static bool ValueEquals(GroupMember itemA, GroupMember itemB, bool isCheckId)
             {
                 if (itemA == null && itemB == null)
@@ -1219,7 +1188,6 @@ namespace PCSuitLibary.DataStruct
                 return false;
             }
 
-            [MethodImpl(MethodImplOptions.NoInlining)]
             public static bool IsValueEmptyOrNull(GroupMember item, bool isCheckId)
             {
                 if (item == null)

@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.OleDb;
 using System.IO;
-using System.Runtime.CompilerServices;
 using CoreUtils.Common;
 using PCSuitLibary.DataStruct;
 using Address = PCSuitLibary.DataStruct.Contact.Address;
@@ -29,7 +28,6 @@ namespace PCSuitLibary.Model.Contact
 	{
 		#region Import CSV
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static void ImportCSV(Type type, string csvFilePath, ref List<Contact> contactsList,
 			ref List<Group> groupsList)
 		{
@@ -68,7 +66,6 @@ namespace PCSuitLibary.Model.Contact
 
 		#region CSV Utils Function
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private static DataTable CreateContactHeadTable(Type csvType)
 		{
 			string[] headerStrArray;
@@ -126,7 +123,6 @@ namespace PCSuitLibary.Model.Contact
 			}
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private static void WriteContactListToFile(StreamWriter writer, DataTable data, string csvPath)
 		{
 			if (data != null)
@@ -153,7 +149,6 @@ namespace PCSuitLibary.Model.Contact
 			}
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private static void FillDataTableHead(ref DataTable dtHead, Type csvType, List<Contact> contactsList,
 			List<Group> groupsList)
 		{
@@ -227,7 +222,6 @@ namespace PCSuitLibary.Model.Contact
 			}
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void FillContactList(DataTable dt, Type csvType, ref List<Contact> contactsList,
 			ref List<Group> groupsList)
 		{
@@ -339,24 +333,22 @@ namespace PCSuitLibary.Model.Contact
 			}
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private bool IsAllNull(DataRow data, int[] index)
 		{
 			// True when every listed column is DBNull. An empty index array also counts as all
 			// null.
-			var flag = true;
+			var allNull = true;
 			for (var i = 0; i < index.Length; i++)
 			{
 				if (data[index[i]] != DBNull.Value)
 				{
-					flag = false;
+					allNull = false;
 					break;
 				}
 			}
-			return flag;
+			return allNull;
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void ParseDataRowName(DataRow data, int[] index, ref Name name)
 		{
 			if (!IsAllNull(data, index))
@@ -380,7 +372,6 @@ namespace PCSuitLibary.Model.Contact
 			}
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private static void WriteDataRowName(ref DataRow newRow, int[] index, Name name)
 		{
 			if (name != null && !string.IsNullOrEmpty(name.value))
@@ -398,7 +389,6 @@ namespace PCSuitLibary.Model.Contact
 			}
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void ParseDataRowNote(DataRow data, int[] index, ref Note note)
 		{
 			if (!IsAllNull(data, index))
@@ -421,7 +411,6 @@ namespace PCSuitLibary.Model.Contact
 			}
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private static void WriteDataRowNote(ref DataRow newRow, int[] index, Note note)
 		{
 			if (note != null && !String.IsNullOrEmpty(note.value))
@@ -434,7 +423,6 @@ namespace PCSuitLibary.Model.Contact
 			}
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void ParseDataRowCompany(DataRow data, int[] index, ref List<Company> company)
 		{
 			if (!IsAllNull(data, index))
@@ -459,7 +447,6 @@ namespace PCSuitLibary.Model.Contact
 			}
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private static void WriteDataRowCompany(ref DataRow newRow, int[] index, List<Company> company)
 		{
 			if (company != null && company.Count > 0)
@@ -481,7 +468,6 @@ namespace PCSuitLibary.Model.Contact
 			}
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void ParseDataRowAddress(DataRow data, int[] index, int type, ref List<Address> address)
 		{
 			if (!IsAllNull(data, index))
@@ -511,7 +497,6 @@ namespace PCSuitLibary.Model.Contact
 			}
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private static void WriteDataRowAddress(ref DataRow newRow, int[] index, List<Address> address)
 		{
 			if (address != null && address.Count > 0)
@@ -531,7 +516,6 @@ namespace PCSuitLibary.Model.Contact
 			}
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void ParseDataRowPhone(DataRow data, int[] index, int type, ref List<Phone> phone)
 		{
 			if (!IsAllNull(data, index))
@@ -555,7 +539,6 @@ namespace PCSuitLibary.Model.Contact
 			}
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private static int GetPhoneTypeSequence(int[] sortArray, int typeValue)
 		{
 			if (sortArray != null && sortArray.Length > 0)
@@ -589,7 +572,6 @@ namespace PCSuitLibary.Model.Contact
 			throw new ArgumentException("sortArray");
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private static void WriteDataRowPhone(ref DataRow newRow, int[][] index, int[] type, List<Phone> phones)
 		{
 			if (phones != null && phones.Count > 0)
@@ -617,7 +599,6 @@ namespace PCSuitLibary.Model.Contact
 			}
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void ParseDataRowEmails(DataRow data, int[] index, int type, ref List<Email> email)
 		{
 			if (!IsAllNull(data, index))
@@ -638,7 +619,6 @@ namespace PCSuitLibary.Model.Contact
 			}
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private static void WriteDataRowEmails(ref DataRow newRow, int[][] index, int[] type, List<Email> emails)
 		{
 			if (emails != null && emails.Count > 0)
@@ -661,7 +641,6 @@ namespace PCSuitLibary.Model.Contact
 			}
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void ParseDataRowIMs(DataRow data, int[] index, int type, ref List<InstanceMessage> ims)
 		{
 			if (!IsAllNull(data, index))
@@ -683,7 +662,6 @@ namespace PCSuitLibary.Model.Contact
 			}
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private static void WriteDataRowIMs(ref DataRow newRow, int[][] index, int[] type,
 			List<InstanceMessage> ims)
 		{
@@ -709,7 +687,6 @@ namespace PCSuitLibary.Model.Contact
 			}
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void ParseDataRowGroupMember(DataRow data, int[] index, ref List<GroupMember> member,
 			ref List<Group> groupsList)
 		{
@@ -742,7 +719,6 @@ namespace PCSuitLibary.Model.Contact
 			}
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private static void WriteDataRowGroupMember(ref DataRow newRow, int[] index, List<Group> groupsList,
 			List<GroupMember> members)
 		{
@@ -771,14 +747,12 @@ namespace PCSuitLibary.Model.Contact
 
 		#endregion CSV Utils Function
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void ReadFromData(DataTable dt, Type csvType, ref List<Contact> contactsList,
 			ref List<Group> groupsList)
 		{
 			FillContactList(dt, csvType, ref contactsList, ref groupsList);
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static DataTable ParseCSV(string csvFilePath)
 		{
 			try
@@ -823,17 +797,16 @@ namespace PCSuitLibary.Model.Contact
 			}
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static string[] GetCSVHeaderStringList(string csvFilePath)
 		{
 			var encoding = FileEncoding.GetType(csvFilePath);
 			using (var reader = new StreamReader(csvFilePath, encoding, true))
 			{
-				var t1 = reader.ReadLine();
+				var headerLine = reader.ReadLine();
 				string[] headerOut = null;
-				if (t1 != null)
+				if (headerLine != null)
 				{
-					headerOut = t1.Split(',');
+					headerOut = headerLine.Split(',');
 					return headerOut;
 				}
 				return headerOut;
@@ -877,7 +850,6 @@ namespace PCSuitLibary.Model.Contact
 			return fields.ToArray();
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static DataTable ParseCSVByLine(string csvPath, Type csvType, ref List<string> csvHeaderString)
 		{
 			try
@@ -885,15 +857,15 @@ namespace PCSuitLibary.Model.Contact
 				var encoding = FileEncoding.GetType(csvPath);
 				using (var reader = new StreamReader(csvPath, encoding, true))
 				{
-					var t1 = reader.ReadLine();
+					var headerLine = reader.ReadLine();
 					var dt = new DataTable();
-					if (t1 != null)
+					if (headerLine != null)
 					{
 						csvHeaderString = new List<string>();
 
 						// The header line is split without removing quotes, so column names and
 						// the CSVOthers headers keep any quote marks from the file.
-						var tmpStr = t1.Split(',');
+						var tmpStr = headerLine.Split(',');
 						foreach (var str in tmpStr)
 						{
 							dt.Columns.Add(str);
@@ -910,12 +882,12 @@ namespace PCSuitLibary.Model.Contact
 					// Fields are split on commas outside quotes, so a quoted value keeps its commas,
 					// and its surrounding quotes go. Extra fields beyond the header width are
 					// ignored.
-					while ((t1 = reader.ReadLine()) != null)
+					while ((headerLine = reader.ReadLine()) != null)
 					{
 						var newRow = dt.NewRow();
 						dt.Rows.Add(newRow);
 
-						var tmpStr = SplitCSVLine(t1);
+						var tmpStr = SplitCSVLine(headerLine);
 						for (var i = 0; i < tmpStr.Length && i < dt.Columns.Count; i++)
 						{
 							// Empty fields stay DBNull, which IsAllNull and the Parse methods
@@ -941,7 +913,6 @@ namespace PCSuitLibary.Model.Contact
 
 		#region Export CSV
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static void ExportCSV(StreamWriter writer, Type type, string csvFilePath, List<Contact> contactsList,
 			List<Group> groupsList)
 		{

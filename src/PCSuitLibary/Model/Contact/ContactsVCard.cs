@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
-using System.Runtime.CompilerServices;
 using System.Text;
 
 using CoreUtils.Common;
@@ -21,7 +20,6 @@ namespace PCSuitLibary.Model.Contact
         /// <param name="vcardFilePathList"></param>
         /// <param name="contactsList"></param>
         /// <param name="grousList"></param>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static void ImportVCard(string vcardFilePathList, ref List<PCSuitLibary.DataStruct.Contact> contactsList,ref List<Group> grousList)
         {
             try
@@ -96,7 +94,6 @@ namespace PCSuitLibary.Model.Contact
         /// <param name="vcardFilePath"></param>
         /// <param name="contactsList"></param>
         /// <param name="groupsList"></param>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static void ExportVCard(StreamWriter writer, string vcardFilePath, List<PCSuitLibary.DataStruct.Contact> contactsList, List<Group> groupsList)
         {
 
@@ -126,7 +123,6 @@ namespace PCSuitLibary.Model.Contact
         #endregion
 
         #region Method.Import Export Helper
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static void exportContact(StreamWriter w, PCSuitLibary.DataStruct.Contact contact,List<Group> groupsList)
         {
             string type = null;
@@ -373,7 +369,6 @@ namespace PCSuitLibary.Model.Contact
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static void ExportVCardLine(StreamWriter o, PCSuitLibary.DataStruct.Contact x, List<Group> groupsList)
         {
             if (x != null)
@@ -395,7 +390,6 @@ namespace PCSuitLibary.Model.Contact
             }
         }
         #region old diplicated codes
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static void writeOneLineVcard(StreamWriter w, string item, string type, string label, string content, bool coexp)
         {
             string value = item;
@@ -416,7 +410,6 @@ namespace PCSuitLibary.Model.Contact
         }
 
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static void writeEncodeVcard(StreamWriter w, string item, string type, string label, string content)
         {
             string value = item;
@@ -436,7 +429,6 @@ namespace PCSuitLibary.Model.Contact
         #endregion
 
         #region Method.ImportHelper
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static void deQuoted(string[] splits, ref string content, ref string type)
         {
             string charSet = null;
@@ -504,7 +496,6 @@ namespace PCSuitLibary.Model.Contact
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static void ImportVCardLine(Random rnd, string itemString, ref PCSuitLibary.DataStruct.Contact contact,ref List<Group>groups)
         {
             #region Import

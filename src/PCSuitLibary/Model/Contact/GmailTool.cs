@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using CoreUtils.Common;
-using System.Runtime.CompilerServices;
 using CoreUtils.Consts;
 
 namespace PCSuitLibary.Model.Contact
@@ -11,7 +10,6 @@ namespace PCSuitLibary.Model.Contact
     /// </summary>
     class GmailTool
     {
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static bool GetContacts(string userName, string password, ReadingGmailOutlookProgressCallBack progress, out List<PCSuitLibary.DataStruct.Contact> contactsList, out List<PCSuitLibary.DataStruct.Group> groupsList)
         {
             // The cancel flag is cleared at the start of each read, so a cancel request made
@@ -415,7 +413,6 @@ namespace PCSuitLibary.Model.Contact
             return true;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static void CancelGetContacts()
         {
             // This is called from another thread while GetContacts runs, so the field it sets is

@@ -5,7 +5,6 @@ using Microsoft.Office.Interop.Outlook;
 using Application = Microsoft.Office.Interop.Outlook.Application;
 using PCSuitLibary.DataStruct;
 using PCSuitLibary.Concept;
-using System.Runtime.CompilerServices;
 using PCSuitLibary.Properties;
 
 namespace PCSuitLibary.Model.Contact
@@ -24,7 +23,6 @@ namespace PCSuitLibary.Model.Contact
         /// </summary>
         private static volatile bool mIsGetContactsCanceled = false;
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static void CancelGetContacts()
         {
             mIsGetContactsCanceled = true;
@@ -36,7 +34,6 @@ namespace PCSuitLibary.Model.Contact
         /// unreadable item is logged and skipped. After a cancel it still returns true, with both
         /// lists null.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static bool GetContacts(ReadingGmailOutlookProgressCallBack progress, out List<PCSuitLibary.DataStruct.Contact> contactsList, out List<PCSuitLibary.DataStruct.Group> groupsList) 
         {
 
@@ -433,7 +430,6 @@ namespace PCSuitLibary.Model.Contact
         /// <summary>
         /// Linear search; null entries in the list are skipped.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static bool IsExistGroup(List<PCSuitLibary.DataStruct.Group> groupsList, string Categories)
         {
             if (groupsList != null)
